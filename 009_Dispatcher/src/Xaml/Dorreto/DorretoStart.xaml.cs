@@ -1,0 +1,15 @@
+/*
+ * Empty start page that only loads its markup.
+ */
+using Dispatcher.Controls;
+
+namespace Dispatcher.Xaml.Dorreto
+{
+    public partial class DorretoStart : Page
+    {
+        public DorretoStart()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,69 @@
+/*
+ * Insurance entry page: tapping the payer name opens the on-screen text keyboard, and tapping
+ * either date field opens a month date picker. Before the picker opens, two CalendarDateRange
+ * values are built from today and from the other date field. The gap between the two ranges is 40
+ * days wide, anchored on today or on the date already entered.
+ */
+using Dispatcher.Controls;
+using Dispatcher.Helpers;
+using Interfaces.ClientService;
+using Interfaces.UI.Interfaces;
+using Microsoft.Windows.Controls;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Input;
+using TextBox = System.Windows.Controls.TextBox;
+
+namespace Dispatcher.Xaml.Insurance
+{
+    public partial class InsuranceEnter : Page
+    {
+        public InsuranceEnter()
+        {
+            this.InitializeComponent();
+            RequisitesValidator.CloseKioskLock((IClientService)null);
+        }
+
+        /// <summary>
+        /// Both DateFrom and DateTo route their MouseUp here, so the sender tells the two fields
+        /// apart.
+        /// </summary>
+        private void DateFromPreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            this.ShowAnimDatePicker(sender as ITextInput);
+        }
+
+        private void ShowAnimDatePicker(ITextInput sender)
+        {
+            List<CalendarDateRange> dateRangeList = new List<CalendarDateRange>();
+            CalendarDateRange calendarDateRange1;
+            CalendarDateRange calendarDateRange2;
+            // For DateFrom, with today as day D, the first range ends at D-1. The second range
+            // starts at the entered DateTo, or at D+39 when DateTo is empty, leaving D to D+38
+            // between them.
+            if ((object)sender == (object)this.DateFrom)
+            {
+                calendarDateRange1 = new CalendarDateRange(DateTime.MinValue, DateTime.Today.AddDays(-1.0));
+                calendarDateRange2 = !string.IsNullOrEmpty(((TextBox)this.DateTo).Text) ? new CalendarDateRange(DateTime.Parse(((TextBox)this.DateTo).Text), DateTime.MaxValue) : new CalendarDateRange(calendarDateRange1.End.AddDays(40.0), DateTime.MaxValue);
+            }
+            else
+            {
+                // For DateTo, an entered DateFrom F gives a first range ending at F-1 and a second
+                // starting at F+39. Without F, the ranges end at today and start at today+40.
+                // DateTime.Parse uses the current culture and throws on text it cannot read.
+                calendarDateRange1 = !string.IsNullOrEmpty(((TextBox)this.DateFrom).Text) ? new CalendarDateRange(DateTime.MinValue, DateTime.Parse(((TextBox)this.DateFrom).Text).AddDays(-1.0)) : new CalendarDateRange(DateTime.MinValue, DateTime.Today);
+                calendarDateRange2 = new CalendarDateRange(calendarDateRange1.End.AddDays(40.0), DateTime.MaxValue);
+            }
+            dateRangeList.Add(calendarDateRange1);
+            dateRangeList.Add(calendarDateRange2);
+            UIDispatcher.ShowDatePicker(sender, new ReadOnlyCollection<CalendarDateRange>((IList<CalendarDateRange>)dateRangeList), CalendarMode.Month);
+        }
+
+        private void PayerNameMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            UIDispatcher.ShowTextKeyboard(sender as ITextInput, false, (RoutedEventHandler)null);
+        }
+    }
+}

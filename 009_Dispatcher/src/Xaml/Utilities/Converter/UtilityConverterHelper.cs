@@ -1,0 +1,71 @@
+/*
+ * Fills %Name% placeholders in a template with the values of a utility's parameters, and works out
+ * the payment amount from them. CalculateFormula uses the parameter it is given, or else the first
+ * one flagged IsSumToPay. If that parameter has a formula, the formula is filled in through
+ * Substitute and evaluated with NCalc; otherwise its Value is parsed with ConverterHelper.Culture.
+ * SetAmountFromFormula writes the result back into that same parameter as N2 text.
+ */
+using NCalc;
+using Garvifen.Common.BusinessObjects.Utilities;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Utilities.ExtensionHelpers;
+
+namespace Dispatcher.Xaml.Utilities.Converter
+{
+    public static class UtilityConverterHelper
+    {
+        /// <summary>
+        /// Parameters are applied one after another, each replacing every "%Name%" in the running
+        /// string: "%a%+%b%" with a=2 and b=3 becomes "2+3". A value that itself holds a
+        /// placeholder can still be replaced by a later parameter. A null template yields an empty
+        /// string.
+        /// </summary>
+        public static string Substitute(string str, List<UtilityParameter> parameters)
+        {
+            string str1 = str ?? string.Empty;
+            if (parameters != null && parameters.Any<UtilityParameter>())
+                return parameters.Aggregate<UtilityParameter, string>(str1, (Func<string, UtilityParameter, string>)((c, up) => c.Replace(string.Format("%{0}%", (object)up.Name), up.Value)));
+            else
+                return str1;
+        }
+
+        private static UtilityParameter GetPaymentAmountParameter(
+          Utility utility)
+        {
+            // A null utility or parameter list gives null, which both callers turn into "no
+            // amount".
+            bool flag = utility == null || utility.Parameters == null;
+            return flag ? null : utility.Parameters.FirstOrDefault<UtilityParameter>((Func<UtilityParameter, bool>)(o => o.IsSumToPay));
+        }
+
+        public static decimal CalculateFormula(
+          Utility utility,
+          UtilityParameter parameter = null)
+        {
+            UtilityParameter parameter1 = parameter ?? UtilityConverterHelper.GetPaymentAmountParameter(utility);
+            bool flag = parameter1 == null;
+            if (flag)
+                return Decimal.Zero;
+            decimal amount;
+            if (!string.IsNullOrEmpty(parameter1.Formula))
+                amount = (Decimal)(double)new Expression(UtilityConverterHelper.Substitute(parameter1.Formula, utility.Parameters)).Evaluate();
+            else
+                Decimal.TryParse(parameter1.Value, NumberStyles.Number, (IFormatProvider)ConverterHelper.Culture, out amount);
+            return amount;
+        }
+
+        public static void SetAmountFromFormula(Utility utility)
+        {
+            UtilityParameter paymentAmountParameter = UtilityConverterHelper.GetPaymentAmountParameter(utility);
+            bool flag = paymentAmountParameter == null;
+            if (flag)
+                return;
+            // The culture here is the same one CalculateFormula parses with, so the stored text
+            // reads back to the same two-decimal amount.
+            paymentAmountParameter.Value = UtilityConverterHelper.CalculateFormula(utility, paymentAmountParameter).ToString("N2", (IFormatProvider)ConverterHelper.Culture);
+        }
+    }
+}

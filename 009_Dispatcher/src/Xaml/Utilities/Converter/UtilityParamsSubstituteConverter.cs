@@ -1,0 +1,31 @@
+/*
+ * Multi-binding converter that fills the template string in values[0] with the UtilityParameter
+ * list in values[1]. It returns the template unchanged when the list is missing or empty, and it
+ * only works one way.
+ */
+using Garvifen.Common.BusinessObjects.Utilities;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Data;
+
+namespace Dispatcher.Xaml.Utilities.Converter
+{
+  public class UtilityParamsSubstituteConverter : IMultiValueConverter
+  {
+    public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+      // This is a direct cast, so values[0] must be a string or null.
+      string str = (string) values[0];
+      List<UtilityParameter> list = values[1] as List<UtilityParameter>;
+      if (list != null && list.Any<UtilityParameter>())
+        return (object) UtilityConverterHelper.Substitute(str, list);
+      return (object) str;
+    }
+
+    public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+    {
+      throw new NotSupportedException();
+    }
+  }
+}

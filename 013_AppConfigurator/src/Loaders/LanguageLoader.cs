@@ -1,0 +1,25 @@
+/*
+ * Registers the uk-UA, ru-RU and en-US cultures on a new LanguageContext and then loads the
+ * language, running on a pool thread.
+ */
+using System.Globalization;
+using Interfaces;
+using Repositories.Language;
+
+namespace AppConfigurator.Loaders
+{
+    internal class LanguageLoader : ILoader
+    {
+        public void Load()
+        {
+            var langContext = new LanguageContext();
+
+            var lang = new[] { "uk-UA", "ru-RU", "en-US" };
+
+            foreach (var item in lang)
+                langContext.RegisterDictionary(CultureInfo.GetCultureInfo(item));
+
+            langContext.LoadLanguage();
+        }
+    }
+}

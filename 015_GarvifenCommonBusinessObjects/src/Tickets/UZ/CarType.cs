@@ -1,0 +1,30 @@
+/*
+ * Carriage classes for train tickets; each member carries EnumMember so data contracts serialize
+ * it by its name.
+ */
+using System.Runtime.Serialization;
+
+namespace Garvifen.Common.BusinessObjects.Tickets.UZ
+{
+    [DataContract(Namespace = "")]
+    public enum CarType
+    {
+        /// <summary>
+        /// None is zero, the default value.
+        /// </summary>
+        [EnumMember]
+        None,
+        [EnumMember]
+        First,
+        [EnumMember]
+        Second,
+        [EnumMember]
+        Third,
+        [EnumMember]
+        Reserved,
+        [EnumMember]
+        NonReserved,
+        [EnumMember]
+        Comfortable
+    }
+}
