@@ -37,11 +37,12 @@ namespace SettingsConfig
 
         /// <summary>
         /// The root of the drive holding the system directory plus a fixed folder. With a system
-        /// directory of C:\Windows\system32 this is C:\Dispatcher\Config\, and the trailing
-        /// separator lets file names be appended directly.
+        /// directory of C:\Windows\system32 this is C:\Dispatcher\Config\ (under Mono, whose system
+        /// directory is empty, /Dispatcher/Config/), and the trailing separator lets file names be
+        /// appended directly.
         /// </summary>
-        public static readonly string SettingsPath = Path.GetPathRoot(Environment.SystemDirectory) +
-                                                     @"Dispatcher\Config\";
+        public static readonly string SettingsPath = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar),
+                                                     "Dispatcher", "Config") + Path.DirectorySeparatorChar;
         private const string SettingsName = "garvifen.config";
         private const string NetworkSettingsName = "gprs.config";
         private Settings settings;
@@ -102,14 +103,16 @@ namespace SettingsConfig
                     if (!MigrateOldSettings())
                     {
                         Logger.Info("Миграция неуспешна.Запись настроек по умолчанию");
-                        Settings = new Settings();
+                        Settings = new Settings { Version = Settings.CurrentVersion };
                         Save();
                     }
                 }
             }
             else
             {
-                Settings = new Settings();
+                // Defaults carry the current version, so the next start does not take them for an
+                // older file to migrate.
+                Settings = new Settings { Version = Settings.CurrentVersion };
                 Logger.Info("Запись настроек по умолчанию");
                 Save();
             }
@@ -944,9 +947,7 @@ namespace SettingsConfig
                 var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
                 using (var writer = new StreamWriter(FullSettingsPath, false, Encoding.UTF8))
                 {
-                    // Serializes straight into the underlying FileStream; the StreamWriter only
-                    // opens and truncates the file and closes it on dispose.
-                    serializer.Serialize(writer.BaseStream, Settings);
+                    serializer.Serialize(writer, Settings);
                 }
             }
             catch (Exception e)
@@ -969,7 +970,7 @@ namespace SettingsConfig
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(GprsSettings));
             using (var writer = new StreamWriter(FullNetworkPath, false, Encoding.UTF8))
             {
-                serializer.Serialize(writer.BaseStream, GprsSettings);
+                serializer.Serialize(writer, GprsSettings);
             }
         }
 
