@@ -1,5 +1,6 @@
 /*
- * Validation check outcomes; Completed is zero, so a default status reads Completed.
+ * Validation check outcomes; Completed is zero, so a default status reads Completed. Complete,
+ * Success and Ok are other names of Completed that pages and the validator use.
  */
 namespace Garvifen.Common.BusinessObjects.Validation
 {
@@ -7,6 +8,14 @@ namespace Garvifen.Common.BusinessObjects.Validation
     {
         Completed,
         Failed,
-        Error
+        Error,
+        Complete = Completed,
+        Success = Completed,
+        Ok = Completed,
+        UnChanged = 3,
+        Info = 4,
+        Warn = 5,
+        ServiceException = 6,
+        ValidationException = 7
     }
 }

@@ -25,6 +25,18 @@ namespace Garvifen.Common.BusinessObjects.Tickets.UZ
         [EnumMember]
         NonReserved,
         [EnumMember]
-        Comfortable
+        Comfortable,
+        [EnumMember]
+        Platzkart,
+        [EnumMember]
+        Kype,
+        [EnumMember]
+        Lux,
+        [EnumMember]
+        Sit,
+        [EnumMember]
+        SitVip,
+        [EnumMember]
+        Shared
     }
 }
