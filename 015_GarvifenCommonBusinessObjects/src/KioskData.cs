@@ -50,7 +50,7 @@ namespace Garvifen.Common.BusinessObjects
     [DataContract(Name = "KioskStatistics", Namespace = "")]
     public class KioskStatistics
     {
-        [DataMember] public long KioskStatisticID { get; set; }
+        [DataMember] public int KioskStatisticID { get; set; }
         [DataMember] public int StatisticTypeID { get; set; }
         [DataMember] public int StatisticObjectID { get; set; }
         [DataMember] public DateTime AccountingDate { get; set; }

@@ -11,7 +11,6 @@ namespace Garvifen.Common.BusinessObjects.Utilities
     [DataContract(Name = "Utility", Namespace = "")]
     public class Utility
     {
-        [DataMember] public string Name { get; set; }
         [DataMember] public bool? NeedToPay { get; set; }
         [DataMember] public List<UtilityParameter> Parameters { get; set; }
     }
