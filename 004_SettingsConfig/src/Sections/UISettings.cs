@@ -30,7 +30,7 @@ namespace SettingsConfig.Sections
         /// is not stored in the file.
         /// </summary>
         [XmlIgnore]
-        public List<TransitionTableRow> TransitionTable { get; set; } = new List<TransitionTableRow>
+        public List<TransitionTableRow> TransitionTable { get; } = new List<TransitionTableRow>
             {
                 new TransitionTableRow { CurrentPosition = Position.Top, TransitionPosition = Position.Bottom },
                 new TransitionTableRow { CurrentPosition = Position.Bottom, TransitionPosition = Position.Top }
