@@ -224,7 +224,7 @@ namespace PaymentModules
                     // UpdateServiceValidationState.
                     UpdateServiceValidationState(validationParam);
 
-                    OnValidationChanged(ValidationStatus.Success, validationParam);
+                    OnValidationChanged(ValidationStatus.Completed, validationParam);
                 }
             }
             catch (Exception ex)
@@ -418,7 +418,7 @@ namespace PaymentModules
                 if (!string.IsNullOrEmpty(payMaxOverride))
                     ClientServiceManager.LastItem.Service.Service.PayMax = payMaxOverride.ToNullableDecimal();
 
-                OnValidationChanged(ValidationStatus.Success, e.ValidationParameters, e.ValidateMessage);
+                OnValidationChanged(ValidationStatus.Completed, e.ValidationParameters, e.ValidateMessage);
             }
             else
             {

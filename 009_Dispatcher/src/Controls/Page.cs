@@ -424,7 +424,7 @@ namespace Dispatcher.Controls
 					case ValidationStatus.Failed:
 						ValidationFailed(result.Parameters);
 						break;
-					case ValidationStatus.Complete:
+					case ValidationStatus.Completed:
 						ValidationComplete(result.Parameters);
 						break;
 				}

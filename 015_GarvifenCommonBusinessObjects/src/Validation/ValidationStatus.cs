@@ -1,6 +1,5 @@
 /*
- * Validation check outcomes; Completed is zero, so a default status reads Completed. Complete,
- * Success and Ok are other names of Completed that pages and the validator use.
+ * Validation check outcomes; Completed is zero, so a default status reads Completed.
  */
 namespace Garvifen.Common.BusinessObjects.Validation
 {
@@ -9,9 +8,6 @@ namespace Garvifen.Common.BusinessObjects.Validation
         Completed,
         Failed,
         Error,
-        Complete = Completed,
-        Success = Completed,
-        Ok = Completed,
         UnChanged = 3,
         Info = 4,
         Warn = 5,

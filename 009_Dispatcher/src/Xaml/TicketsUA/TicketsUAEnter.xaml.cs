@@ -38,7 +38,7 @@ namespace Dispatcher.Xaml.TicketsUA
 				case ValidationStatus.ValidationException:
 					UIDispatcher.ShowValidationFailedMessage();
 					break;
-				case ValidationStatus.Success:
+				case ValidationStatus.Completed:
 					UIDispatcher.LoadPage("TicketsUA/TrainSelect", false);
 					break;
 			}

@@ -64,7 +64,7 @@ namespace Dispatcher.Xaml.TicketsUA
 					UIDispatcher.ShowValidationFailedMessage();
 					break;
 
-				case ValidationStatus.Ok:
+				case ValidationStatus.Completed:
 					UIDispatcher.LoadPage("TicketsUA/SeatSelect");
 					break;
 			}
