@@ -103,7 +103,7 @@ namespace PrintersManager
             if (checkPrinterState)
             {
                 // Если состояние принтера не позволяет распечатать чек
-                if (_printer.PrinterState != PrinterState.IsEnabled)
+                if (_printer.PrinterState != PrinterState.PrinterStateOnline)
                 {
                     throw new InvalidOperationException(
                         String.Format("Печать чека. Статус принтера {0} не позволяет распечатать чек",

@@ -103,7 +103,7 @@ namespace Watchers
                             }
                             if (EventManager != null)
                             {
-                                EventManager.AddToEventLog(EventSource.Payment, EventCode.DiskSpaceLow, LastFreeSpace.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                EventManager.AddToEventLog(EventSource.Payment, EventCode.SoftwareNoFreeSpace, LastFreeSpace.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             }
                         }
                     }

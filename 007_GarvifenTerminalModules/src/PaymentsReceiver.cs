@@ -43,7 +43,6 @@ using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Enums;
 using Garvifen.Terminal.Devices.Validators.CashValidator;
 using Garvifen.TerminalServer.TerminalService;
-using PostSharpAttributes;
 using SettingsConfig;
 using Utilities;
 using Utilities.ExtensionHelpers;
@@ -527,7 +526,7 @@ namespace Garvifen.Terminal.Modules
         /// </summary>
         public PrinterState PrinterState
         {
-            get { return DefaultPrinter?.PrinterState ?? PrinterState.Unknown; }
+            get { return DefaultPrinter?.PrinterState ?? PrinterState.PrinterStateIndefinite; }
         }
 
         /// <summary>
@@ -643,8 +642,8 @@ namespace Garvifen.Terminal.Modules
             // From here on every SetState updates PaymentProcessing.PaymentReceiverState through
             // this handler.
             StateChanged += PaymentsReceiverStateChanged;
-            string validatorType = DbSettingsConfig.GetConfigValue(KioskConfigParameters.ValidatorType);
-            string validatorPort = DbSettingsConfig.GetConfigValue(KioskConfigParameters.ValidatorPort);
+            string validatorType = DbSettingsConfig.GetConfigValue(KioskConfigParameters.Validator);
+            string validatorPort = DbSettingsConfig.GetConfigValue(KioskConfigParameters.ComPort);
             // Empty settings fall back to automatic detection and the port value -1, which is
             // passed to CashValidator.Create as is.
             if (string.IsNullOrEmpty(validatorType))
@@ -709,10 +708,10 @@ namespace Garvifen.Terminal.Modules
                 // non-empty stored port blocks payment taking with the BLOCKED flag. That flag
                 // clears only when the remote controller reports payments enabled or Initialize
                 // runs again.
-                string savedPort = DbSettingsConfig.GetConfigValue(KioskConfigParameters.ValidatorPort);
+                string savedPort = DbSettingsConfig.GetConfigValue(KioskConfigParameters.ComPort);
                 if (!string.IsNullOrEmpty(savedPort) && !Validator.PortName.Equals(savedPort))
                 {
-                    EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorPortChanged, "Произошла смена COM порта купюроприменика");
+                    EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorComPortChanged, "Произошла смена COM порта купюроприменика");
                     Logger.InfoFormat("Произошла смена COM порта купюроприменика");
                     PaymentReceiverError = " Произошла смена COM порта купюроприменика";
                     SetErrorType(PR_ERROR_TYPE.BLOCKED, true);
@@ -722,8 +721,8 @@ namespace Garvifen.Terminal.Modules
                 // runs compare against this port.
                 if (device == Validators.Auto)
                 {
-                    DbSettingsConfig.AddToKioskConfigSettings(KioskConfigParameters.ValidatorType, Validator.ValidatorType.ToString(), null);
-                    DbSettingsConfig.AddToKioskConfigSettings(KioskConfigParameters.ValidatorPort, Validator.PortName, null);
+                    DbSettingsConfig.AddToKioskConfigSettings(KioskConfigParameters.Validator, Validator.ValidatorType.ToString(), null);
+                    DbSettingsConfig.AddToKioskConfigSettings(KioskConfigParameters.ComPort, Validator.PortName, null);
                 }
                 Logger.InfoFormat("Валидатор. Код изделия: {0}. Серийный номер: {1}. Подключен на {2}", Validator.PartNumber, Validator.SerialNumber, Validator.PortName);
                 DependencyManager.Resolve<IDBKioskDeviceManager>().AddToKioskDevices(DeviceType.Validator, Validator.PartNumber, Validator.SerialNumber, string.Empty);
@@ -756,12 +755,12 @@ namespace Garvifen.Terminal.Modules
             {
                 ports.Append(port + ";");
             }
-            UpdateConfig(KioskConfigParameters.ComPorts, ports.ToString());
+            UpdateConfig(KioskConfigParameters.ComPortsList, ports.ToString());
         }
 
         private void UpdatePrinterManagerStatus()
         {
-            UpdateConfig(KioskConfigParameters.UsePrinterManager, Settings.PrintersSettings.UsePrinterManager.ToString());
+            UpdateConfig(KioskConfigParameters.EnablePrinterManager, Settings.PrintersSettings.UsePrinterManager.ToString());
         }
 
         /// <summary>
@@ -889,7 +888,7 @@ namespace Garvifen.Terminal.Modules
         /// </summary>
         private void RefreshPrinterEvents(IPrinter printer)
         {
-            if (printer.PrinterState == PrinterState.Ready)
+            if (printer.PrinterState == PrinterState.PrinterStateOnline)
             {
                 return;
             }
@@ -920,7 +919,7 @@ namespace Garvifen.Terminal.Modules
                     catch (PrinterException ex)
                     {
                         Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.StatusCode);
-                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterError, null);
+                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterSoftwareError, null);
                         if (!WorkWithoutPrinter)
                         {
                             SetErrorType(PR_ERROR_TYPE.PRINTER, true);
@@ -1005,7 +1004,7 @@ namespace Garvifen.Terminal.Modules
                     {
                         Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.ValidatorStatusCode);
                         SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-                        EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorError, null);
+                        EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorSoftwareError, null);
                     }
                     IPrinterFactory printerFactory = DependencyManager.Resolve<IPrinterFactory>();
                     if (printerFactory != null)
@@ -1024,7 +1023,7 @@ namespace Garvifen.Terminal.Modules
                     catch (PrinterException ex)
                     {
                         Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.StatusCode);
-                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterError, null);
+                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterSoftwareError, null);
                     }
                     ConnectionManager.EnableReceivePayments -= OnEnableReceivePayments;
                     ConnectionManager.DisableReceivePayments -= OnDisableReceivePayments;
@@ -1068,7 +1067,7 @@ namespace Garvifen.Terminal.Modules
             {
                 Logger.ErrorFormat("{0}. Статус: {1}", "Модуль не готов к приему платежа", ValidatorStatusCode.ModuleNotReady);
                 SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorError, null);
+                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorSoftwareError, null);
                 throw new Exception("Модуль не готов к приему платежа");
             }
             foreach (IClientService service in ClientServiceManager.ClientServices)
@@ -1113,7 +1112,7 @@ namespace Garvifen.Terminal.Modules
             {
                 Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.ValidatorStatusCode);
                 SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorError, null);
+                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorSoftwareError, null);
             }
             catch (Exception ex)
             {
@@ -1174,7 +1173,7 @@ namespace Garvifen.Terminal.Modules
             {
                 if (payBegin.Value.Add(payBeginTimeOut) < DateTime.Now)
                 {
-                    EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorTimeout, null);
+                    EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorNonRespond, null);
                 }
             }
         }
@@ -1567,7 +1566,7 @@ namespace Garvifen.Terminal.Modules
             {
                 parameters.Add("header", KioskData.GetKioskProperty(KioskPropertyKeys.CheckHeader));
                 parameters.Add("footer", KioskData.GetKioskProperty(KioskPropertyKeys.CheckFooter));
-                parameters.Add("terminal_addr", KioskData.GetKioskProperty(KioskPropertyKeys.Address));
+                parameters.Add("terminal_addr", KioskData.GetKioskProperty(KioskPropertyKeys.CheckKioskAddress));
             }
             catch (Exception ex)
             {
@@ -1651,7 +1650,7 @@ namespace Garvifen.Terminal.Modules
                 {
                     parameters.Add("header", KioskData.GetKioskProperty(KioskPropertyKeys.CheckHeader));
                     parameters.Add("footer", KioskData.GetKioskProperty(KioskPropertyKeys.CheckFooter));
-                    parameters.Add("terminal_addr", KioskData.GetKioskProperty(KioskPropertyKeys.Address));
+                    parameters.Add("terminal_addr", KioskData.GetKioskProperty(KioskPropertyKeys.CheckKioskAddress));
                 }
                 catch (Exception ex)
                 {
@@ -2001,7 +2000,7 @@ namespace Garvifen.Terminal.Modules
             }
             switch (printer.PrinterState)
             {
-                case PrinterState.Unknown:
+                case PrinterState.PrinterStateIndefinite:
                     Logger.Info("Состояние принтер не определено");
                     if (!WorkWithoutPrinter)
                     {
@@ -2009,28 +2008,28 @@ namespace Garvifen.Terminal.Modules
                     }
                     EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterNotFound, null);
                     return;
-                case PrinterState.Ready:
+                case PrinterState.PrinterStateOnline:
                     Logger.Info("Принтер готов к печати");
                     SetErrorType(PR_ERROR_TYPE.PRINTER, false);
-                    EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterReady, null);
+                    EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterOnline, null);
                     return;
-                case PrinterState.NotReady:
+                case PrinterState.PrinterStateOffline:
                     Logger.Info("Принтер не готов к печати");
                     if (!WorkWithoutPrinter)
                     {
                         SetErrorType(PR_ERROR_TYPE.PRINTER, true);
                     }
-                    if (printer.CoverState == CoverState.Opened)
+                    if (printer.CoverState == CoverState.CoverStateOpen)
                     {
-                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterCoverOpened, null);
+                        EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterCoverOpen, null);
                     }
-                    if ((printer.PaperSensorState & PaperSensorState.PaperEnd) > 0)
+                    if ((printer.PaperSensorState & PaperSensorState.PaperSensorStatePaperOut) > 0)
                     {
                         EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterPaperOut, null);
                     }
-                    if (printer.ErrorType != PrinterErrorType.None)
+                    if (printer.ErrorType != PrinterErrorType.ErrorTypeIndefinite)
                     {
-                        if ((printer.ErrorType & PrinterErrorType.Cutter) > 0)
+                        if ((printer.ErrorType & PrinterErrorType.ErrorTypeAutoCutter) > 0)
                         {
                             EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterCutterError, null);
                         }
@@ -2038,13 +2037,13 @@ namespace Garvifen.Terminal.Modules
                         {
                             EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterMechanicalError, null);
                         }
-                        if ((printer.ErrorType & PrinterErrorType.Unrecoverable) > 0)
+                        if ((printer.ErrorType & PrinterErrorType.ErrorTypeUnrecoverable) > 0)
                         {
                             EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterUnrecoverableError, null);
                         }
-                        if ((printer.ErrorType & PrinterErrorType.AutoRecoverable) > 0)
+                        if ((printer.ErrorType & PrinterErrorType.ErrorTypeAutoRecovery) > 0)
                         {
-                            EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterAutoRecoverableError, null);
+                            EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterAutoRecoveryError, null);
                         }
                     }
                     return;
@@ -2063,15 +2062,15 @@ namespace Garvifen.Terminal.Modules
             {
                 return;
             }
-            if ((printer.PaperSensorState & PaperSensorState.PaperInPresenter) > 0)
+            if ((printer.PaperSensorState & PaperSensorState.PaperSensorStatePaperInPresenter) > 0)
             {
                 Logger.Info("Бумага в презентере");
             }
-            if ((printer.PaperSensorState & PaperSensorState.PaperEnd) > 0)
+            if ((printer.PaperSensorState & PaperSensorState.PaperSensorStatePaperOut) > 0)
             {
                 Logger.Info("Закончилась бумага");
             }
-            if ((printer.PaperSensorState & PaperSensorState.PaperNearEnd) > 0)
+            if ((printer.PaperSensorState & PaperSensorState.PaperSensorStatePaperNearEnd) > 0)
             {
                 Logger.Info("Заканчивается бумага");
             }
@@ -2094,7 +2093,7 @@ namespace Garvifen.Terminal.Modules
                 return;
             }
             Logger.InfoFormat("Ошибка принтера. Тип ошибки: 0x{0:X2} ({1})", Convert.ToByte(printer.ErrorType), printer.ErrorTypeDescription);
-            EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterError, printer.ErrorTypeDescription);
+            EventManager.AddToEventLog(EventSource.Printer, EventCode.PrinterSoftwareError, printer.ErrorTypeDescription);
             if (!WorkWithoutPrinter)
             {
                 SetErrorType(PR_ERROR_TYPE.PRINTER, true);
@@ -2112,9 +2111,9 @@ namespace Garvifen.Terminal.Modules
                 return;
             }
             CoverState coverState = printer.CoverState;
-            if (coverState != CoverState.Closed)
+            if (coverState != CoverState.CoverStateClose)
             {
-                if (coverState == CoverState.Opened)
+                if (coverState == CoverState.CoverStateOpen)
                 {
                     Logger.Info("Крышка принтера открыта");
                 }
@@ -2150,7 +2149,7 @@ namespace Garvifen.Terminal.Modules
         {
             get
             {
-                string capacity = KioskData.GetKioskProperty(KioskPropertyKeys.CassetteCapacity);
+                string capacity = KioskData.GetKioskProperty(KioskPropertyKeys.CasetteCapacity);
                 if (!string.IsNullOrEmpty(capacity))
                 {
                     return Convert.ToInt32(capacity);
@@ -2249,7 +2248,7 @@ namespace Garvifen.Terminal.Modules
                 }
             }
             SetErrorType(PR_ERROR_TYPE.VALIDATOR, false);
-            EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorInitialized, null);
+            EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorOnline, null);
             Logger.Info("Инициализация устройства окончена");
         }
 
@@ -2381,7 +2380,7 @@ namespace Garvifen.Terminal.Modules
                         // which in Receiving queues an error close.
                         Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.ValidatorStatusCode);
                         SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-                        EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorError, null);
+                        EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorSoftwareError, null);
                     }
                 }
             }
@@ -2713,7 +2712,7 @@ namespace Garvifen.Terminal.Modules
             {
                 Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.ValidatorStatusCode);
                 SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorError, null);
+                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorSoftwareError, null);
             }
         }
 
@@ -2753,7 +2752,7 @@ namespace Garvifen.Terminal.Modules
                 }
             }
             SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-            EventManager.AddToEventLog(EventSource.Validator, EventCode.CassetteRemoved, eventText);
+            EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorCassetteRemoved, eventText);
         }
 
         /// <summary>
@@ -2764,7 +2763,7 @@ namespace Garvifen.Terminal.Modules
         {
             Logger.Info("Кассета заполнена");
             SetErrorType(PR_ERROR_TYPE.VALIDATOR, true);
-            EventManager.AddToEventLog(EventSource.Validator, EventCode.CassetteFull, null);
+            EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorCassetteFull, null);
         }
 
         /// <summary>
@@ -2786,12 +2785,12 @@ namespace Garvifen.Terminal.Modules
             if (e.InValidator)
             {
                 Logger.Info("Купюра зажевана в механизме купюроприемника");
-                EventManager.AddToEventLog(EventSource.Validator, EventCode.BillJammedInValidator, null);
+                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorBillJammedInValidator, null);
             }
             if (e.InCassette)
             {
                 Logger.Info("Купюра зажевана в кассете");
-                EventManager.AddToEventLog(EventSource.Validator, EventCode.BillJammedInCassette, null);
+                EventManager.AddToEventLog(EventSource.Validator, EventCode.ValidatorBillJammedInCassette, null);
             }
         }
 

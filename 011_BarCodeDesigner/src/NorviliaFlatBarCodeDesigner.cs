@@ -44,7 +44,7 @@ namespace BarCodeDesigner
             string cityCode = KioskData.GetKioskProperty(KioskPropertyKeys.DBAlias);
             string cityCodeLength = cityCode.Length.ToString("00");
 
-            string kioskId = KioskData.GetKioskProperty(KioskPropertyKeys.KioskId);
+            string kioskId = KioskData.GetKioskProperty(KioskPropertyKeys.KioskID);
             string kioskIdLength = kioskId.Length.ToString("00");
 
             // Example: site code "ABC" and kiosk "17" give "0305" + "03" + "02" + "ABC" + "17" +

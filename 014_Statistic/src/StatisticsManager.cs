@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using log4net;
 using Garvifen.Common.BusinessObjects;
-using Interfaces.Log;
 using Interfaces.Statistic;
 using Interfaces;
 using Interfaces.DB;

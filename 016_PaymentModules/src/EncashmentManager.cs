@@ -18,7 +18,6 @@ using log4net;
 using Interfaces.Event;
 using Interfaces.Modules;
 using Interfaces.Printers;
-using Interfaces.Printers.Template;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using System.Collections.Specialized;
@@ -108,10 +107,10 @@ namespace PaymentModules
                 return false;
             }
 
-            // The cassette counts as removed only when the validator reports StackerIsUp. If no
+            // The cassette counts as removed only when the validator reports CassetteRemoved. If no
             // validator is registered, this check is skipped entirely.
             var cashValidator = DependencyManager.Resolve<ICashValidator>();
-            if ((cashValidator != null) && (cashValidator.CurrentState != ValidatorState.StackerIsUp))
+            if ((cashValidator != null) && (cashValidator.CurrentState != ValidatorState.CassetteRemoved))
             {
                 if (encashWithoutCassette)
                 {
@@ -211,7 +210,7 @@ namespace PaymentModules
 
             // Checked first, so nothing is built or sent when the printer is not in the Ready
             // state.
-            if (PaymentsReceiver.PrinterState != PrinterState.Ready)
+            if (PaymentsReceiver.PrinterState != PrinterState.PrinterStateOnline)
             {
                 Logger.Info("Принтер не готов к печати, инкассационной чек не может быть напечатан");
                 return false;
@@ -236,7 +235,7 @@ namespace PaymentModules
                 // The failure is recorded in the event log. The receiver is put into a printer
                 // error state only when the settings do not allow working without a printer.
                 Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.StatusCode);
-                EventManager.AddToEventLog(EventSource.System, EventCode.Info209UnableToPrint, null);
+                EventManager.AddToEventLog(EventSource.Software, EventCode.PrinterSoftwareError, null);
                 if (!Settings.PrintersSettings.WorkWithoutPrinter)
                     PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.PrinterError, true);
             }

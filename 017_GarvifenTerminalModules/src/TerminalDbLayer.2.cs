@@ -545,7 +545,7 @@ namespace Garvifen.Terminal.Modules
                 try
                 {
                     bool enc;
-                    if (Boolean.TryParse(GetKioskProperty(KioskPropertyKeys.CanBeEncashedWithoutCassette), out enc))
+                    if (Boolean.TryParse(GetKioskProperty(KioskPropertyKeys.WorkWithOutCassette), out enc))
                         result = enc;
                 }
                 catch (Exception e)

@@ -207,21 +207,21 @@ namespace Garvifen.Terminal.Modules
 			try
 			{
 				CreateAndConnect();
-				AddToEventLog(EventSource.Database, EventCode.DbInitializeInfo);
+				AddToEventLog(EventSource.DataBase, EventCode.DataBaseIsInitialized);
 			}
 			catch (SqliteCryptoExeption e)
 			{
 				Logger.Error(e.Message, e);
 				Logger.Info("Не удалось подключиться и установить пароль на бд. Возможно мошенничество. БД будет пересоздана.");
 				Recreate();
-				AddToEventLog(EventSource.Database, EventCode.DbRecreate, "БД будет пересоздана.");
+				AddToEventLog(EventSource.DataBase, EventCode.DataBaseCracking, "БД будет пересоздана.");
 			}
 			catch (Exception e)
 			{
 				HasError = true;
 				if (Certificates.GetTerminalCertificate() != null)
 				{
-					AddToEventLog(EventSource.Database, EventCode.DbInitializeError, e.Message);
+					AddToEventLog(EventSource.DataBase, EventCode.DataBaseError, e.Message);
 				}
 			}
 		}
@@ -364,7 +364,7 @@ namespace Garvifen.Terminal.Modules
 				Logger.Error(e.Message);
 				throw new Exception("Произошла непредвиденная ошибка.", e);
 			}
-			AddToEventLog(EventSource.Database, EventCode.DbInitializeInfoSetPassword);
+			AddToEventLog(EventSource.DataBase, EventCode.DataBaseSetPassword);
 			Logger.InfoFormat("Пароль на БД установлен");
 		}
 
@@ -730,7 +730,7 @@ namespace Garvifen.Terminal.Modules
 		}
 
 		/// <summary>
-		/// A missing or non-numeric TerminalId in the database is accepted as compatible; a numeric
+		/// A missing or non-numeric KioskID in the database is accepted as compatible; a numeric
 		/// one must equal terminalId. The open cassette id carries its terminal in the upper 32
 		/// bits. For example, terminal 7 with cassette (7 &lt;&lt; 32) | 15 = 30064771087 shifts
 		/// back to 7 and passes. A cassette id of 0 skips this check.
@@ -740,7 +740,7 @@ namespace Garvifen.Terminal.Modules
 			var success = false;
 			lock (locker)
 			{
-				var terminalIdString = GetKioskProperty(KioskPropertyKeys.TerminalId);
+				var terminalIdString = GetKioskProperty(KioskPropertyKeys.KioskID);
 				if (!string.IsNullOrEmpty(terminalIdString) && int.TryParse(terminalIdString, out var terminalIdInDb))
 				{
 					if (terminalIdInDb == terminalId) success = true;

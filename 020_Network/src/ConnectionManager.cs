@@ -273,7 +273,7 @@ namespace Network
             // True when the active link is not the first in the sorted list. FindIndex gives -1
             // when nothing is connected and 0 for the preferred link, and both read as false; with
             // [LAN, modem] and the modem active it gives 1, so true.
-            get { return interfaces.FindIndex(o => o.IsConnected && o.Interface.Status == NetworkStatus.Connected) > 0; }
+            get { return interfaces.FindIndex(o => o.IsConnected && o.Interface.Status == NetworkStatus.Active) > 0; }
         }
 
         private bool CanSwitchToPriorityInterface
@@ -298,7 +298,7 @@ namespace Network
                     return false;
                 }
 
-                return !list.Take(deviceIndex).All(o => o.Interface.Type == InterfaceType.Ethernet && o.Interface.Status != NetworkStatus.Connected);
+                return !list.Take(deviceIndex).All(o => o.Interface.Type == InterfaceType.Lan && o.Interface.Status != NetworkStatus.Active);
             }
         }
 
@@ -1031,7 +1031,7 @@ namespace Network
 
         public bool HasActiveEthernet
         {
-            get { return Interfaces.Any(o => o.Interface.Type == InterfaceType.Ethernet && o.Interface.Status == NetworkStatus.Connected); }
+            get { return Interfaces.Any(o => o.Interface.Type == InterfaceType.Lan && o.Interface.Status == NetworkStatus.Active); }
         }
 
         public NetworkInterfaceSetting[] CurrentSettings
@@ -1636,12 +1636,12 @@ namespace Network
         public void UpdateDbConnectionSettings()
         {
             // Stores three values in the kiosk configuration: the route updating flag under
-            // PRIORITY, the firewall state and the newest .NET Framework found.
-            UpdateConfig(KioskConfigParameters.PRIORITY, NetworkSettings.EnableRouteUpdating.ToString());
+            // EnableRoute, the firewall state and the newest .NET Framework found.
+            UpdateConfig(KioskConfigParameters.EnableRoute, NetworkSettings.EnableRouteUpdating.ToString());
             // A null firewall state becomes an empty string through Nullable ToString, so
             // UpdateConfig skips it; a null framework string is skipped the same way.
-            UpdateConfig(KioskConfigParameters.IS_FIREWALL_ON, IsFirewallEnabled().ToString());
-            UpdateConfig(KioskConfigParameters.NET_FRAMEWORK, GetNetFramework());
+            UpdateConfig(KioskConfigParameters.EnableFirewall, IsFirewallEnabled().ToString());
+            UpdateConfig(KioskConfigParameters.NetFramework, GetNetFramework());
         }
 
         private void UpdateConfig(KioskConfigParameters param, string currentValue)
@@ -1707,7 +1707,7 @@ namespace Network
                         WriteRouteData(CurrentInterfaceWrapper);
                     }
 
-                    bool hasActiveConnections = hasConnection || Interfaces.Any(o => o.Interface.Status == NetworkStatus.Connected);
+                    bool hasActiveConnections = hasConnection || Interfaces.Any(o => o.Interface.Status == NetworkStatus.Active);
                     // Reconnects only if the server is unreachable and the last check also failed,
                     // the run is forced, or no interface reports Connected. A first failure while
                     // some link is still up therefore only sets previousConnectFailed, and the
@@ -1729,8 +1729,8 @@ namespace Network
                         // is tried, but only when a connected Ethernet link exists or more than
                         // one present modem not in error is available.
                         bool hangUp = NetworkSettings.EnableRouteUpdating && 
-                                        (sequence.Any(o => o.Interface.Type == InterfaceType.Ethernet && o.Interface.Status == NetworkStatus.Connected) ||
-                                        sequence.Count(o => o.Interface.Type == InterfaceType.Modem && (o.Interface.Status != NetworkStatus.Error && o.Interface.DeviceIsPresent)) > 1);
+                                        (sequence.Any(o => o.Interface.Type == InterfaceType.Lan && o.Interface.Status == NetworkStatus.Active) ||
+                                        sequence.Count(o => o.Interface.Type == InterfaceType.Modem && (o.Interface.Status != NetworkStatus.ConnectionError && o.Interface.DeviceIsPresent)) > 1);
 
                         // Tries interfaces in list order and stops at the first whose server check
                         // succeeds. Routes are written for an interface before its check, so the

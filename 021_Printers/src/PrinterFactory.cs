@@ -154,7 +154,7 @@ namespace Printers
                 if (printerType == PrinterType.Unknown && String.IsNullOrEmpty(port))
                 {
                     Logger.Debug("Определение принтеров выполненно.");
-                    throw new PrinterException(StatusCode.SearchPrinterFailure);
+                    throw new PrinterException(StatusCode.StatusNotFound);
                 }
 
                 Logger.Debug("Принтеры по настройкам не найдены. Автоматическое определение принтеров...");
@@ -230,7 +230,7 @@ namespace Printers
             if (iPrinter2 == null)
             {
                 Logger.Debug("Определение принтеров выполненно.");
-                throw new PrinterException(StatusCode.SearchPrinterFailure);
+                throw new PrinterException(StatusCode.StatusNotFound);
             }
             return iPrinter2;
         }

@@ -38,6 +38,7 @@ namespace Interfaces.Event
         PrinterAutoRecoveryError = 208,
         PrinterSoftwareError = 209,
         PrinterStatusUnknown = 210,
+        PrinterMechanicalError = 211,
 
         ModemSignalQuality = 300,
 
@@ -67,12 +68,14 @@ namespace Interfaces.Event
         SoftwareAuthorizationBlocked = 714,
         SoftwareAuthorizationUnlocked = 715,
         CasetteCapacityChanged = 716,
+        LaunchSuccess = 717,
         
         DataBaseError = 800,
         DataBaseIsInitialized = 801,
         DataBaseCracking = 802,
         DataBaseSetPassword = 803,
         DataBaseChangePassword = 804,
+        UpDatabase = 805,
 
         HardwareTestSuccessful = 900,
         ReplacementOfEquipment = 901,
@@ -93,6 +96,8 @@ namespace Interfaces.Event
         Security = 6,
         Software = 7,
         DataBase = 8,
-        Equipment = 9
+        Equipment = 9,
+        Payment = 10,
+        ServiceMenu = 11
     }
 }

@@ -15,7 +15,7 @@ namespace Interfaces.Printers
         void Close();
         void Init();
         bool Identify();
-        void PrintText(string text, bool lineFeed);
+        void PrintText(string text, bool lineFeed = false);
         void FullCuttingPaper();
     }
 }

@@ -679,7 +679,7 @@ namespace RemoteController
 
 
         /// <summary>
-        /// Sets pingFrequency in seconds from the stored KioskPingFrequency property. A stored "30"
+        /// Sets pingFrequency in seconds from the stored PingFrequency property. A stored "30"
         /// gives 30, while a missing, empty or non-integer value, or any database error, falls back
         /// to 600.
         /// </summary>
@@ -687,7 +687,7 @@ namespace RemoteController
         {
             try
             {
-                var pingFrequencyStr = this.KioskData.GetKioskProperty(KioskPropertyKeys.KioskPingFrequency);
+                var pingFrequencyStr = this.KioskData.GetKioskProperty(KioskPropertyKeys.PingFrequency);
                 int frequency;
                 // IsNullOrEmpty short-circuits, so an empty value goes straight to the default
                 // without attempting a parse.
@@ -1681,7 +1681,7 @@ namespace RemoteController
             this.command.ExecutedSuccess = true;
             this.SetCommandStatus(client);
 
-            DispatcherController.ShutdownDispatcher(ExitReason.Reboot);
+            DispatcherController.ShutdownDispatcher(ExitReason.OsReboot);
         }
 
         private void ShutdownOS(IUpdatesService client)
@@ -1690,7 +1690,7 @@ namespace RemoteController
             // shutdown is still requested.
             this.SetCommandStatus(client);
 
-            DispatcherController.ShutdownDispatcher(ExitReason.Shutdown);
+            DispatcherController.ShutdownDispatcher(ExitReason.OsShutdown);
         }
 
         /// <summary>
@@ -1705,11 +1705,11 @@ namespace RemoteController
             }
 
             this.command.ExecutedSuccess = true;
-            // The status goes out first. The ReloadSensor exit reason is what this handler passes
+            // The status goes out first. The Restart exit reason is what this handler passes
             // to DispatcherController.
             this.SetCommandStatus(client);
 
-            DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+            DispatcherController.ShutdownDispatcher(ExitReason.Restart);
         }
 
         /// <summary>
@@ -1888,7 +1888,7 @@ namespace RemoteController
         /// <summary>
         /// Applies a JSON configuration from RawArgs. The language is set first; then the network,
         /// logger, validator, UI and printer sections are copied onto the live Settings. It then
-        /// saves, reports success and requests a ReloadSensor restart. Any exception, including a
+        /// saves, reports success and requests a Restart restart. Any exception, including a
         /// rejected language, is reported as a failure and skips the restart, while sections
         /// already copied stay in the in-memory settings.
         /// </summary>
@@ -1953,7 +1953,7 @@ namespace RemoteController
                 }
                 RemoteController.Logger.InfoFormat("Перезагрузка ПО");
 
-                DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+                DispatcherController.ShutdownDispatcher(ExitReason.Restart);
             }
             catch (Exception ex)
             {
@@ -2027,7 +2027,7 @@ namespace RemoteController
 
         /// <summary>
         /// Reads user_id and enable_route from RawArgs, stores the flag in the database config and
-        /// in NetworkSettings, saves, reports success and then requests a ReloadSensor restart.
+        /// in NetworkSettings, saves, reports success and then requests a Restart restart.
         /// Convert.ToBoolean accepts "true" or "false" in any case, returns false for a null string
         /// and throws FormatException for anything else, which is then reported as a failure.
         /// </summary>
@@ -2058,7 +2058,7 @@ namespace RemoteController
                 RemoteController.Logger.InfoFormat("Обновление параметра EnableRoute на {0} пользователем {1}", enableRoute, userId);
                 RemoteController.Logger.InfoFormat("Перезагрузка ПО");
 
-                DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+                DispatcherController.ShutdownDispatcher(ExitReason.Restart);
             }
             catch (Exception ex)
             {
@@ -2073,7 +2073,7 @@ namespace RemoteController
         }
         /// <summary>
         /// On a non-null list it stores the properties, raises KioskPropertiesUpdated, reports the
-        /// command and requests a ReloadSensor restart. A null list only writes a log line and
+        /// command and requests a Restart restart. A null list only writes a log line and
         /// leaves the stored properties untouched.
         /// </summary>
         private void UpdateKioskProperties(IUpdatesService client)
@@ -2099,7 +2099,7 @@ namespace RemoteController
 
                     SetCommandStatus(client);
 
-                    DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+                    DispatcherController.ShutdownDispatcher(ExitReason.Restart);
                 }
                 else
                 {
@@ -2699,7 +2699,7 @@ namespace RemoteController
 
             if (retVal)
             {
-                DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+                DispatcherController.ShutdownDispatcher(ExitReason.Restart);
             }
 
             return retVal;
@@ -2939,7 +2939,7 @@ namespace RemoteController
         }
 
         /// <summary>
-        /// Writes an AuthorizationLockDisabled security event whose data is the duration argument
+        /// Writes an SoftwareAuthorizationUnlocked security event whose data is the duration argument
         /// exactly as received. That log entry is what records the unlock here, and the status goes
         /// out after it.
         /// </summary>
@@ -2949,7 +2949,7 @@ namespace RemoteController
             {
                 Logger.InfoFormat("Выполнение команды на разблокировку терминала");
                 string duration = new KioskArguments(kioskCommand.RawArgs)["duration"];
-                DependencyManager.Resolve<IDBEventManager>().AddToEventLog(EventSource.Security, EventCode.AuthorizationLockDisabled, duration);
+                DependencyManager.Resolve<IDBEventManager>().AddToEventLog(EventSource.Security, EventCode.SoftwareAuthorizationUnlocked, duration);
 
                 if (this.command != null)
                 {
@@ -3200,7 +3200,7 @@ namespace RemoteController
         /// Re-registers the kiosk. It sends the kiosk ID, user ID, previous certificate serial,
         /// Windows key and the HDD and bill acceptor serials, imports the returned PFX and logs the
         /// change. It then reports success, re-keys the database with the new certificate and
-        /// requests a ReloadSensor restart.
+        /// requests a Restart restart.
         /// </summary>
         private void GenerateCertificate(IUpdatesService client, KioskCommand kioskCommand)
         {
@@ -3249,7 +3249,7 @@ namespace RemoteController
                 if (certificateData != null)
                 {
                     var certificate = Garvifen.Terminal.Modules.Certificates.ImportFromPFX(certificateData, kioskId);
-                    eventManager.AddToEventLog(EventSource.Security, EventCode.CertificateGenerated,
+                    eventManager.AddToEventLog(EventSource.Security, EventCode.SoftwareCertificate,
                         string.Format("Пользователь: userId = {0}.{1}", userId,
                             string.IsNullOrEmpty(previousCertificateSerial) ? string.Empty : " Предыдущий серийный номер сертификата: " + previousCertificateSerial));
                     Logger.Info("Перерегистрация в системе закончена");
@@ -3265,7 +3265,7 @@ namespace RemoteController
                     try
                     {
                         dbManager.ChangePassword(certificate);
-                        eventManager.AddToEventLog(EventSource.Database, EventCode.DatabasePasswordChanged, null);
+                        eventManager.AddToEventLog(EventSource.DataBase, EventCode.DataBaseChangePassword, null);
                     }
                     catch (SqliteCryptoExeption cryptoException)
                     {
@@ -3273,11 +3273,11 @@ namespace RemoteController
                         // the database is recreated with Recreate(false). Other exceptions reach
                         // the outer catch after success has already been reported.
                         Logger.Error(cryptoException, cryptoException);
-                        eventManager.AddToEventLog(EventSource.Database, EventCode.DatabaseRecreated, "БД будет пересоздана.");
+                        eventManager.AddToEventLog(EventSource.DataBase, EventCode.DataBaseCracking, "БД будет пересоздана.");
                         dbManager.Recreate(false);
                     }
 
-                    DispatcherController.ShutdownDispatcher(ExitReason.ReloadSensor);
+                    DispatcherController.ShutdownDispatcher(ExitReason.Restart);
                 }
             }
             catch (Exception ex)

@@ -28,7 +28,7 @@ namespace Dispatcher.Commands
 
         public static readonly ICommand CloseCommand = new RelayCommand((o) => UIDispatcher.CloseDialogWindow());
 
-        public static readonly ICommand CloseOkCommand = new RelayCommand(o => UIDispatcher.RaiseDialogResult(DialogResult.Ok));
+        public static readonly ICommand CloseOkCommand = new RelayCommand(o => UIDispatcher.RaiseDialogResult(DialogResult.OK));
 
         public static readonly ICommand ShowDialogCommand = new RelayCommand((o) =>
         {

@@ -1,6 +1,6 @@
 /*
  * Lets the customer print the current payment's receipts a limited number of times. The limit
- * comes from the kiosk property AllowPrintChecks and is read once in the constructor. Each
+ * comes from the kiosk property MaxPrintedCheckAmount and is read once in the constructor. Each
  * successful print bumps a counter, and once the counter reaches the limit the command disables
  * itself. The command is also disabled while the printer reports any state other than Ok.
  */
@@ -25,8 +25,8 @@ namespace Dispatcher.Commands
 
 		public PrintCheckCommand()
 		{
-			PrintPaymentCheck = new RelayCommand(o => PrintPaymentChecks(), o => !IsCheckPrinted && ModuleContext.PaymentsReceiver.PrinterState == PrinterState.Ok);
-			if (!int.TryParse(DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.AllowPrintChecks),
+			PrintPaymentCheck = new RelayCommand(o => PrintPaymentChecks(), o => !IsCheckPrinted && ModuleContext.PaymentsReceiver.PrinterState == PrinterState.PrinterStateOnline);
+			if (!int.TryParse(DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.MaxPrintedCheckAmount),
 											  out _maxPrintedCheckAmount))
 			{
 				// A missing or unparseable value falls back to one allowed print.

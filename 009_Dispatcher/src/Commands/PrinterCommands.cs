@@ -116,7 +116,7 @@ namespace Dispatcher.Commands
                 {
                     // This early return still runs the finally block, so CanTestPrint is restored
                     // and the lock released even when the printer is not ready.
-                    if (testPrinter.PrinterState != PrinterState.Normal)
+                    if (testPrinter.PrinterState != PrinterState.PrinterStateOnline)
                     {
                         Logger.InfoFormat("Тестовая печать невозможна, состояние принтера {0}", testPrinter.PrinterState);
                         return;

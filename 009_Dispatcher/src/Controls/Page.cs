@@ -286,7 +286,7 @@ namespace Dispatcher.Controls
 				case DialogResult.Accept:
 					DialogAccept(sender);
 					break;
-				case DialogResult.Reject:
+				case DialogResult.Decline:
 					DialogReject(sender);
 					break;
 			}

@@ -65,7 +65,7 @@ namespace Dispatcher.MessageBoxes
 
         private void CloseButtonClick(object sender, RoutedEventArgs e)
         {
-            RaiseDialogCompletedEvent(Interfaces.Event.Dialog.DialogResult.Affirmative);
+            RaiseDialogCompletedEvent(Interfaces.Event.Dialog.DialogResult.OK);
         }
 
         public override void TimerTimeout()

@@ -16,7 +16,7 @@ namespace Dispatcher.MessageBoxes
 
         private void CloseClick( object sender, RoutedEventArgs e )
         {
-            RaiseDialogCompletedEvent( Interfaces.Event.Dialog.DialogResult.Affirmative );
+            RaiseDialogCompletedEvent( Interfaces.Event.Dialog.DialogResult.OK );
         }
     }
 }

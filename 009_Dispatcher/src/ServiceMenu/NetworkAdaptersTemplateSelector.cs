@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Interfaces.IO.Devices;
 using Interfaces.Network;
 using Utilities;
 

@@ -199,7 +199,7 @@ namespace Dispatcher.ServiceMenu
                         ServiceMenuContext.Instance.UserName
                         );
 
-                    DBContext.EventManager.AddToEventLog(EventSource.ServiceMenu, EventCode.ServiceMenu_Settings, cassetteCapacity);
+                    DBContext.EventManager.AddToEventLog(EventSource.ServiceMenu, EventCode.CasetteCapacityChanged, cassetteCapacity);
                 }
             }
 

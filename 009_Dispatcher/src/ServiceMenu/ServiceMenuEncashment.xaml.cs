@@ -99,7 +99,7 @@ namespace Dispatcher.ServiceMenu
             // empty address leaves the field blank.
             try
             {
-                var terminalAddress = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.Address);
+                var terminalAddress = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.CheckKioskAddress);
 
                 if (!string.IsNullOrEmpty(terminalAddress))
                 {

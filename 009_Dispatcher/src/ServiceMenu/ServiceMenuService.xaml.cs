@@ -106,7 +106,7 @@ namespace Dispatcher.ServiceMenu
             // blank; an empty address is also left blank.
             try
             {
-                var address = DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.Bill);
+                var address = DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.CheckKioskAddress);
                 if (!string.IsNullOrEmpty(address))
                 {
                     this.TerminalAddress.Text = address;
@@ -342,7 +342,7 @@ namespace Dispatcher.ServiceMenu
         {
             // Both restart buttons use the same shutdown call and differ only in the ExitReason
             // passed.
-            DispatcherController.ShutdownDispatcher(ExitReason.SoftwareRestart);
+            DispatcherController.ShutdownDispatcher(ExitReason.Restart);
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Dispatcher.ServiceMenu
         /// <param name="e">Параметры события.</param>
         private void ButtonRestartOsClick(object sender, RoutedEventArgs e)
         {
-            DispatcherController.ShutdownDispatcher(ExitReason.OsRestart);
+            DispatcherController.ShutdownDispatcher(ExitReason.OsReboot);
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace Dispatcher.ServiceMenu
                 ServiceMenuContext.Instance.UserLogin,
                 ServiceMenuContext.Instance.UserName);
 
-            DBContext.EventManager.AddToEventLog(EventSource.TechnicalInspection,
+            DBContext.EventManager.AddToEventLog(EventSource.Equipment,
                 EventCode.TechnicalInspection,
                 string.Format("Проведен технический осмотр. Пользователь: {0} ({1})",
                 ServiceMenuContext.Instance.UserLogin,

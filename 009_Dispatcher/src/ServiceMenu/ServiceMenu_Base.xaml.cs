@@ -153,7 +153,7 @@ namespace Dispatcher.ServiceMenu
             // null or empty address leaves the text block unchanged.
             try
             {
-                var address = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.Address);
+                var address = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.CheckKioskAddress);
                 if (!String.IsNullOrEmpty(address))
                 {
                     TerminalAddress.Text = address;
@@ -277,7 +277,7 @@ namespace Dispatcher.ServiceMenu
 
         /// <summary>
         /// A checked bill is held in escrow. The test button becomes the return action, which the
-        /// click handler maps to ReturnBill in the EsrowPosition state, while reinitialize stays
+        /// click handler maps to ReturnBill in the Escrow state, while reinitialize stays
         /// locked.
         /// </summary>
         private void ValidatorOnEscrowBill(object sender, Interfaces.CashValidator.Events.EscrowBillEventArgs e)
@@ -425,7 +425,7 @@ namespace Dispatcher.ServiceMenu
 
         /// <summary>
         /// The action follows the state the device reports when clicked, not the button caption.
-        /// Disabled enables the device, EsrowPosition returns the bill, Idling disables it, and any
+        /// Disabled enables the device, Escrow returns the bill, Idling disables it, and any
         /// other state does nothing. Each failure is logged and swallowed, and the device event
         /// that follows updates the caption.
         /// </summary>
@@ -447,7 +447,7 @@ namespace Dispatcher.ServiceMenu
                             }
                             break;
                         }
-                    case Interfaces.CashValidator.Enums.ValidatorState.EsrowPosition:
+                    case Interfaces.CashValidator.Enums.ValidatorState.Escrow:
                         {
                             try
                             {
@@ -482,7 +482,7 @@ namespace Dispatcher.ServiceMenu
             if ((validator == null) || (validator.CurrentState == Interfaces.CashValidator.Enums.ValidatorState.OffLine))
             {
                 BaseContentControl.Logger.Info("Купюпроприемник не найден, начинаем поиск...");
-                ModuleContext.PaymentsReceiver.InitializeValidator(Interfaces.CashValidator.Enums.Validators.Any, "-1");
+                ModuleContext.PaymentsReceiver.InitializeValidator(Interfaces.CashValidator.Enums.Validators.Auto, "-1");
             }
             else
             {
@@ -500,7 +500,7 @@ namespace Dispatcher.ServiceMenu
                     BaseContentControl.Logger.Info("Что-то пошло не так...", ex);
                 }
 
-                ModuleContext.PaymentsReceiver.InitializeValidator(Interfaces.CashValidator.Enums.Validators.Any, "-1");
+                ModuleContext.PaymentsReceiver.InitializeValidator(Interfaces.CashValidator.Enums.Validators.Auto, "-1");
             }
         }
 

@@ -42,7 +42,7 @@ namespace Dispatcher.Xaml
 		{
 			try
 			{
-				var serializedContent = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.Offer);
+				var serializedContent = DBContext.KioskData.GetKioskProperty(Interfaces.DB.Enums.KioskPropertyKeys.AgreementText);
 				
 				if (string.IsNullOrEmpty(serializedContent))
 					return;

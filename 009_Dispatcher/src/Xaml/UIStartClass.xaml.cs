@@ -15,7 +15,6 @@ using Garvifen.Common.BusinessObjects.Map;
 using Garvifen.Terminal.Interfaces;
 using Garvifen.Terminal.Interfaces.ContextManagement;
 using Utilities;
-using Utilities.ConfigurationStrings;
 
 namespace Dispatcher.Xaml
 {

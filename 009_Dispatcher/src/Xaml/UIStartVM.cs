@@ -7,7 +7,6 @@ using Garvifen.Common.BusinessObjects.Map;
 using Utilities;
 using Dispatcher.Data;
 using Dispatcher.Helpers;
-using Utilities.ConfigurationStrings;
 
 namespace Dispatcher.Xaml
 {

@@ -30,7 +30,7 @@ namespace Network.NetworkInterfaces
 
         public InterfaceType Type
         {
-            get { return InterfaceType.LanInterface; }
+            get { return InterfaceType.Lan; }
         }
 
         public string FullName
@@ -171,13 +171,13 @@ namespace Network.NetworkInterfaces
                     switch (physicalInterface.OperationalStatus)
                     {
                         case OperationalStatus.Up:
-                            return NetworkStatus.Connected;
+                            return NetworkStatus.Active;
                         case OperationalStatus.Down:
                             return NetworkStatus.Disconnected;
                     }
                 }
 
-                return NetworkStatus.Unknown;
+                return NetworkStatus.Invalid;
             }
         }
 
@@ -217,7 +217,7 @@ namespace Network.NetworkInterfaces
         /// </summary>
         public bool Connect()
         {
-            return Status == NetworkStatus.Connected;
+            return Status == NetworkStatus.Active;
         }
 
         public bool Reconnect()

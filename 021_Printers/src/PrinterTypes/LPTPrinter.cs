@@ -128,7 +128,7 @@ namespace Printers.PrinterTypes
                     int commandlenght = 0;
 
                     if (command == null)
-                        throw new PrinterException(Interfaces.Printers.Enum.StatusCode.CommandIsNull);
+                        throw new PrinterException(Interfaces.Printers.Enum.StatusCode.StatusInvalidParam);
 
                     commandlenght = command.Length;
                     if (data != null)
@@ -204,8 +204,8 @@ namespace Printers.PrinterTypes
             }
             catch (Exception)
             {
-                // Any failure, including a port that cannot be opened, becomes ReadFromPortError.
-                throw new PrinterException(Interfaces.Printers.Enum.StatusCode.ReadFromPortError);
+                // Any failure, including a port that cannot be opened, becomes StatusReadError.
+                throw new PrinterException(Interfaces.Printers.Enum.StatusCode.StatusReadError);
             }
         }
 
@@ -274,9 +274,9 @@ namespace Printers.PrinterTypes
             }
             catch
             {
-                // WriteToPortError covers both a failed CreateFile and any error while starting
+                // StatusWriteError covers both a failed CreateFile and any error while starting
                 // the write.
-                throw new PrinterException(Interfaces.Printers.Enum.StatusCode.WriteToPortError);
+                throw new PrinterException(Interfaces.Printers.Enum.StatusCode.StatusWriteError);
             }
         }
 

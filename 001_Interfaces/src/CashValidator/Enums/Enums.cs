@@ -28,6 +28,7 @@ namespace Interfaces.CashValidator.Enums
         // universal states
 
         Undefined = 0x00,
+        OffLine = 0x01,
 
         PowerUp = 0x10,
         PowerUpWithBillInValidator = 0x11,
@@ -190,12 +191,14 @@ namespace Interfaces.CashValidator.Enums
         STATUS_SYNTAX_ERROR = 1020,
         STATUS_CRC_ERROR = 1030,
         STATUS_INVALID_PARAM = 1040,
+        ModuleNotReady = 1050,
 
     }
 
     /// <summary>
     /// The members are distinct powers of two, so they combine with |. Auto is 1+2+4+8 = 15 with
-    /// every flag set, so testing Auto against any single flag with &amp; gives a non-zero result.
+    /// the flags of the first four drivers set, so testing Auto against any of them with &amp; gives
+    /// a non-zero result; SS, FonSG26 and Glory2toX lie outside it.
     /// </summary>
     [Flags]
     public enum Validators
@@ -205,5 +208,8 @@ namespace Interfaces.CashValidator.Enums
         CashFlow = 4,
         JCM = 8,
         Auto = ITL + CashCode + CashFlow + JCM,
+        SS = 16,
+        FonSG26 = 32,
+        Glory2toX = 64,
     };
 }

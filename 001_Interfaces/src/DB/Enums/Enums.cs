@@ -27,7 +27,11 @@ namespace Interfaces.DB.Enums
         WorkWithOutCassette,
         HeaderLicense,
         MaxPrintedCheckAmount,
-        RestartOccursAt
+        RestartOccursAt,
+        DBAlias,
+        кTerminalAddress,
+        кUniversalCheckHeaderPath,
+        кUniversalCheckFooterPath
     }
 
     public enum KioskConfigParameters
@@ -51,13 +55,15 @@ namespace Interfaces.DB.Enums
     }
 
     /// <summary>
-    /// Starts at 1, so default(Collector), which is 0, matches no named member.
+    /// None is 0, the default; the roles start at 1.
     /// </summary>
     public enum Collector
     {
+        None = 0,
         Technician = 1,
         Encashmentor = 2,
         Norvilia = 3,
-        Torvito = 4
+        Torvito = 4,
+        Original = 5
     }
 }

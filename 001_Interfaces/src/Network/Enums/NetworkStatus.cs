@@ -10,7 +10,8 @@ namespace Interfaces.Network.Enums
         PortError,
         ConnectionError,
         Disconnected,
-        Active
+        Active,
+        Connecting
     }
 
     public enum InterfaceType

@@ -10,6 +10,7 @@ namespace Interfaces.Printers.Enum
         ErrorTypeAutoCutter    = 0x00000001,
         ErrorTypePresenter     = 0x00000002,
         ErrorTypeUnrecoverable = 0x00000004,
-        ErrorTypeAutoRecovery  = 0x00000008
+        ErrorTypeAutoRecovery  = 0x00000008,
+        Mechanical             = 0x00000010
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Result codes for commands sent to a printer, numbered from 0 for success up to 7.
+ * Result codes for commands sent to a printer, numbered from 0 for success up to 8.
  */
 namespace Interfaces.Printers.Enum
 {
@@ -32,6 +32,8 @@ namespace Interfaces.Printers.Enum
         StatusCrcError   = 0x6,
 
         // Недопустимое значение или примитив принтера
-        StatusInvalidParam = 0x7
+        StatusInvalidParam = 0x7,
+        // Ошибка закрытия порта
+        ClosePortError = 0x8
     }
 }

@@ -20,5 +20,6 @@ namespace Interfaces.UI.Interfaces
         string Name { get; set; }
         bool IsComplete { get; }
         KeyboardType InputType { get; set; }
+        void ShowKeyboard();
     }
 }

@@ -27,7 +27,7 @@ namespace Dispatcher.ServiceMenu.Converters
 
             // A missing printer, a closed one or one not in the Working state each give the
             // receipt warning.
-            if (printer == null || !printer.IsOpen || printer.PrinterState != Interfaces.Printers.Enum.PrinterState.Working)
+            if (printer == null || !printer.IsOpen || printer.PrinterState != Interfaces.Printers.Enum.PrinterState.PrinterStateOnline)
             {
        
             warningSB.AppendLine("Принтер не підключений або не на зв'язку." +

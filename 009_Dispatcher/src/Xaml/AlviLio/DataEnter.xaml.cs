@@ -19,7 +19,6 @@ using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Buttons;
 using Dispatcher.Helpers;
 using Interfaces;
-using Interfaces.Variable;
 using Garvifen.Common.BusinessObjects;
 using Utilities.ExtensionHelpers;
 

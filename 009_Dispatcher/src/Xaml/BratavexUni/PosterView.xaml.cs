@@ -30,7 +30,7 @@ namespace Dispatcher.Xaml.BratavexUni
 
         private void RejectButtonClick(object sender, RoutedEventArgs e)
         {
-            RaiseDialogCompletedEvent(DialogResult.Reject);
+            RaiseDialogCompletedEvent(DialogResult.Decline);
         }
 
         private void AcceptButtonClick(object sender, RoutedEventArgs e)

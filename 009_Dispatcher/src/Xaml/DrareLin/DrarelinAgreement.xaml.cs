@@ -12,7 +12,6 @@ using Garvifen.Common.BusinessObjects.Validation;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using Utilities.Logging;
 
 namespace Dispatcher.Xaml.DrareLin {
     public partial class DrarelinAgreementClass {

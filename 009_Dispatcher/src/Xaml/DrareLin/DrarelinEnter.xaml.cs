@@ -24,8 +24,6 @@ using Interfaces.UI.Interfaces;
 using Microsoft.Windows.Controls;
 using Garvifen.Common.BusinessObjects.Tickets.Transport;
 using Garvifen.Common.BusinessObjects.Validation;
-using Utilities.GenericWPF;
-using Utilities.Logging;
 
 namespace Dispatcher.Xaml.DrareLin {
     public partial class DrarelinEnterClass {

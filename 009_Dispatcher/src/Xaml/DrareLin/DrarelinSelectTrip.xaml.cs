@@ -16,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Xml;
-using Utilities.Logging;
 
 namespace Dispatcher.Xaml.DrareLin {
     public partial class DrarelinSelectTripClass {

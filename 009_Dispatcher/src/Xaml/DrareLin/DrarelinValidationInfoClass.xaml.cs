@@ -17,7 +17,6 @@ using Garvifen.Common.BusinessObjects;
 using Garvifen.DispatcherService;
 using Utilities.ExtensionHelpers;
 
-using Interfaces.Core;
 using NCalc;
 using Dispatcher.Context;
 

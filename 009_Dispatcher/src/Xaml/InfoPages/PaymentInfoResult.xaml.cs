@@ -155,7 +155,7 @@ namespace Dispatcher.Xaml.InfoPages
 
         void PrintCheck(object sender, RoutedEventArgs e)
         {
-            if (ModuleContext.PaymentsReceiver.PrinterState == PrinterState.Enabled)
+            if (ModuleContext.PaymentsReceiver.PrinterState == PrinterState.PrinterStateOnline)
             {
                 // Only the first PaymentCheck parameter is printed; with none there is nothing to
                 // reprint.
@@ -205,7 +205,7 @@ namespace Dispatcher.Xaml.InfoPages
 
         void PrintEncashment(object sender, RoutedEventArgs e)
         {
-            if (ModuleContext.PaymentsReceiver.PrinterState == PrinterState.Enabled)
+            if (ModuleContext.PaymentsReceiver.PrinterState == PrinterState.PrinterStateOnline)
             {
                 // Prints the receipt text unchanged, without the duplicate mark, and keeps it, so
                 // it can be printed again.

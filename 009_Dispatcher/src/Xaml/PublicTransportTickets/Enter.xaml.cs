@@ -19,7 +19,6 @@ using Interfaces;
 using Interfaces.ClientService;
 using Garvifen.Common.BusinessObjects;
 using Utilities.ExtensionHelpers;
-using Utilities.Validation;
 
 
 namespace Dispatcher.Xaml.PublicTransportTickets
