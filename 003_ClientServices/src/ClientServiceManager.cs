@@ -16,8 +16,7 @@ using Interfaces.ClientService;
 using log4net;
 using Garvifen.Common.BusinessObjects;
 using Utilities;
-using PostSharpAttributes;
-using Utilities.ExtensionHelpers.EnumerableExtensions;
+using Utilities.ExtensionHelpers;
 
 namespace ClientServices
 {
