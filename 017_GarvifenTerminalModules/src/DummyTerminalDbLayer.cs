@@ -11,13 +11,12 @@ using System.Collections.Generic;
 
 
 using Garvifen.Common.BusinessObjects.Enums;
-using Garvifen.Terminal.Interfaces.BusinessObjects.Multimedia;
 using Garvifen.Common.BusinessObjects.Survey;
 
 using System.Data.SQLite;
 using System;
-using Garvifen.Terminal.Interfaces.DB;
-using Garvifen.Terminal.Interfaces.DB.Enums;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Garvifen.Terminal.Modules

@@ -28,35 +28,7 @@ namespace Garvifen.Terminal.Modules
 {
     // ReSharper disable once InconsistentNaming
     // ReSharper disable once ClassNeverInstantiated.Local
-    internal partial class TerminalDbLayer : IDBServerAddressManager
-        , IDBAuthorizeManager
-        , IDBBannerManager
-        , IDBBillsManager
-        , IDBCassetteManager
-        , IDBKioskDeviceManager
-        , IDBEventManager
-        , IExecuteQuery
-        , IDBKioskData
-        , IDBKioskLockManager
-        , IDBLanguageManager
-        , IDBLogsManager
-        , IDBMultimediaManager
-        , IDBPaymentContext
-        , IDBPaymentManager
-        , IDBAdvertisementManager
-        , IDBRequestCacheManager
-        , IRestoreDatabasePassword
-        , IDBServiceManager
-        , IDBSettingsConfig
-        , IDBStatisticManager
-        , IDBSurveyManager
-        , IDBTrafficManager
-        , IDBUserManager
-        , ITerminalDbLayer
-        , IDBManager
-        , IInitializable
-        , IDBTerminalDataProvider
-        , IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         /// <summary>
         /// Returns when the cassette was removed, or null while it is still installed (column NULL)
@@ -272,7 +244,7 @@ namespace Garvifen.Terminal.Modules
         /// with code 12 and "A" writes nothing, while data "B" or another code writes a row.
         /// UpDatabase and LaunchSuccess events are always written.
         /// </summary>
-        public void AddToEventLog(EventSource eventSource, EventCode eventCode, string binData)
+        public void AddToEventLog(EventSource eventSource, EventCode eventCode, string binData = null)
         {
             lock (locker)
             {
@@ -545,7 +517,7 @@ namespace Garvifen.Terminal.Modules
                 try
                 {
                     bool enc;
-                    if (Boolean.TryParse(GetKioskProperty(KioskPropertyKeys.CanBeEncashedWithoutCassette), out enc))
+                    if (Boolean.TryParse(GetKioskProperty(KioskPropertyKeys.WorkWithOutCassette), out enc))
                         result = enc;
                 }
                 catch (Exception e)

@@ -13,36 +13,7 @@ using Utilities;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : 
-    IDBManager, 
-    IDBMultimediaManager, 
-    IDBAuthorizeManager,
-    IDBBannerManager,
-    IDBBillsManager,
-    IDBCassetteManager, 
-    IDBServerAddressManager, 
-    IDBKioskDeviceManager, 
-    IDBEventManager,
-    IExecuteQuery,
-    IDBKioskData, 
-    IDBKioskLockManager, 
-    IDBLanguageManager, 
-    IDBLogsManager, 
-    IDBPaymentContext, 
-    IDBPaymentManager, 
-    IDBAdvertisementManager,
-    IDBRequestCacheManager, 
-    IRestoreDatabasePassword, 
-    IDBServiceManager, 
-    IDBSettingsConfig, 
-    IDBStatisticManager, 
-    IDBSurveyManager, 
-    IDBTrafficManager, 
-    IDBUserManager, 
-    ITerminalDbLayer, 
-    IInitializable, 
-    IDBTerminalDataProvider,
-    IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         protected INCPContext NcpContext
         {

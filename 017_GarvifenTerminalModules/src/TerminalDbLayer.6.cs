@@ -20,43 +20,13 @@ using log4net.Core;
 using log4net.Repository.Hierarchy;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Terminal.Modules;
-using Garvifen.Terminal.Modules.Kiosk;
-using Settings;
 using Utilities;
 using Utilities.ExtensionHelpers;
 using ServiceDefinition = Garvifen.Terminal.Modules.SealedData.ServiceDefinition;
 
 namespace Garvifen.Terminal.Modules
 {
-    partial class TerminalDbLayer :IDBServerAddressManager,
-                            IDBAuthorizeManager,
-                            IDBBannerManager,
-                            IDBBillsManager,
-                            IDBCassetteManager,
-                            IDBKioskDeviceManager,
-                            IDBEventManager,
-                            IExecuteQuery,
-                            IDBKioskData,
-                            IDBKioskLockManager,
-                            IDBLanguageManager,
-                            IDBLogsManager,
-                            IDBMultimediaManager,
-                            IDBPaymentContext,
-                            IDBPaymentManager,
-                            IDBAdvertisementManager,
-                            IDBRequestCacheManager,
-                            IRestoreDatabasePassword,
-                            IDBServiceManager,
-                            IDBSettingsConfig,
-                            IDBStatisticManager,
-                            IDBSurveyManager,
-                            IDBTrafficManager,
-                            IDBUserManager,
-                            ITerminalDbLayer,
-                            IDBManager,
-                            Interfaces.IInitializable,
-                            IDBTerminalDataProvider,
-                            IDBKioskEventManager
+    partial class TerminalDbLayer
     {
 
         /// <summary>

@@ -14,18 +14,11 @@ using System.Data.SQLite;
 using System.Data;
 using log4net;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.Utilities;
-using Garvifen.Common.Utilities.SqlHelpers;
-using Garvifen.Certificates;
-using Garvifen.Common.SettingsConfig;
-using Garvifen.Terminal.AuthorizeLocker;
-using Garvifen.Terminal.AESCrypto;
 using Interfaces;
-using Garvifen.Terminal;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : IDBServerAddressManager, IDBAuthorizeManager, IDBBannerManager, IDBBillsManager, IDBCassetteManager, IDBKioskDeviceManager, IDBEventManager, IExecuteQuery, IDBKioskData, IDBKioskLockManager, IDBLanguageManager, IDBLogsManager, IDBMultimediaManager, IDBPaymentContext, IDBPaymentManager, IDBAdvertisementManager, IDBRequestCacheManager, IRestoreDatabasePassword, IDBServiceManager, IDBSettingsConfig, IDBStatisticManager, IDBSurveyManager, IDBTrafficManager, IDBUserManager, ITerminalDbLayer, IDBManager, IInitializable, IDBTerminalDataProvider, IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         /// <summary>
         /// The call is a full replacement, not a merge: any service, group, provider, currency or

@@ -16,40 +16,13 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Linq;
-using Garvifen.Common.ApiLayers;
-using Garvifen.Common.ApiLayers.AuthorizeManager;
-using Garvifen.Common.Banners;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.BusinessObjects.Banner;
-using Garvifen.Common.Certificates;
-using Garvifen.Common.Database;
-using Garvifen.Common.Helpers;
-using Garvifen.Common.Interfaces;
-using Garvifen.Common.Interfaces.DB;
-using Garvifen.Common.SettingsConfig;
-using Garvifen.Common.Utilites;
-using Garvifen.Common.Utilites.Cryptography;
-using Garvifen.Common.Utilites.Logger;
-using Garvifen.ExchangeLib.Converters;
-using Garvifen.ExchangeLib.Services;
-using Garvifen.ExchangeLib.SessionPinger;
-using Garvifen.ToolLib;
-using Garvifen.Terminal.Common;
-using TerminalBusinessObjects;
-using TerminalInterfaces;
-using Garvifen.Common.BusinessObjects.AdTypes;
+using Interfaces;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : IDBServerAddressManager, IDBAuthorizeManager, IDBBannerManager,
-        IDBBillsManager, IDBCassetteManager,
-        IDBKioskDeviceManager, IDBEventManager, IExecuteQuery, IDBKioskData,
-        IDBKioskLockManager, IDBLanguageManager, IDBLogsManager,
-        IDBMultimediaManager, IDBPaymentContext, IDBPaymentManager,
-        IDBAdvertisementManager, IDBRequestCacheManager, IRestoreDatabasePassword, IDBServiceManager,
-        IDBSettingsConfig, IDBStatisticManager, IDBSurveyManager,
-        IDBTrafficManager, IDBUserManager, ITerminalDbLayer,
-        IDBManager, IInitializable, IDBTerminalDataProvider, IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         /// <summary>
         /// Update service latest info

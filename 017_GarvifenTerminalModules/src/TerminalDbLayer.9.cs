@@ -23,7 +23,7 @@ using Utilities.ExtensionHelpers;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : Interfaces.DB.IDBSurveyManager, Interfaces.DB.IDBTrafficManager, Interfaces.DB.IDBUserManager
+    internal partial class TerminalDbLayer
     {
         /// <summary>
         /// Counts the question links in every survey profile of the given user group, leaving out

@@ -13,9 +13,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using System.Text;
+using Interfaces.ClientService.Data;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.Helpers;
-using Garvifen.Common.Modules;
 using Garvifen.Terminal.Modules.SealedData;
 using Utilities.ExtensionHelpers;
 
@@ -762,5 +761,80 @@ namespace Garvifen.Terminal.Modules
             return result;
         }
 
+        /// <summary>
+        /// Every service's page parameters from SERVICE_PARAMS: the top-level ones, each with the
+        /// parameters whose parent_page_param_id names it as its inner parameters.
+        /// </summary>
+        public IDictionary<int, IServiceParameter[]> ServiceDataDictionary
+        {
+            get
+            {
+                List<KeyValuePair<int?, ServiceParameter>> rows;
+                var services = new Dictionary<int, List<KeyValuePair<int?, ServiceParameter>>>();
+                using (var command = new SQLiteCommand("SELECT serv_id, page_param_id, parent_page_param_id, page_param_type, page_param_name, varchar_value, number_value " +
+                                                       "FROM SERVICE_PARAMS ORDER BY serv_id, page_param_id", Connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var serviceId = reader.SafeValue<int>("serv_id");
+                        if (!services.TryGetValue(serviceId, out rows)) services.Add(serviceId, rows = new List<KeyValuePair<int?, ServiceParameter>>());
+                        rows.Add(new KeyValuePair<int?, ServiceParameter>(reader.SafeValue<int?>("parent_page_param_id"), new ServiceParameter
+                        {
+                            ParameterId = reader.SafeValue<int>("page_param_id"),
+                            Type = reader.SafeValue<int>("page_param_type"),
+                            Name = reader.SafeValue<string>("page_param_name"),
+                            StringValue = reader.SafeValue<string>("varchar_value"),
+                            NumberValue = reader.SafeValue<decimal?>("number_value")
+                        }));
+                    }
+                }
+                var result = new Dictionary<int, IServiceParameter[]>();
+                foreach (var service in services)
+                {
+                    var top = new List<IServiceParameter>();
+                    foreach (var row in service.Value)
+                    {
+                        var parent = row.Key == null ? null : service.Value.Select(p => p.Value).FirstOrDefault(p => p.ParameterId == row.Key);
+                        if (parent != null && parent != row.Value) parent.InnerParameters.Add(row.Value);
+                        else top.Add(row.Value);
+                    }
+                    result.Add(service.Key, top.ToArray());
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The services that can be found by their search keys, most paid first.
+        /// </summary>
+        public List<ServiceInfo> ServicesForSearch
+        {
+            get
+            {
+                var result = new List<ServiceInfo>();
+                using (var command = new SQLiteCommand("SELECT s.serv_id, s.serv_name, s.search_keys, s.activated, ifnull(sr.payment_count, 0) payment_count " +
+                                                       "FROM SERVICES s LEFT JOIN SERVICE_RATES sr ON sr.service_id = s.serv_id " +
+                                                       "WHERE ifnull(s.search_keys, '') != '' AND s.integrity_data != 0 ORDER BY payment_count DESC, s.serv_id", Connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        result.Add(new ServiceInfo
+                        {
+                            Service = new Service
+                            {
+                                ServiceID = reader.SafeValue<int>("serv_id"),
+                                ServiceName = reader.SafeValue<string>("serv_name"),
+                                SearchKeys = reader.SafeValue<string>("search_keys"),
+                                Activated = reader.SafeValue<bool>("activated")
+                            },
+                            PaymentCount = reader.SafeValue<int>("payment_count")
+                        });
+                    }
+                }
+                return result;
+            }
+        }
     }
 }

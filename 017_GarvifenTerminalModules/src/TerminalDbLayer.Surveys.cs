@@ -3,6 +3,7 @@
  * user group profile, and yields each joined row as a SurveyQuestion built by ParseSurveyQuestion.
  */
 #region using directives
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
@@ -43,6 +44,20 @@ namespace Garvifen.Terminal.Modules
 						SurveyQuestion question = ParseSurveyQuestion(reader);
 						yield return question;
 					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Количество вопросов опросов
+		/// </summary>
+		public int SurveyQuestionCount
+		{
+			get
+			{
+				using (var cmd = new SQLiteCommand("SELECT COUNT(*) FROM SURVEY_QUESTIONS", Connection))
+				{
+					return Convert.ToInt32(cmd.ExecuteScalar());
 				}
 			}
 		}

@@ -17,20 +17,12 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using log4net;
-using Garvifen.Common;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.Utilites;
-using Certificates;
 using Interfaces.Authorizer;
 using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Event;
-using Interfaces.LocalMachineMonitoring;
-using Interfaces.Printer;
-using Interfaces.SpecificFormats;
-using Garvifen.Common.Crypto;
 using AuthorizeLocker;
-using BusinessObjects;
 using SettingsConfig;
 using Interfaces;
 using Banner = Garvifen.Common.BusinessObjects.Banner;
@@ -253,7 +245,7 @@ namespace Garvifen.Terminal.Modules
             // compare against SQLite's datetime('now'), which is UTC.
             DateTime dateLookFromUTC = TimeZoneInfo.ConvertTimeToUtc(dateLookFrom);
 
-            // Only C46_FailedAuthorize rows strictly after the given moment are counted. For
+            // Only SoftwareAuthorizationFailure rows strictly after the given moment are counted. For
             // example, with attempts logged at 10:00, 10:05 and 10:10 and dateLookFrom 10:05, the
             // result is 1.
             using (SQLiteCommand command = new SQLiteCommand("SELECT COUNT(event_log_id) " +
@@ -261,7 +253,7 @@ namespace Garvifen.Terminal.Modules
                                                   "WHERE (time_occured > @date_look_from) AND (event_id = @event_id)", Connection))
             {
                 command.Parameters.Add("@event_id", DbType.Int32);
-                command.Parameters["@event_id"].Value = EventCode.C46_FailedAuthorize;
+                command.Parameters["@event_id"].Value = EventCode.SoftwareAuthorizationFailure;
 
                 command.Parameters.Add("@date_look_from", DbType.DateTime);
                 command.Parameters["@date_look_from"].Value = dateLookFromUTC;
@@ -293,7 +285,7 @@ namespace Garvifen.Terminal.Modules
             {
 
                 command.Parameters.Add("@event_id", DbType.Int32);
-                command.Parameters["@event_id"].Value = EventCode.C46_FailedAuthorize;
+                command.Parameters["@event_id"].Value = EventCode.SoftwareAuthorizationFailure;
                 var obj = command.ExecuteScalar();//returns object
                 // An empty aggregate arrives as DBNull.Value, so this check sends the no-attempt
                 // case to the exception below.
@@ -320,7 +312,7 @@ namespace Garvifen.Terminal.Modules
         #region Возвращает информацию о последней блокировке
 
         /// <summary>
-        /// Finds the newest C46_Lock event of the last 120 minutes and rebuilds a ServiceMenuLocker
+        /// Finds the newest SoftwareAuthorizationBlocked event of the last 120 minutes and rebuilds a ServiceMenuLocker
         /// from its local time and the number that CreateLock stored. It returns null when there is
         /// nothing to rebuild.
         /// </summary>
@@ -331,7 +323,7 @@ namespace Garvifen.Terminal.Modules
             using (SQLiteCommand cmd = new SQLiteCommand("SELECT max(time_occured) as time_occured, bin_data FROM EVENT_LOG WHERE (time_occured > datetime('now','-120 minutes')) AND (event_id = @event_id)", Connection))
             {
                 cmd.Parameters.Add("@event_id", DbType.Int32);
-                cmd.Parameters["@event_id"].Value = EventCode.C46_Lock;
+                cmd.Parameters["@event_id"].Value = EventCode.SoftwareAuthorizationBlocked;
 
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
                 {
@@ -373,7 +365,7 @@ namespace Garvifen.Terminal.Modules
         #region Возвращает информацию о последней разблокировке
 
         /// <summary>
-        /// Mirrors GetLastLocker for C46_Unlock events and returns a ServiceMenuUnlocker holding
+        /// Mirrors GetLastLocker for SoftwareAuthorizationUnlocked events and returns a ServiceMenuUnlocker holding
         /// the unlock's local time and its stored duration.
         /// </summary>
         public IUnlock GetLastUnlocker()
@@ -383,7 +375,7 @@ namespace Garvifen.Terminal.Modules
             using (SQLiteCommand cmd = new SQLiteCommand("SELECT max(time_occured) as time_occured, bin_data FROM EVENT_LOG WHERE (time_occured >= datetime('now','-120 minutes')) AND (event_id = @event_id)", Connection))
             {
                 cmd.Parameters.Add("@event_id", DbType.Int32);
-                cmd.Parameters["@event_id"].Value = EventCode.C46_Unlock;
+                cmd.Parameters["@event_id"].Value = EventCode.SoftwareAuthorizationUnlocked;
 
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
                 {
@@ -452,7 +444,7 @@ namespace Garvifen.Terminal.Modules
         {
             // Each failed service-menu login becomes one EVENT_LOG row, which GetFailedAttempts
             // counts and GetLastFailedAuthorizeAttempt dates.
-            SaveEvent(EventSource.ServiceMenu, EventCode.C46_FailedAuthorize, binData);
+            SaveEvent(EventSource.ServiceMenu, EventCode.SoftwareAuthorizationFailure, binData);
         }
 
         /// <summary>
@@ -462,7 +454,7 @@ namespace Garvifen.Terminal.Modules
         {
             // The number is stored as decimal text, which GetLastLocker later parses back as
             // Int16.
-            SaveEvent(EventSource.ServiceMenu, EventCode.C46_Lock, number.ToString());
+            SaveEvent(EventSource.ServiceMenu, EventCode.SoftwareAuthorizationBlocked, number.ToString());
         }
 
         /// <summary>
@@ -472,7 +464,7 @@ namespace Garvifen.Terminal.Modules
         {
 
             // The duration is stored as decimal text, which GetLastUnlocker parses back as Int16.
-            SaveEvent(EventSource.ServiceMenu, EventCode.C46_Unlock, duration.ToString());
+            SaveEvent(EventSource.ServiceMenu, EventCode.SoftwareAuthorizationUnlocked, duration.ToString());
         }
 
         #endregion

@@ -16,53 +16,17 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Garvifen.Common.AsyncMethod;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Enums;
-using Garvifen.Common.TerminalDBLayer;
-using Garvifen.Crypto;
-using Garvifen.Crypto.Utilities;
-using Garvifen.Interfaces;
-using Garvifen.Interfaces.Certificates;
-using Garvifen.Interfaces.DB;
-using Garvifen.Interfaces.DB.Enums;
-using Garvifen.Interfaces.Event;
-using Garvifen.Interfaces.Exceptions;
-using Garvifen.Interfaces.Structures;
-using Garvifen.Terminal.Modules.Interfaces;
-using Garvifen.Utilities;
+using Interfaces;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Event;
+using Interfaces.Exceptions;
 
 namespace Garvifen.Terminal.Modules
 {
-	internal partial class TerminalDbLayer : IDBServerAddressManager,
-		IDBAuthorizeManager,
-		IDBBannerManager,
-		IDBBillsManager,
-		IDBCassetteManager,
-		IDBKioskDeviceManager,
-		IDBEventManager,
-		IExecuteQuery,
-		IDBKioskData,
-		IDBKioskEventManager,
-		IDBKioskLockManager,
-		IDBLanguageManager,
-		IDBLogsManager,
-		IDBMultimediaManager,
-		IDBPaymentContext,
-		IDBPaymentManager,
-		IDBAdvertisementManager,
-		IDBRequestCacheManager,
-		IRestoreDatabasePassword,
-		IDBServiceManager,
-		IDBSettingsConfig,
-		IDBStatisticManager,
-		IDBSurveyManager,
-		IDBTrafficManager,
-		IDBUserManager,
-		ITerminalDbLayer,
-		IDBManager,
-		IInitializable,
-		IDBTerminalDataProvider
+	internal partial class TerminalDbLayer
 	{
 		#region IDBServiceManager
 
@@ -201,27 +165,27 @@ namespace Garvifen.Terminal.Modules
 		/// </summary>
 		internal TerminalDbLayer()
 		{
-			var drive = Path.GetPathRoot(Environment.SystemDirectory);
+			var drive = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
 			dirName = Path.Combine(Path.Combine(drive, ProjectName), "Database");
 			fullName = Path.Combine(dirName, FileName);
 			try
 			{
 				CreateAndConnect();
-				AddToEventLog(EventSource.Database, EventCode.DbInitializeInfo);
+				AddToEventLog(EventSource.DataBase, EventCode.DataBaseIsInitialized);
 			}
 			catch (SqliteCryptoExeption e)
 			{
 				Logger.Error(e.Message, e);
 				Logger.Info("Не удалось подключиться и установить пароль на бд. Возможно мошенничество. БД будет пересоздана.");
 				Recreate();
-				AddToEventLog(EventSource.Database, EventCode.DbRecreate, "БД будет пересоздана.");
+				AddToEventLog(EventSource.DataBase, EventCode.DbRecreate, "БД будет пересоздана.");
 			}
 			catch (Exception e)
 			{
 				HasError = true;
 				if (Certificates.GetTerminalCertificate() != null)
 				{
-					AddToEventLog(EventSource.Database, EventCode.DbInitializeError, e.Message);
+					AddToEventLog(EventSource.DataBase, EventCode.DataBaseError, e.Message);
 				}
 			}
 		}
@@ -364,7 +328,7 @@ namespace Garvifen.Terminal.Modules
 				Logger.Error(e.Message);
 				throw new Exception("Произошла непредвиденная ошибка.", e);
 			}
-			AddToEventLog(EventSource.Database, EventCode.DbInitializeInfoSetPassword);
+			AddToEventLog(EventSource.DataBase, EventCode.DataBaseSetPassword);
 			Logger.InfoFormat("Пароль на БД установлен");
 		}
 
@@ -740,7 +704,7 @@ namespace Garvifen.Terminal.Modules
 			var success = false;
 			lock (locker)
 			{
-				var terminalIdString = GetKioskProperty(KioskPropertyKeys.TerminalId);
+				var terminalIdString = GetKioskProperty(KioskPropertyKeys.KioskID);
 				if (!string.IsNullOrEmpty(terminalIdString) && int.TryParse(terminalIdString, out var terminalIdInDb))
 				{
 					if (terminalIdInDb == terminalId) success = true;

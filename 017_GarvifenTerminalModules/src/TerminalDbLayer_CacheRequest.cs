@@ -17,7 +17,7 @@ using System.Data.SQLite;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Archiver;
 using Garvifen.Common.BusinessObjects.NonCashPayments;
-using Garvifen.Terminal.Interfaces.DB;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -8,7 +8,7 @@
 using Garvifen.Common.BusinessObjects;
 using System;
 using System.Data.SQLite;
-using Garvifen.Terminal.Interfaces.DB;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Terminal.Interfaces.DB;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {

@@ -4,7 +4,7 @@
  */
 using System;
 using System.Data.SQLite;
-using Garvifen.Terminal.Interfaces.DB;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {

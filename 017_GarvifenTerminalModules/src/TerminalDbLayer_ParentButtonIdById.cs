@@ -3,7 +3,7 @@
  * when it has no parent, because rows with a NULL parent_button_id are filtered out in SQL.
  */
 using System.Data.SQLite;
-using Garvifen.Terminal.Interfaces.DB;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {

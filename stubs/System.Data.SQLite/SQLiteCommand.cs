@@ -134,6 +134,12 @@ namespace System.Data.SQLite
 			return parameter;
 		}
 
+		/// <summary>The size is not needed to bind a value.</summary>
+		public SQLiteParameter Add(string parameterName, DbType dbType, int size)
+		{
+			return Add(parameterName, dbType);
+		}
+
 		/// <summary>The type follows the value's type, as the provider infers it.</summary>
 		public SQLiteParameter AddWithValue(string parameterName, object value)
 		{

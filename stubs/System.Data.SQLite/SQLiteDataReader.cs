@@ -166,6 +166,16 @@ namespace System.Data.SQLite
 			return decimal.Parse(Text(i), NumberStyles.Float, CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>Copies up to length bytes of a blob from fieldOffset on; 0 past its end.</summary>
+		public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferOffset, int length)
+		{
+			var blob = raw.sqlite3_column_blob(statement, i);
+			if (fieldOffset >= blob.Length) return 0;
+			var count = (int)Math.Min(length, blob.Length - fieldOffset);
+			blob.Slice((int)fieldOffset, count).CopyTo(new Span<byte>(buffer, bufferOffset, count));
+			return count;
+		}
+
 		public bool GetBoolean(int i)
 		{
 			var text = Text(i);
