@@ -178,7 +178,7 @@ namespace Garvifen.Terminal.Modules
 				Logger.Error(e.Message, e);
 				Logger.Info("Не удалось подключиться и установить пароль на бд. Возможно мошенничество. БД будет пересоздана.");
 				Recreate();
-				AddToEventLog(EventSource.DataBase, EventCode.DbRecreate, "БД будет пересоздана.");
+				AddToEventLog(EventSource.DataBase, EventCode.DataBaseCracking, "БД будет пересоздана.");
 			}
 			catch (Exception e)
 			{
@@ -694,7 +694,7 @@ namespace Garvifen.Terminal.Modules
 		}
 
 		/// <summary>
-		/// A missing or non-numeric TerminalId in the database is accepted as compatible; a numeric
+		/// A missing or non-numeric KioskID in the database is accepted as compatible; a numeric
 		/// one must equal terminalId. The open cassette id carries its terminal in the upper 32
 		/// bits. For example, terminal 7 with cassette (7 &lt;&lt; 32) | 15 = 30064771087 shifts
 		/// back to 7 and passes. A cassette id of 0 skips this check.
