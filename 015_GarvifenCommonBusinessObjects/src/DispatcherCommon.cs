@@ -17,16 +17,16 @@ namespace Garvifen.Common.BusinessObjects
         private static long lastId;
 
         /// <summary>
-        /// Идентификатор вида terminalId * 10^11 + сотые доли секунды с 2020 года (UTC). С
-        /// increasing = true каждый следующий номер больше предыдущего, даже в ту же сотую.
-        /// Номер остаётся меньше 2^53 для терминалов до 90000, поэтому переживает хранение в double.
+        /// Идентификатор вида terminalId в старших 32 битах и секунды с 2020 года (UTC) в младших,
+        /// так что id &gt;&gt; 32 даёт терминал. С increasing = true каждый следующий номер того же
+        /// терминала больше предыдущего, даже в ту же секунду.
         /// </summary>
         public static long GetUniqueId(int terminalId, bool increasing)
         {
             lock (locker)
             {
-                long id = terminalId * 100000000000L + (DateTime.UtcNow - epoch).Ticks / 100000;
-                if (increasing && id <= lastId)
+                long id = ((long)terminalId << 32) | (uint)(DateTime.UtcNow - epoch).TotalSeconds;
+                if (increasing && id <= lastId && lastId >> 32 == terminalId)
                     id = lastId + 1;
                 lastId = id;
                 return id;

@@ -461,7 +461,8 @@ namespace Garvifen.Terminal.Modules
 				{
 					SetPassword(cryptoDatabasePassword, standartConnectionString);
 				}
-				Initialize();
+				// Initialized again, so that the next Uninitialize releases the new file.
+				IsInitialized = true;
 			}
 		}
 		public void TestConnection()

@@ -132,7 +132,7 @@ namespace Tests.BusinessObjects
             var first = DispatcherCommon.GetUniqueId(77, true);
             var second = DispatcherCommon.GetUniqueId(77, true);
             Assert.True(second > first);
-            Assert.Equal(77, first / 100000000000L);
+            Assert.Equal(77, first >> 32);
 
             using (var rsa = new RSACryptoServiceProvider(1024))
             {

@@ -1,0 +1,88 @@
+// What every database test starts from: no database file and no terminal certificate, the settings
+// and the NCP context the layer resolves, and the layer the program makes on start. Afterwards the
+// layer is stopped and its files, and any certificate a test put into the store, are removed.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using Garvifen.Terminal.Modules;
+using Interfaces.ClientService;
+using Moq;
+using SettingsConfig;
+using Utilities;
+using Xunit;
+
+namespace Tests.Database
+{
+    [CollectionDefinition("Database", DisableParallelization = true)]
+    public class DatabaseCollection
+    {
+    }
+
+    [Collection("Database")]
+    public abstract class DatabaseTest : IDisposable
+    {
+        protected static readonly string Folder = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar), "Dispatcher", "Database");
+        protected static readonly string FileName = Path.Combine(Folder, "terminaldb.db");
+        private readonly bool folderExisted = Directory.Exists(Folder);
+        private X509Certificate2 certificate;
+        internal TerminalDbLayer Db;
+
+        protected DatabaseTest(bool open = true)
+        {
+            DependencyManager.RegisterDependency(new Settings());
+            DependencyManager.RegisterDependency(Mock.Of<INCPContext>(c => c.NCPId == 5));
+            DeleteFiles();
+            if (open) Db = new TerminalDbLayer();
+        }
+
+        /// <summary>
+        /// Puts a self-signed terminal certificate, made by openssl as the server issues one (a PFX
+        /// protected with the kiosk id), into the store through the program's import.
+        /// </summary>
+        protected X509Certificate2 ImportCertificate(int terminalId)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                OpenSsl(dir, "req -x509 -newkey rsa:2048 -keyout k.pem -out c.pem -days 2 -nodes -subj /CN=" + terminalId);
+                OpenSsl(dir, "pkcs12 -export -inkey k.pem -in c.pem -out c.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:" + terminalId);
+                return certificate = Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static void OpenSsl(string dir, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+            {
+                process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        private static void DeleteFiles()
+        {
+            File.Delete(FileName);
+            File.Delete(FileName + ".bak");
+        }
+
+        public void Dispose()
+        {
+            Db?.Uninitialize();
+            DeleteFiles();
+            if (!folderExisted && Directory.Exists(Folder)) Directory.Delete(Folder);
+            if (certificate == null) return;
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
+                store.Remove(stored);
+            store.Close();
+        }
+    }
+}
