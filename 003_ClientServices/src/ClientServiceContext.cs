@@ -473,7 +473,9 @@ namespace ClientServices
             }
 
             // если список пуст, то перекидываем на главную и конец
-            if (manager.ClientServices.Count < 1)
+            // (removing the last entry puts the placeholder back, so an empty list reads as the
+            // default state)
+            if (manager.IsDefaultState)
             {
                 UIManager.LoadStartPage();
                 return false;

@@ -246,7 +246,7 @@ namespace ClientServices
         {
             this.IsFixedPrice = true;
             UserMoneyInput = price;
-            UserMoneyCash = price + CommissionByCashSum(price);
+            UserMoneyCash = price + CommissionByPaySum(price);
         }
 
         public IList<Variable> Variables { get; }

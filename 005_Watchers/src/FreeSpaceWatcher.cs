@@ -70,7 +70,7 @@ namespace Watchers
             try
             {
                 timer.Stop();
-                string rootDirPath = Path.GetPathRoot(Environment.SystemDirectory);
+                string rootDirPath = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
                 // Matches a drive whose Name equals the path root, such as "C:\". If none matches,
                 // the tick changes no state and only schedules the next check.
                 var rootDrive = DriveInfo.GetDrives().FirstOrDefault(o => o.Name == rootDirPath);

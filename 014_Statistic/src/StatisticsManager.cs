@@ -134,11 +134,11 @@ namespace Statistic
                 case StatisticGroupPeriodType.Hour:
                     // Example: 14:37:25 becomes 14:37:00 and then 14:00:00; for Minute only the
                     // first step applies.
-                    date = date.AddSeconds(-date.Second);
+                    date = date.AddTicks(-(date.Ticks % TimeSpan.TicksPerMinute));
                     date = date.AddMinutes(-date.Minute);
                     break;
                 case StatisticGroupPeriodType.Minute:
-                    date = date.AddSeconds(-date.Second);
+                    date = date.AddTicks(-(date.Ticks % TimeSpan.TicksPerMinute));
                     break;
                 case StatisticGroupPeriodType.Week:
                     date = date.Date;
