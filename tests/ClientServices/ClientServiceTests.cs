@@ -1,0 +1,162 @@
+// The customer's basket and session over services read from the database: totals and payment
+// methods of several services, taking a service and routing to its validation page, one payment's
+// money figures through the commission processors, and the variable views. The screens (the
+// IUIManager of the WPF program) can't be loaded under Mono, so the session is driven through
+// ChangeUpService, the part of LoadService before it opens the page.
+using System;
+using ClientServices;
+using Garvifen.Common.BusinessObjects;
+using Interfaces;
+using Interfaces.ClientService;
+using Interfaces.PaymentReceiver;
+using Interfaces.Statistic;
+using Moq;
+using Repositories.Dictionary;
+using Xunit;
+
+namespace Tests.ClientServices
+{
+    public class ClientServiceTests : KioskTest
+    {
+        private readonly Mock<IStatisticAccounter> statistics = new Mock<IStatisticAccounter>();
+        private readonly ClientServiceManager manager = new ClientServiceManager();
+        private readonly ClientServiceContext context = new ClientServiceContext();
+
+        public ClientServiceTests()
+        {
+            Register<IStatisticAccounter>(statistics.Object);
+            Register<IPaymentsReceiver>(new Mock<IPaymentsReceiver>().Object);
+            Register<IClientServiceManager>(manager);
+            Register<IClientServiceContext>(context);
+            Register<IClientService>(() => manager.CurrentItem);
+            var dictionary = new XmlServiceDictionary();
+            Register<IServiceDictionary>(dictionary);
+            Register<IServiceParametersProvider>(dictionary);
+
+            // 2.5 % in cash, 1 % by card; the second service takes cash only, 3 of fee.
+            SaveService(101, 10, 1000, new[] { Fee(PaymentMethod.Cash, 0.025m), Fee(PaymentMethod.BankCard, 0.01m) },
+                Param(1, "EntryPage", "Zalvetia/CredentialsEnter"), Param(2, "ServiceIdentity", "acc-101"));
+            SaveService(102, 20, 500, new[] { Fee(PaymentMethod.Cash, 0, 3) }, Param(1, "EntryPage", "Other/Enter"));
+            SaveService(103, 1, 100, new Commission[0],
+                Param(1, "EntryPage", "Other/Enter"), Param(2, "ExpirationDate", DateTime.Now.AddDays(-1).ToString()));
+            dictionary.Load();
+        }
+
+        [Fact]
+        public void BasketSumsItsServicesAndPaysByTheMethodsAllOfThemTake()
+        {
+            Assert.True(manager.IsDefaultState);
+            context.ChangeUpService(101);
+            manager.AddService(Db.GetServiceInfo(102));
+
+            Assert.Equal(2, manager.ClientServices.Count);
+            Assert.Equal(1, manager.CurrentIndex);
+            Assert.Equal("Other/Enter", manager.CurrentItem.EntryPage);
+            // 10 + 0.25 and 20 + 3, rounded up to whole money.
+            Assert.Equal(34m, manager.RequiredCash);
+            manager[0].TotalCashSum = 51.25m;
+            manager[1].TotalCashSum = 23m;
+            Assert.Equal(74.25m, manager.PaidCash);
+            // 1000 + 25 - 50 still fits the first, 500 + 3 - 20 the second.
+            Assert.Equal(975m + 483m, manager.MaxPossibleCash);
+            Assert.False(manager.AllMoneyReceived);
+            manager[0].UserMoneyInput = 50m;
+            manager[1].IsDelivery = true;
+            Assert.True(manager.AllMoneyReceived);
+
+            Assert.Equal(new[] { PaymentMethod.Cash }, context.AvailablePaymentMethods);
+            context.PayMethod = PaymentMethod.BankCard;
+            Assert.Equal(PaymentMethod.Cash, context.PayMethod);
+            manager.RemoveVariable(1);
+            Assert.Equal(new[] { PaymentMethod.Cash, PaymentMethod.BankCard }, context.AvailablePaymentMethods);
+            Assert.Equal(PaymentMethod.BankCard, context.PayMethod);
+            manager[0].PaymentMethod = PaymentMethod.Cash;
+            context.EnsureCorrectPaymentMethod();
+            Assert.Equal(PaymentMethod.BankCard, manager[0].PaymentMethod);
+
+            manager.RemoveCurrentVariable();
+            Assert.True(manager.IsDefaultState);
+            context.Clear();
+            Assert.False(context.NCPContext.IsContextActive);
+        }
+
+        [Fact]
+        public void SessionTakesTheServiceWithItsEntryPageAndRoutesItsValidation()
+        {
+            context.ChangeUpService(101);
+            Assert.Equal(101, context.CurrentServiceID);
+            Assert.Equal("Zalvetia/CredentialsEnter", manager.CurrentItem.EntryPage);
+            Assert.Equal(ServiceStatus.Activated, context.CurrentServiceStatus);
+            Assert.Equal("Zalvetia/ZalvetiaResult", context.GetValidationPage());
+            context.ChangeUpService(999);
+            Assert.Equal(101, context.CurrentServiceID);
+            Assert.Equal(ServiceStatus.Expired, context.GetServiceStatus(Db.GetServiceInfo(103)));
+            Assert.Equal(101, Db.ServiceByIdentity("acc-101").Service.ServiceID);
+
+            // Pages of no known entry are chosen by what validation returned.
+            context.ChangeUpService(102);
+            var item = manager.CurrentItem;
+            Assert.Equal(string.Empty, context.GetValidationPage(item));
+            item["amountenter"] = "no";
+            Assert.Equal(string.Empty, context.GetValidationPage(item));
+            item["amountenter"] = "True";
+            Assert.Equal("MiddlewarePages/ServiceMoneyAmountEnter", context.GetValidationPage(item));
+            item["utilities_input_xml"] = "<x/>";
+            Assert.Equal("Utilities/CounterList", context.GetValidationPage(item));
+
+            // Before payment the services validation did not pass are dropped.
+            manager.AddService(Db.GetServiceInfo(101));
+            manager[0].IsValid = true;
+            context.InvalidateLastService();
+            Assert.True(context.RemoveInvalidServices());
+            Assert.Equal(102, manager.CurrentItem.ServiceId);
+            Assert.Equal(1, manager.ClientServices.Count);
+        }
+
+        [Fact]
+        public void OnePaymentSplitsCashIntoPaySumAndFeeByItsMethod()
+        {
+            var data = new ClientServiceData(Db.GetServiceInfo(101)) { TotalCashSum = 102.5m };
+            Assert.Equal(100m, data.TotalPaySum);
+            Assert.Equal(2.5m, data.TotalCommSum);
+            Assert.Equal(0.025m, data.UsedCommission.CommissionRate.Value);
+
+            // By card the fee is a share of the whole sum: 1.025 rounds to 1.03.
+            data.PaymentMethod = PaymentMethod.BankCard;
+            Assert.Equal(101.47m, data.TotalPaySum);
+            Assert.Equal(1.03m, data.TotalCommSum);
+
+            // A fixed price: the cash it asks for credits exactly that price.
+            data.PaymentMethod = PaymentMethod.Cash;
+            data.SetFixedPrice(200m);
+            Assert.Equal(205m, data.UserMoneyCash);
+            data.TotalCashSum = data.UserMoneyCash.Value;
+            Assert.Equal(200m, data.TotalPaySum);
+            Assert.Equal(5m, data.TotalCommSum);
+            Assert.True(data.IsMoneyAmountValid());
+            Assert.False(data.IsMoneyAmountValid(1000.01m));
+
+            // An additional fee from validation is added to every fee.
+            data["additional_commission", VariableType.None] = "1.5";
+            Assert.Equal(6.5m, data.CommissionByPaySum(200m));
+        }
+
+        [Fact]
+        public void PropertiesStringEscapesSeparatorsAndVariableViewsFilterByType()
+        {
+            context.ChangeUpService(101);
+            context.UserVariables["phone"] = "050";
+            context.AllVariables["account", VariableType.Requisite] = "a=b;c";
+            manager.CurrentItem["note"] = "internal";
+
+            Assert.Equal("account=a%3Db%3Bc;", manager.CurrentItem.PropsStr);
+            Assert.Equal("050", context.UserVariables["phone"]);
+            Assert.Null(context.UserVariables["account"]);
+            Assert.Equal("a=b;c", context.AllVariables["account"]);
+            Assert.True(context.UserVariables.HasVariable("PHONE"));
+            Assert.False(context.UserVariables.Remove("account"));
+            Assert.True(context.AllVariables.Remove("account"));
+            Assert.Equal(string.Empty, manager.CurrentItem.PropsStr);
+        }
+    }
+}
