@@ -72,8 +72,8 @@ namespace Garvifen.Terminal.Modules
             type = Nullable.GetUnderlyingType(type) ?? type;
             if (type.IsEnum)
             {
-                // для enum сначала конвертим в int
-                result = (T)Convert.ChangeType(value, typeof(int));
+                // для enum сначала конвертим в целое, затем в enum любого базового типа
+                result = (T)Enum.ToObject(type, Convert.ToInt64(value));
             }
             else
             {

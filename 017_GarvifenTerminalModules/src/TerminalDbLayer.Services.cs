@@ -507,8 +507,9 @@ namespace Garvifen.Terminal.Modules
             // The first branch lists the button's own services, excluding group_priority -2. The
             // second branch lists its child buttons. UNION ALL names its columns after the first
             // branch, so a button row's activated, serv_id and type_id arrive as active_count,
-            // min_serv_id and button_type. The recursive CTE starts from a seed row for @button_id
-            // and walks all descendant buttons. For each descendant it counts its own services
+            // min_serv_id and button_type. The recursive CTE button_tree walks all descendant
+            // buttons of @button_id (SQLite allows no aggregate inside the recursion); next to a
+            // seed row for @button_id, button_parent gives for each descendant its own services
             // with group_priority >= 0 as visible, summing activated and taking the max priority
             // and payment_count and the min serv_id and importance. Joining the CTE to itself sets
             // total_services to the sum of visible over every walked row whose button_id is not
@@ -544,7 +545,7 @@ namespace Garvifen.Terminal.Modules
                     				bt.img
                     		FROM 	SERVICES_BUTTONS sb,
                     				(   select q2.*, sum(q1.visible) total_services
-                    					from 	(	WITH RECURSIVE button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
+                    					from 	(	WITH RECURSIVE button_tree(button_id) AS (values(@button_id) union all SELECT sb0.button_id FROM SERVICES_BUTTONS sb0 join button_tree bt on sb0.parent_button_id = bt.button_id), button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
                     										values(@button_id,0,null,0,0,0,0,0,0) 
                     										union all
                     										SELECT 	sb1.button_id,
@@ -557,13 +558,13 @@ namespace Garvifen.Terminal.Modules
                     												min(s.serv_id) serv_id,			
                     												min(s.importance) importance			
                     										FROM   	SERVICES_BUTTONS sb1
-                    										join 	button_parent bp on sb1.parent_button_id = bp.button_id
+                    										join 	button_tree bp on sb1.parent_button_id = bp.button_id
                     										left join SERVICES s on s.button_id = sb1.button_id and s.group_priority >=0
                                                             left join SERVICE_RATES sr on sr.service_id = s.serv_id
                     										group by sb1.button_id) 
                     										SELECT bp.* FROM button_parent bp
                     								) q1,
-                    								(	WITH RECURSIVE button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
+                    								(	WITH RECURSIVE button_tree(button_id) AS (values(@button_id) union all SELECT sb0.button_id FROM SERVICES_BUTTONS sb0 join button_tree bt on sb0.parent_button_id = bt.button_id), button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
                     										values(@button_id,0,null,0,0,0,0,0,0) 
                     										union all
                     										SELECT 	sb1.button_id,
@@ -576,7 +577,7 @@ namespace Garvifen.Terminal.Modules
                     												min(s.serv_id) serv_id,			
                     												min(s.importance) importance			
                     										FROM   	SERVICES_BUTTONS sb1
-                    										join 	button_parent bp on sb1.parent_button_id = bp.button_id
+                    										join 	button_tree bp on sb1.parent_button_id = bp.button_id
                     										left join SERVICES s on s.button_id = sb1.button_id and s.group_priority >=0
                                                             left join SERVICE_RATES sr on sr.service_id = s.serv_id
                     										group by sb1.button_id) 

@@ -122,7 +122,10 @@ namespace System.Data.SQLite
 		public object Value { get; set; }
 	}
 
-	/// <summary>A command's parameters, found by name with or without the @, : or $ prefix.</summary>
+	/// <summary>
+	/// A command's parameters, found by name with or without the @, : or $ prefix; of two with
+	/// one name the later is bound, as the provider binds them in order.
+	/// </summary>
 	public sealed class SQLiteParameterCollection
 	{
 		private readonly List<SQLiteParameter> items = new List<SQLiteParameter>();
@@ -173,7 +176,7 @@ namespace System.Data.SQLite
 		internal SQLiteParameter Find(string name)
 		{
 			name = name.TrimStart('@', ':', '$');
-			return items.Find(p => string.Equals(p.ParameterName.TrimStart('@', ':', '$'), name, StringComparison.OrdinalIgnoreCase));
+			return items.FindLast(p => string.Equals(p.ParameterName.TrimStart('@', ':', '$'), name, StringComparison.OrdinalIgnoreCase));
 		}
 	}
 }
