@@ -1,5 +1,5 @@
 /*
- * Declares the database layer as one partial class that implements every terminal DB interface.
+ * A part of the database layer, the partial class that implements every terminal DB interface.
  * This part adds two lazily resolved dependencies that the other parts share.
  */
 using System.Data.SQLite;

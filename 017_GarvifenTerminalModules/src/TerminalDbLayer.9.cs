@@ -1,6 +1,6 @@
 /*
  * Stores the kiosk's survey content, survey votes, per-period traffic counters and service-menu
- * users in a local SQLite database, as one partial class that implements three data interfaces.
+ * users in a local SQLite database: the survey, traffic and user parts of the layer.
  * Survey content is replaced as a whole inside one transaction and then read back one question at
  * a time. A question counts as an entry question when no answer names it as its next question, and
  * a survey session, keyed by a guid, skips questions it already has votes for. Votes and traffic
