@@ -262,11 +262,15 @@ namespace Garvifen.Terminal.Modules
 
                     #region commissions
 
-                    // Each commission row is written with REPLACE, and the service's earlier
-                    // commission rows are not deleted first, unlike the page parameters below.
-                    // Rows are overwritten only where they conflict on a unique key of
-                    // COMMISSIONS_EX. The service id comes from each item, not from
+                    // The service's earlier commission rows are deleted first, as the page
+                    // parameters below are, so that an update replaces them instead of adding
+                    // to them. The service id of each new row comes from the item, not from
                     // serviceInfo.Service.
+                    using (var commissionsDel = new SQLiteCommand("DELETE FROM COMMISSIONS_EX WHERE serv_id = @serv_id", Connection, transaction))
+                    {
+                        commissionsDel.Parameters.Add("@serv_id", DbType.Int32).Value = serviceInfo.Service.ServiceID;
+                        commissionsDel.ExecuteNonQuery();
+                    }
                     foreach (var item in serviceInfo.PayCommissions)
                     {
                         query = @"REPLACE INTO COMMISSIONS_EX (serv_id, date_from, date_to, time_from, time_to, amount_from, amount_to, comm_rate, comm_sum, comm_min, comm_max, round_left, round_right, round_grain, pay_method_id) 

@@ -69,6 +69,13 @@ namespace Tests.Database
             Assert.True(parameters[1].IsComplex);
             Assert.True(parameters[2].IsImage);
 
+            var changed = Info(11, 100, 0);
+            changed.PayCommissions[0].CommissionRate = 2m;
+            changed.Service.Language[0].Value = "[Text:Pay again]";
+            Db.UpdateServicesInfo(changed, "h11b");
+            Assert.Equal(2m, Db.GetServiceInfo(11).PayCommissions.Single().CommissionRate);
+            Assert.Equal("Pay again", Db.FillLanguageDictionary(1)[5]["Text"][11]);
+
             Db.DeleteServiceInfoById(10);
             Assert.Null(Db.GetServiceInfo(10));
             Assert.False(Db.ServiceDataDictionary.ContainsKey(10));

@@ -196,7 +196,7 @@ CREATE TABLE LANGUAGES_DICTONARY (
   lang_serv_id INTEGER,                                                      -- NULL: a standard text, else a serv_id
   sub_item     TEXT,
   value        TEXT,                                                         -- "[Tag:..][Content:..][Text:..]"
-  UNIQUE (lang_id, lang_dict_id, lang_serv_id, sub_item));
+  UNIQUE (lang_id, lang_dict_id, lang_serv_id));                             -- a service's text is replaced
 
 -- ===== users / surveys =====
 CREATE TABLE USERS (
