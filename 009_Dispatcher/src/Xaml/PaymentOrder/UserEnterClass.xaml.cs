@@ -30,8 +30,8 @@ namespace Dispatcher.Xaml.PaymentOrder
 	using Garvifen.Common.BusinessObjects;
 	using Garvifen.Common.BusinessObjects.Validation;
 
-	using Utilities;
-	using Utilities.ExtensionHelpers;
+	using global::Utilities;
+	using global::Utilities.ExtensionHelpers;
 
 	/// <summary>
 	/// Логика взаимодействия для UserEnter.xaml
