@@ -14,9 +14,8 @@ using Repositories;
 using Repositories.Dictionary;
 using Repositories.Group;
 using Repositories.Language;
-using SettingsConfig;
+using System.Threading;
 using Tests.ClientServices;
-using Utilities;
 using Xunit;
 
 namespace Tests.Repositories
@@ -133,8 +132,10 @@ namespace Tests.Repositories
             info.Service.Language = new[] { new ServicePageLangParam { LangID = 1, LangDictID = 100, LangServID = 301, Value = "Оплатити послугу" } }.ToList();
             Db.UpdateServicesInfo(info, "hash");
 
-            DependencyManager.Resolve<Settings>().UISettings.Language = "uk-UA";
             var languages = new LanguageContext();
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            var language = languages.Setting.UISettings.Language;
+            languages.Setting.UISettings.Language = "uk-UA";
             string changed = null;
             languages.PropertyChanged += (s, e) => changed = e.PropertyName;
             try
@@ -159,6 +160,8 @@ namespace Tests.Repositories
             }
             finally
             {
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
+                languages.Setting.UISettings.Language = language;
                 languages.ClearCache();
                 languages.UnregisterDictionary(CultureInfo.GetCultureInfo("uk-UA"));
                 languages.UnregisterDictionary(CultureInfo.GetCultureInfo("en-US"));
