@@ -9,7 +9,6 @@ using Garvifen.Common.BusinessObjects;
 using Interfaces;
 using Interfaces.ClientService;
 using Interfaces.PaymentReceiver;
-using Interfaces.Statistic;
 using Moq;
 using Repositories.Dictionary;
 using Xunit;
@@ -18,13 +17,11 @@ namespace Tests.ClientServices
 {
     public class ClientServiceTests : KioskTest
     {
-        private readonly Mock<IStatisticAccounter> statistics = new Mock<IStatisticAccounter>();
         private readonly ClientServiceManager manager = new ClientServiceManager();
         private readonly ClientServiceContext context = new ClientServiceContext();
 
         public ClientServiceTests()
         {
-            Register<IStatisticAccounter>(statistics.Object);
             Register<IPaymentsReceiver>(new Mock<IPaymentsReceiver>().Object);
             Register<IClientServiceManager>(manager);
             Register<IClientServiceContext>(context);
