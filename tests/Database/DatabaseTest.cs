@@ -1,10 +1,13 @@
 // What every database test starts from: no database file and no terminal certificate, the settings
 // and the NCP context the layer resolves, and the layer the program makes on start. Afterwards the
-// layer is stopped and its files, and any certificate a test put into the store, are removed.
+// layer is stopped and its files, and any certificate a test put into the store, are removed. The
+// file and the store are the machine's, so a test holds a lock that test runs of other checkouts
+// on the same machine wait for.
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using Garvifen.Terminal.Modules;
 using Interfaces.ClientService;
 using Moq;
@@ -24,6 +27,7 @@ namespace Tests.Database
     {
         protected static readonly string Folder = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar), "Dispatcher", "Database");
         protected static readonly string FileName = Path.Combine(Folder, "terminaldb.db");
+        private readonly FileStream machineLock = LockMachine();
         private readonly bool folderExisted = Directory.Exists(Folder);
         private X509Certificate2 certificate;
         internal TerminalDbLayer Db;
@@ -66,6 +70,23 @@ namespace Tests.Database
             }
         }
 
+        private static FileStream LockMachine()
+        {
+            var stream = new FileStream(Path.Combine(Path.GetTempPath(), "kiosk-database-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            for (var tries = 0; ; tries++)
+            {
+                try
+                {
+                    stream.Lock(0, 1);
+                    return stream;
+                }
+                catch (IOException) when (tries < 6000)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
         private static void DeleteFiles()
         {
             File.Delete(FileName);
@@ -77,12 +98,15 @@ namespace Tests.Database
             Db?.Uninitialize();
             DeleteFiles();
             if (!folderExisted && Directory.Exists(Folder)) Directory.Delete(Folder);
-            if (certificate == null) return;
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
-                store.Remove(stored);
-            store.Close();
+            if (certificate != null)
+            {
+                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                store.Open(OpenFlags.ReadWrite);
+                foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
+                    store.Remove(stored);
+                store.Close();
+            }
+            machineLock.Dispose();
         }
     }
 }
