@@ -728,7 +728,8 @@ namespace Network
         [OnBackgroundThread]
         private void SearchForModemsAsync()
         {
-            SearchForModems();
+            // No weaver moves [OnBackgroundThread] methods off the caller's thread in this build.
+            ThreadPool.QueueUserWorkItem(state => SearchForModems());
         }
 
         private void SearchForModems()
@@ -814,7 +815,9 @@ namespace Network
 
         public void Start()
         {
-            StartInternal();
+            // StartInternal waits for Initialize and then checks the links, so it must not hold up
+            // the caller; no weaver moves it to a background thread in this build.
+            ThreadPool.QueueUserWorkItem(state => StartInternal());
         }
 
         [OnBackgroundThread]

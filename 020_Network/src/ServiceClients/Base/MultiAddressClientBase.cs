@@ -142,7 +142,7 @@ namespace Network.ServiceClients.Base
         /// </summary>
         protected WcfClientBase<T> CreateConnector(EndpointAddress address)
         {
-            return certificate != null ? new CertificateWcfClient<T>(address, certificate) : new LoginWcfClient<T>(address, login, password);
+            return certificate != null ? (WcfClientBase<T>)new CertificateWcfClient<T>(address, certificate) : new LoginWcfClient<T>(address, login, password);
         }
         private readonly ILog logger;
         private readonly X509Certificate2 certificate;
