@@ -1,5 +1,5 @@
 /*
- * Stand-in for the terminal server's data (see TerminalServer.cs): what the stand-in hands out to
+ * Stand-in for the terminal server's data (see Server.cs): what the stand-in hands out to
  * a kiosk. It starts with an empty catalogue and the kiosk properties a kiosk needs at every start
  * (the four header keys and the ping frequency), and can be read from a file written by
  * DataContractSerializer (the same Serializer the kiosk's ...Zip payloads use).

@@ -35,8 +35,8 @@ using Newtonsoft.Json;
 
 namespace TerminalServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class TerminalServer : IUpdatesService, IPaymentsService, IEventsService, ITerminalService
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false, IncludeExceptionDetailInFaults = true)]
+    public class Server : IUpdatesService, IPaymentsService, IEventsService, ITerminalService
     {
         /// <summary>
         /// Language strings handed out per GetLanguagesBatchZip call.
@@ -47,10 +47,10 @@ namespace TerminalServer
         private readonly Queue<KioskCommand> commands = new Queue<KioskCommand>();
         private readonly List<KeyValuePair<string, object>> received = new List<KeyValuePair<string, object>>();
         private readonly Dictionary<int, List<Payment>> paymentBatches = new Dictionary<int, List<Payment>>();
-        private ServiceHost host;
+        private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         private long lastCommandId;
 
-        public TerminalServer(ServerState state, string commandsFile)
+        public Server(ServerState state, string commandsFile)
         {
             State = state ?? new ServerState();
             CommandsFile = commandsFile;
@@ -71,33 +71,36 @@ namespace TerminalServer
         }
 
         /// <summary>
-        /// Starts the four services on 127.0.0.1; port 0 takes a free port.
+        /// Starts the four services on 127.0.0.1, one host each (Mono serves one contract a host);
+        /// port 0 takes a free port.
         /// </summary>
         public void Start(int port)
         {
             Port = port != 0 ? port : FreePort();
-            host = new ServiceHost(this, new Uri(BaseAddress));
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
-            host.AddServiceEndpoint(typeof(IUpdatesService), binding, "UpdatesService");
-            host.AddServiceEndpoint(typeof(IPaymentsService), binding, "PaymentsService");
-            host.AddServiceEndpoint(typeof(IEventsService), binding, "EventsService");
-            host.AddServiceEndpoint(typeof(ITerminalService), binding, "TerminalService");
-            host.Open();
+            foreach (Type contract in new[] { typeof(IUpdatesService), typeof(IPaymentsService), typeof(IEventsService), typeof(ITerminalService) })
+            {
+                var host = new ServiceHost(this, new Uri(BaseAddress + contract.Name.Substring(1)));
+                host.AddServiceEndpoint(contract, binding, string.Empty);
+                host.Open();
+                hosts.Add(host);
+            }
         }
 
         public void Stop()
         {
-            if (host == null)
-                return;
-            try
+            foreach (ServiceHost host in hosts)
             {
-                host.Close();
+                try
+                {
+                    host.Close();
+                }
+                catch (Exception)
+                {
+                    host.Abort();
+                }
             }
-            catch (Exception)
-            {
-                host.Abort();
-            }
-            host = null;
+            hosts.Clear();
         }
 
         public static int FreePort()
@@ -390,26 +393,30 @@ namespace TerminalServer
             return State.BillAcceptInfos;
         }
 
-        /// <summary>
-        /// Issues a self-signed certificate named CN=&lt;kiosk id&gt; as a PFX protected with the
-        /// kiosk id, the form the kiosk imports.
-        /// </summary>
         public byte[] GenerateCertificate(CertificateGenerationArgs args)
         {
             Keep("GenerateCertificate", args);
             try
             {
-                using (RSA key = RSA.Create())
-                {
-                    var request = new CertificateRequest("CN=" + args.KioskID, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    using (X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)))
-                        return certificate.Export(X509ContentType.Pfx, args.KioskID.ToString());
-                }
+                return IssueCertificate(args.KioskID);
             }
-            catch (PlatformNotSupportedException ex)
+            catch (Exception ex) when (ex is PlatformNotSupportedException || ex is TypeLoadException)
             {
-                // Mono builds no certificates; the .NET Framework on Windows does.
                 throw new FaultException<UpdatesServiceException>(new UpdatesServiceException(ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// A self-signed certificate named CN=&lt;kiosk id&gt;, as a PFX protected with the kiosk
+        /// id, the form the kiosk imports. Mono has no CertificateRequest; the .NET Framework has.
+        /// </summary>
+        private static byte[] IssueCertificate(int kioskId)
+        {
+            using (RSA key = RSA.Create())
+            {
+                var request = new CertificateRequest("CN=" + kioskId, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                using (X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)))
+                    return certificate.Export(X509ContentType.Pfx, kioskId.ToString());
             }
         }
 
@@ -585,7 +592,20 @@ namespace TerminalServer
 
         public byte[] GenerateNewCertificate(int kioskId, string certSerial)
         {
-            return GenerateCertificate(new CertificateGenerationArgs { KioskID = kioskId, CertificateSerial = certSerial });
+            return ((ITerminalService)this).GenerateCertificate(new CertificateGenerationArgs { KioskID = kioskId, CertificateSerial = certSerial });
+        }
+
+        byte[] ITerminalService.GenerateCertificate(CertificateGenerationArgs args)
+        {
+            Keep("GenerateCertificate", args);
+            try
+            {
+                return IssueCertificate(args.KioskID);
+            }
+            catch (Exception ex) when (ex is PlatformNotSupportedException || ex is TypeLoadException)
+            {
+                throw new FaultException<TerminalServiceException>(new TerminalServiceException(ex.Message));
+            }
         }
 
         public Dictionary<string, byte[]> GenerateNewSignedCertificate(int kioskId, byte[] publicKey)
