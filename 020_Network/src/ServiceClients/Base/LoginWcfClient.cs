@@ -1,5 +1,6 @@
 /*
- * A channel that signs in with a login and password (HTTP basic authentication).
+ * A channel that signs in with a login and password (HTTP basic authentication); with no login it
+ * calls anonymously.
  */
 using System.ServiceModel;
 
@@ -8,7 +9,7 @@ namespace Network.ServiceClients.Base
     public class LoginWcfClient<T> : WcfClientBase<T> where T : class
     {
         public LoginWcfClient(EndpointAddress address, string login, string password)
-            : base(address, HttpClientCredentialType.Basic, credentials =>
+            : base(address, login != null ? HttpClientCredentialType.Basic : HttpClientCredentialType.None, credentials =>
             {
                 credentials.UserName.UserName = login;
                 credentials.UserName.Password = password;
