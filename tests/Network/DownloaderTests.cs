@@ -18,6 +18,7 @@ namespace Tests.Network
         private readonly HttpListener listener = new HttpListener();
         private readonly Queue<byte[]> answers = new Queue<byte[]>();
         private readonly Multimedia media;
+        private readonly bool mediaFolderExisted;
         private int requests;
 
         public DownloaderTests()
@@ -33,6 +34,7 @@ namespace Tests.Network
                 MultimediaName = Guid.NewGuid().ToString("N") + ".png",
                 MultimediaMd5 = BitConverter.ToString(MD5.Create().ComputeHash(content)).Replace("-", string.Empty).ToLowerInvariant()
             };
+            mediaFolderExisted = Directory.Exists(Path.GetDirectoryName(media.LocalPath));
         }
 
         /// <summary>
@@ -67,6 +69,8 @@ namespace Tests.Network
         {
             listener.Close();
             File.Delete(media.LocalPath);
+            if (!mediaFolderExisted && Directory.Exists(Path.GetDirectoryName(media.LocalPath)))
+                Directory.Delete(Path.GetDirectoryName(media.LocalPath));
         }
 
         [Fact]
