@@ -16,8 +16,6 @@ using Dispatcher.Controls.Inputs;
 using Dispatcher.Context;
 
 using Interfaces.UI.Interfaces;
-using PostSharp.Aspects;
-using PostSharp.Patterns.Threading;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -69,7 +67,7 @@ namespace Dispatcher.AnimationKeyboards
 			KeyBoard.CultureChanged += KeyboardCultureChanged;
 		}
 
-		private void KeyBoardLayoutChanged(object sender, EventArgs e)
+		private void KeyBoardLayoutChanged(object sender)
 		{
 			// Bindings re-read the allowed characters whenever the key layout changes.
 			this.NotifyPropertyChanged("ValidCharacters");
@@ -425,7 +423,7 @@ namespace Dispatcher.AnimationKeyboards
 			{
 				entriesUa = value;
 				// The language is flagged as usable only when its list has entries.
-				KeyBoard.ChangeRestrictedCulture("uk-UA", !entriesUa.IsEmpty());
+				KeyBoard.UAButtonEnabled = !entriesUa.IsEmpty();
 			}
 		}
 
@@ -435,7 +433,7 @@ namespace Dispatcher.AnimationKeyboards
 			set
 			{
 				entriesRU = value;
-				KeyBoard.ChangeRestrictedCulture("ru-RU", !entriesRU.IsEmpty());
+				KeyBoard.RUButtonEnabled = !entriesRU.IsEmpty();
 			}
 		}
 
@@ -445,7 +443,7 @@ namespace Dispatcher.AnimationKeyboards
 			set
 			{
 				entriesEn = value;
-				KeyBoard.ChangeRestrictedCulture("en-US", !entriesEn.IsEmpty());
+				KeyBoard.ENButtonEnabled = !entriesEn.IsEmpty();
 			}
 		}
 		

@@ -9,9 +9,7 @@
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Containers;
 using Dispatcher.Controls.Inputs;
-using Dispatcher.Converters;
 using Dispatcher.Context;
-using Dispatcher.Language.Interface;
 using Interfaces.UI.Interfaces;
 using System.Collections.Generic;
 using System.Windows;

@@ -7,7 +7,6 @@
  * the connection watcher is built here rather than resolved. Settings and AllVariables derive
  * their values from other properties and fall back when those are null.
  */
-using Dispatcher.Helpers;
 using Interfaces;
 using Interfaces.CashValidator;
 using Interfaces.ClientService;
