@@ -6,7 +6,7 @@
  */
 using System;
 using System.ComponentModel;
-using Dispatcher.Controls.Annotations;
+using Dispatcher.Annotations;
 using Dispatcher.Context;
 using Interfaces.DB.Enums;
 using Interfaces.Printers.Enum;
