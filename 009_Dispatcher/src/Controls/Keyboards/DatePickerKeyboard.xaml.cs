@@ -4,7 +4,6 @@
  * cannot be chosen and "CalendarMode" the calendar's view (month, year, decade).
  */
 using System.Collections.Generic;
-using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Interfaces.UI.Interfaces;
@@ -12,18 +11,17 @@ using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Controls.Keyboards
 {
-	public partial class DatePickerKeyboard : UserControl, IAnimatableKeyboard
+	public partial class DatePickerKeyboard
 	{
-		private IBaseInput attachedControl;
-
 		public DatePickerKeyboard()
 		{
 			InitializeComponent();
 		}
 
-		public void ShowKeyboard(IBaseInput attachedControl, Dictionary<string, object> parameters = null)
+		public override void ShowKeyboard(IBaseInput attachedControl, Dictionary<string, object> parameters = null)
 		{
-			this.attachedControl = null;
+			// Detached first, so that clearing the old choice writes nothing into an input.
+			AttachedControl = null;
 			Calendar.SelectedDate = null;
 			Calendar.BlackoutDates.Clear();
 			var blackOutDates = parameters.SafeValue("BlackOutDates") as IEnumerable<CalendarDateRange>;
@@ -34,28 +32,16 @@ namespace Dispatcher.Controls.Keyboards
 			}
 			var mode = parameters.SafeValue("CalendarMode");
 			Calendar.DisplayMode = mode is CalendarMode ? (CalendarMode)mode : CalendarMode.Month;
-			this.attachedControl = attachedControl;
-			Visibility = Visibility.Visible;
-		}
-
-		public void HideControl()
-		{
-			Visibility = Visibility.Collapsed;
-			attachedControl = null;
+			base.ShowKeyboard(attachedControl, parameters);
 		}
 
 		private void CalendarSelectedDatesChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (attachedControl == null || Calendar.SelectedDate == null)
+			if (AttachedControl == null || Calendar.SelectedDate == null)
 				return;
-			attachedControl.Text = Calendar.SelectedDate.Value.ToShortDateString();
+			AttachedControl.Text = Calendar.SelectedDate.Value.ToShortDateString();
 			// The calendar keeps the mouse after a choice; releasing it lets the next tap through.
 			Mouse.Capture(null);
-			HideControl();
-		}
-
-		private void HideClick(object sender, RoutedEventArgs e)
-		{
 			HideControl();
 		}
 	}

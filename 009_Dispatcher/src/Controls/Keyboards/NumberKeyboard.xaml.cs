@@ -1,7 +1,6 @@
 /*
- * Digit keypad that types into AttachedControl: digits are added, C clears all and the arrow
- * clears the last one. On a page it is bound to the page's input; in the main window it is shown
- * by ShowKeyboard for the input pressed, with an OK key that hides it.
+ * Digit keypad: digits are added to the attached input, C clears all and the arrow clears the last
+ * digit. Shown in the main window, it has an OK key that hides it.
  */
 using System.Collections.Generic;
 using System.Windows;
@@ -10,33 +9,17 @@ using Interfaces.UI.Interfaces;
 
 namespace Dispatcher.Controls.Keyboards
 {
-	public partial class NumberKeyboard : UserControl, IAnimatableKeyboard
+	public partial class NumberKeyboard
 	{
-		public static readonly DependencyProperty AttachedControlProperty =
-			DependencyProperty.Register("AttachedControl", typeof(IBaseInput), typeof(NumberKeyboard));
-
 		public NumberKeyboard()
 		{
 			InitializeComponent();
 		}
 
-		public IBaseInput AttachedControl
+		public override void ShowKeyboard(IBaseInput attachedControl, Dictionary<string, object> parameters = null)
 		{
-			get { return (IBaseInput)GetValue(AttachedControlProperty); }
-			set { SetValue(AttachedControlProperty, value); }
-		}
-
-		public void ShowKeyboard(IBaseInput attachedControl, Dictionary<string, object> parameters = null)
-		{
-			AttachedControl = attachedControl;
 			HideButton.Visibility = Visibility.Visible;
-			Visibility = Visibility.Visible;
-		}
-
-		public void HideControl()
-		{
-			Visibility = Visibility.Collapsed;
-			AttachedControl = null;
+			base.ShowKeyboard(attachedControl, parameters);
 		}
 
 		private void DigitClick(object sender, RoutedEventArgs e)
@@ -57,11 +40,6 @@ namespace Dispatcher.Controls.Keyboards
 		{
 			if (AttachedControl != null)
 				AttachedControl.ClearAll();
-		}
-
-		private void HideClick(object sender, RoutedEventArgs e)
-		{
-			HideControl();
 		}
 	}
 }
