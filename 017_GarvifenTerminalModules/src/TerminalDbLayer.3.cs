@@ -1,5 +1,5 @@
 /*
- * Declares the database layer as one partial class that implements every terminal DB interface.
+ * A part of the database layer, the partial class that implements every terminal DB interface.
  * This part adds two lazily resolved dependencies that the other parts share.
  */
 using System.Data.SQLite;
@@ -13,36 +13,7 @@ using Utilities;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : 
-    IDBManager, 
-    IDBMultimediaManager, 
-    IDBAuthorizeManager,
-    IDBBannerManager,
-    IDBBillsManager,
-    IDBCassetteManager, 
-    IDBServerAddressManager, 
-    IDBKioskDeviceManager, 
-    IDBEventManager,
-    IExecuteQuery,
-    IDBKioskData, 
-    IDBKioskLockManager, 
-    IDBLanguageManager, 
-    IDBLogsManager, 
-    IDBPaymentContext, 
-    IDBPaymentManager, 
-    IDBAdvertisementManager,
-    IDBRequestCacheManager, 
-    IRestoreDatabasePassword, 
-    IDBServiceManager, 
-    IDBSettingsConfig, 
-    IDBStatisticManager, 
-    IDBSurveyManager, 
-    IDBTrafficManager, 
-    IDBUserManager, 
-    ITerminalDbLayer, 
-    IInitializable, 
-    IDBTerminalDataProvider,
-    IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         protected INCPContext NcpContext
         {

@@ -16,40 +16,13 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.Linq;
-using Garvifen.Common.ApiLayers;
-using Garvifen.Common.ApiLayers.AuthorizeManager;
-using Garvifen.Common.Banners;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.BusinessObjects.Banner;
-using Garvifen.Common.Certificates;
-using Garvifen.Common.Database;
-using Garvifen.Common.Helpers;
-using Garvifen.Common.Interfaces;
-using Garvifen.Common.Interfaces.DB;
-using Garvifen.Common.SettingsConfig;
-using Garvifen.Common.Utilites;
-using Garvifen.Common.Utilites.Cryptography;
-using Garvifen.Common.Utilites.Logger;
-using Garvifen.ExchangeLib.Converters;
-using Garvifen.ExchangeLib.Services;
-using Garvifen.ExchangeLib.SessionPinger;
-using Garvifen.ToolLib;
-using Garvifen.Terminal.Common;
-using TerminalBusinessObjects;
-using TerminalInterfaces;
-using Garvifen.Common.BusinessObjects.AdTypes;
+using Interfaces;
+using Interfaces.DB;
 
 namespace Garvifen.Terminal.Modules
 {
-    internal partial class TerminalDbLayer : IDBServerAddressManager, IDBAuthorizeManager, IDBBannerManager,
-        IDBBillsManager, IDBCassetteManager,
-        IDBKioskDeviceManager, IDBEventManager, IExecuteQuery, IDBKioskData,
-        IDBKioskLockManager, IDBLanguageManager, IDBLogsManager,
-        IDBMultimediaManager, IDBPaymentContext, IDBPaymentManager,
-        IDBAdvertisementManager, IDBRequestCacheManager, IRestoreDatabasePassword, IDBServiceManager,
-        IDBSettingsConfig, IDBStatisticManager, IDBSurveyManager,
-        IDBTrafficManager, IDBUserManager, ITerminalDbLayer,
-        IDBManager, IInitializable, IDBTerminalDataProvider, IDBKioskEventManager
+    internal partial class TerminalDbLayer
     {
         /// <summary>
         /// Update service latest info
@@ -289,11 +262,15 @@ namespace Garvifen.Terminal.Modules
 
                     #region commissions
 
-                    // Each commission row is written with REPLACE, and the service's earlier
-                    // commission rows are not deleted first, unlike the page parameters below.
-                    // Rows are overwritten only where they conflict on a unique key of
-                    // COMMISSIONS_EX. The service id comes from each item, not from
+                    // The service's earlier commission rows are deleted first, as the page
+                    // parameters below are, so that an update replaces them instead of adding
+                    // to them. The service id of each new row comes from the item, not from
                     // serviceInfo.Service.
+                    using (var commissionsDel = new SQLiteCommand("DELETE FROM COMMISSIONS_EX WHERE serv_id = @serv_id", Connection, transaction))
+                    {
+                        commissionsDel.Parameters.Add("@serv_id", DbType.Int32).Value = serviceInfo.Service.ServiceID;
+                        commissionsDel.ExecuteNonQuery();
+                    }
                     foreach (var item in serviceInfo.PayCommissions)
                     {
                         query = @"REPLACE INTO COMMISSIONS_EX (serv_id, date_from, date_to, time_from, time_to, amount_from, amount_to, comm_rate, comm_sum, comm_min, comm_max, round_left, round_right, round_grain, pay_method_id) 

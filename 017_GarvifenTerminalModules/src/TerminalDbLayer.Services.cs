@@ -13,9 +13,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using System.Text;
+using Interfaces.ClientService.Data;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Common.Helpers;
-using Garvifen.Common.Modules;
 using Garvifen.Terminal.Modules.SealedData;
 using Utilities.ExtensionHelpers;
 
@@ -508,8 +507,9 @@ namespace Garvifen.Terminal.Modules
             // The first branch lists the button's own services, excluding group_priority -2. The
             // second branch lists its child buttons. UNION ALL names its columns after the first
             // branch, so a button row's activated, serv_id and type_id arrive as active_count,
-            // min_serv_id and button_type. The recursive CTE starts from a seed row for @button_id
-            // and walks all descendant buttons. For each descendant it counts its own services
+            // min_serv_id and button_type. The recursive CTE button_tree walks all descendant
+            // buttons of @button_id (SQLite allows no aggregate inside the recursion); next to a
+            // seed row for @button_id, button_parent gives for each descendant its own services
             // with group_priority >= 0 as visible, summing activated and taking the max priority
             // and payment_count and the min serv_id and importance. Joining the CTE to itself sets
             // total_services to the sum of visible over every walked row whose button_id is not
@@ -545,7 +545,7 @@ namespace Garvifen.Terminal.Modules
                     				bt.img
                     		FROM 	SERVICES_BUTTONS sb,
                     				(   select q2.*, sum(q1.visible) total_services
-                    					from 	(	WITH RECURSIVE button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
+                    					from 	(	WITH RECURSIVE button_tree(button_id) AS (values(@button_id) union all SELECT sb0.button_id FROM SERVICES_BUTTONS sb0 join button_tree bt on sb0.parent_button_id = bt.button_id), button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
                     										values(@button_id,0,null,0,0,0,0,0,0) 
                     										union all
                     										SELECT 	sb1.button_id,
@@ -558,13 +558,13 @@ namespace Garvifen.Terminal.Modules
                     												min(s.serv_id) serv_id,			
                     												min(s.importance) importance			
                     										FROM   	SERVICES_BUTTONS sb1
-                    										join 	button_parent bp on sb1.parent_button_id = bp.button_id
+                    										join 	button_tree bp on sb1.parent_button_id = bp.button_id
                     										left join SERVICES s on s.button_id = sb1.button_id and s.group_priority >=0
                                                             left join SERVICE_RATES sr on sr.service_id = s.serv_id
                     										group by sb1.button_id) 
                     										SELECT bp.* FROM button_parent bp
                     								) q1,
-                    								(	WITH RECURSIVE button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
+                    								(	WITH RECURSIVE button_tree(button_id) AS (values(@button_id) union all SELECT sb0.button_id FROM SERVICES_BUTTONS sb0 join button_tree bt on sb0.parent_button_id = bt.button_id), button_parent(button_id, type_id, img, visible, activated, group_priority, payment_count, serv_id, importance) AS (
                     										values(@button_id,0,null,0,0,0,0,0,0) 
                     										union all
                     										SELECT 	sb1.button_id,
@@ -577,7 +577,7 @@ namespace Garvifen.Terminal.Modules
                     												min(s.serv_id) serv_id,			
                     												min(s.importance) importance			
                     										FROM   	SERVICES_BUTTONS sb1
-                    										join 	button_parent bp on sb1.parent_button_id = bp.button_id
+                    										join 	button_tree bp on sb1.parent_button_id = bp.button_id
                     										left join SERVICES s on s.button_id = sb1.button_id and s.group_priority >=0
                                                             left join SERVICE_RATES sr on sr.service_id = s.serv_id
                     										group by sb1.button_id) 
@@ -762,5 +762,80 @@ namespace Garvifen.Terminal.Modules
             return result;
         }
 
+        /// <summary>
+        /// Every service's page parameters from SERVICE_PARAMS: the top-level ones, each with the
+        /// parameters whose parent_page_param_id names it as its inner parameters.
+        /// </summary>
+        public IDictionary<int, IServiceParameter[]> ServiceDataDictionary
+        {
+            get
+            {
+                List<KeyValuePair<int?, ServiceParameter>> rows;
+                var services = new Dictionary<int, List<KeyValuePair<int?, ServiceParameter>>>();
+                using (var command = new SQLiteCommand("SELECT serv_id, page_param_id, parent_page_param_id, page_param_type, page_param_name, varchar_value, number_value " +
+                                                       "FROM SERVICE_PARAMS ORDER BY serv_id, page_param_id", Connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var serviceId = reader.SafeValue<int>("serv_id");
+                        if (!services.TryGetValue(serviceId, out rows)) services.Add(serviceId, rows = new List<KeyValuePair<int?, ServiceParameter>>());
+                        rows.Add(new KeyValuePair<int?, ServiceParameter>(reader.SafeValue<int?>("parent_page_param_id"), new ServiceParameter
+                        {
+                            ParameterId = reader.SafeValue<int>("page_param_id"),
+                            Type = reader.SafeValue<int>("page_param_type"),
+                            Name = reader.SafeValue<string>("page_param_name"),
+                            StringValue = reader.SafeValue<string>("varchar_value"),
+                            NumberValue = reader.SafeValue<decimal?>("number_value")
+                        }));
+                    }
+                }
+                var result = new Dictionary<int, IServiceParameter[]>();
+                foreach (var service in services)
+                {
+                    var top = new List<IServiceParameter>();
+                    foreach (var row in service.Value)
+                    {
+                        var parent = row.Key == null ? null : service.Value.Select(p => p.Value).FirstOrDefault(p => p.ParameterId == row.Key);
+                        if (parent != null && parent != row.Value) parent.InnerParameters.Add(row.Value);
+                        else top.Add(row.Value);
+                    }
+                    result.Add(service.Key, top.ToArray());
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The services that can be found by their search keys, most paid first.
+        /// </summary>
+        public List<ServiceInfo> ServicesForSearch
+        {
+            get
+            {
+                var result = new List<ServiceInfo>();
+                using (var command = new SQLiteCommand("SELECT s.serv_id, s.serv_name, s.search_keys, s.activated, ifnull(sr.payment_count, 0) payment_count " +
+                                                       "FROM SERVICES s LEFT JOIN SERVICE_RATES sr ON sr.service_id = s.serv_id " +
+                                                       "WHERE ifnull(s.search_keys, '') != '' AND s.integrity_data != 0 ORDER BY payment_count DESC, s.serv_id", Connection))
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        result.Add(new ServiceInfo
+                        {
+                            Service = new Service
+                            {
+                                ServiceID = reader.SafeValue<int>("serv_id"),
+                                ServiceName = reader.SafeValue<string>("serv_name"),
+                                SearchKeys = reader.SafeValue<string>("search_keys"),
+                                Activated = reader.SafeValue<bool>("activated")
+                            },
+                            PaymentCount = reader.SafeValue<int>("payment_count")
+                        });
+                    }
+                }
+                return result;
+            }
+        }
     }
 }

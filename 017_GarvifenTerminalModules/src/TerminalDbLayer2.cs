@@ -16,53 +16,17 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using Garvifen.Common.AsyncMethod;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Enums;
-using Garvifen.Common.TerminalDBLayer;
-using Garvifen.Crypto;
-using Garvifen.Crypto.Utilities;
-using Garvifen.Interfaces;
-using Garvifen.Interfaces.Certificates;
-using Garvifen.Interfaces.DB;
-using Garvifen.Interfaces.DB.Enums;
-using Garvifen.Interfaces.Event;
-using Garvifen.Interfaces.Exceptions;
-using Garvifen.Interfaces.Structures;
-using Garvifen.Terminal.Modules.Interfaces;
-using Garvifen.Utilities;
+using Interfaces;
+using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Event;
+using Interfaces.Exceptions;
 
 namespace Garvifen.Terminal.Modules
 {
-	internal partial class TerminalDbLayer : IDBServerAddressManager,
-		IDBAuthorizeManager,
-		IDBBannerManager,
-		IDBBillsManager,
-		IDBCassetteManager,
-		IDBKioskDeviceManager,
-		IDBEventManager,
-		IExecuteQuery,
-		IDBKioskData,
-		IDBKioskEventManager,
-		IDBKioskLockManager,
-		IDBLanguageManager,
-		IDBLogsManager,
-		IDBMultimediaManager,
-		IDBPaymentContext,
-		IDBPaymentManager,
-		IDBAdvertisementManager,
-		IDBRequestCacheManager,
-		IRestoreDatabasePassword,
-		IDBServiceManager,
-		IDBSettingsConfig,
-		IDBStatisticManager,
-		IDBSurveyManager,
-		IDBTrafficManager,
-		IDBUserManager,
-		ITerminalDbLayer,
-		IDBManager,
-		IInitializable,
-		IDBTerminalDataProvider
+	internal partial class TerminalDbLayer
 	{
 		#region IDBServiceManager
 
@@ -201,7 +165,7 @@ namespace Garvifen.Terminal.Modules
 		/// </summary>
 		internal TerminalDbLayer()
 		{
-			var drive = Path.GetPathRoot(Environment.SystemDirectory);
+			var drive = Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar);
 			dirName = Path.Combine(Path.Combine(drive, ProjectName), "Database");
 			fullName = Path.Combine(dirName, FileName);
 			try
@@ -497,7 +461,8 @@ namespace Garvifen.Terminal.Modules
 				{
 					SetPassword(cryptoDatabasePassword, standartConnectionString);
 				}
-				Initialize();
+				// Initialized again, so that the next Uninitialize releases the new file.
+				IsInitialized = true;
 			}
 		}
 		public void TestConnection()
