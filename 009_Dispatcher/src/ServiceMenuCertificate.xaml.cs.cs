@@ -76,7 +76,7 @@ namespace Dispatcher
                 // load; an empty or null address leaves the field blank.
                 try
                 {
-                    string terminalAddress = Dispatcher.Context.DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.CheckKioskAddress);
+                    string terminalAddress = global::Dispatcher.Context.DBContext.KioskData.GetKioskProperty(KioskPropertyKeys.CheckKioskAddress);
 
                     if (!string.IsNullOrEmpty(terminalAddress))
                     {

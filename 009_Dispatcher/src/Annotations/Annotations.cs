@@ -6,6 +6,16 @@ using System;
 namespace Dispatcher.Annotations
 {
     /// <summary>
+    /// Indicates that the value of the marked element could be <c>null</c> sometimes.
+    /// </summary>
+    [AttributeUsage(
+        AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+        AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// Indicates that the value of the marked element can never be <c>null</c>.
     /// </summary>
     [AttributeUsage(

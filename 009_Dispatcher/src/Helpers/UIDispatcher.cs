@@ -18,21 +18,16 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Dispatcher.AspectCommands.Transactions;
-using Dispatcher.AspectCommands.Transactions.Stopwatch;
-using Dispatcher.Client;
 using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls.Buttons;
 using Dispatcher.Controls.Containers;
 using Dispatcher.Controls.Helpers;
 using Dispatcher.Controls.Keyboards;
-using Dispatcher.Handlers;
 using Dispatcher.Handlers.Barcode;
 using Dispatcher.MessageBoxes;
 using Dispatcher.PageContext;
 using Dispatcher.ServiceMenu;
-using Dispatcher.ServicesAction;
 using Dispatcher.Validation;
 using Dispatcher.Xaml;
 using Dispatcher.Xaml.Generic;
@@ -41,11 +36,9 @@ using Interfaces.ClientService;
 using Interfaces.Event.Dialog;
 using Interfaces.Language;
 using Interfaces.UI;
-using Microsoft.Windows.Controls;
 using Garvifen.Common.BusinessObjects;
 using log4net;
 using Dispatcher.Controls.Base;
-using Dispatcher.Status;
 using Dispatcher.AnimationKeyboards.AutoComplete;
 
 namespace Dispatcher.Helpers
@@ -208,8 +201,10 @@ namespace Dispatcher.Helpers
         static UIDispatcher()
         {
             isInDesignMode = DesignerHelper.IsDesignMode;
-            PressWaitTimer.Elapsed += PressWaitTimerTick;
-            MessageBoxTimer.Elapsed += MessageBoxTimerOnTick;
+            // The timers tick on a pool thread; their handlers touch the window, so they run on
+            // the UI thread.
+            PressWaitTimer.Elapsed += (sender, e) => Application.Current.Dispatcher.BeginInvoke(new EventHandler(PressWaitTimerTick), sender, e);
+            MessageBoxTimer.Elapsed += (sender, e) => Application.Current.Dispatcher.BeginInvoke(new EventHandler(MessageBoxTimerOnTick), sender, e);
         }
 
         #endregion
@@ -1644,7 +1639,7 @@ namespace Dispatcher.Helpers
         /// <param name="sender">Родительский контрол, который использует календарь</param>
         /// <param name="blackOutDates">Список дат, которые следует выделить по своему стилю</param>
         /// <param name="calendarMode">Вид календаря</param>
-        public static void ShowDatePicker(Interfaces.UI.Interfaces.ITextInput sender, ReadOnlyCollection<Microsoft.Windows.Controls.CalendarDateRange> blackOutDates = null, Microsoft.Windows.Controls.CalendarMode calendarMode = Microsoft.Windows.Controls.CalendarMode.Month)
+        public static void ShowDatePicker(Interfaces.UI.Interfaces.ITextInput sender, ReadOnlyCollection<System.Windows.Controls.CalendarDateRange> blackOutDates = null, System.Windows.Controls.CalendarMode calendarMode = System.Windows.Controls.CalendarMode.Month)
         {
             // Blackout dates and calendar mode travel to the picker as named parameters; with a
             // null sender the picker only becomes the active keyboard.

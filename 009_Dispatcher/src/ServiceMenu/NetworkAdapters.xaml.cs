@@ -41,7 +41,8 @@ namespace Dispatcher.ServiceMenu
             // text shows the checking message until the result arrives.
             ThreadPool.QueueUserWorkItem(w => {
 				var result = ModuleContext.ConnectionManager.CheckConnectionExists(false);
-				UpdateConnectionStatus(result);
+				// The text changes on the UI thread, the effect the [Dispatcher] aspect names.
+				Dispatcher.BeginInvoke(new System.Action(() => UpdateConnectionStatus(result)));
 				return;
 		    });
         }

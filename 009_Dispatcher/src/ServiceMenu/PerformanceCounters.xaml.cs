@@ -1,5 +1,6 @@
 /*
- * Code-behind of a service-menu user control that only loads its markup.
+ * Code-behind of the service menu's performance graphs: it loads its markup and feeds it from a
+ * PerformanceCountersVM, whose timer stops when the control unloads.
  */
 using System.Windows.Controls;
 
@@ -10,6 +11,9 @@ namespace Dispatcher.ServiceMenu
         public PerformanceCounters()
         {
             InitializeComponent();
+            var viewModel = new PerformanceCountersVM();
+            DataContext = viewModel;
+            Unloaded += (sender, e) => viewModel.Unload();
         }
     }
     

@@ -6,7 +6,6 @@
  */
 using System.Windows.Threading;
 using Dispatcher.Collections;
-using Dispatcher.Services;
 using System.Diagnostics;
 using System;
 

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO.Ports;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -109,6 +110,11 @@ namespace Dispatcher.ServiceMenu
             {
                 GPRSModemBrand.Items.Add(modem.Name);
             }
+            // SaveSetting compares the box with the stored mode and saves the skin chosen here.
+            SecureMode.IsChecked = settings.ValidatorSettings.SecureMode;
+            ActiveUiSkin.ItemsSource = UIDispatcher.SkinManager.Skins.Select(o => o.Name).ToList();
+            ActiveUiSkin.SelectedValue = UIDispatcher.SkinManager.ActiveSkin.Name;
+
             var currentModem = settings.NetworkSettings.ModemSettings.Brand;
             GPRSModemBrand.SelectedValue = string.IsNullOrEmpty(currentModem) ? "Auto" : currentModem;
 
@@ -157,7 +163,7 @@ namespace Dispatcher.ServiceMenu
                             // For low memory reboot, BeginTime holds a period rather than a clock
                             // time, so it is shown as a plain number without decimals. Options
                             // holds the limit as raw text.
-                            LowMemoryEventPeriod.Text = systemTaskSetting.BeginTime.ToString("N0");
+                            LowMemoryEventPeriod.Text = systemTaskSetting.BeginTime.ToString("F0");
                             LowMemoryEventEnabled.IsChecked = systemTaskSetting.IsEnabled;
                             LowMemoryEventLimit.Text = systemTaskSetting.Options;
                             break;

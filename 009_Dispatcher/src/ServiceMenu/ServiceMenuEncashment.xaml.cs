@@ -26,7 +26,6 @@ using Dispatcher.Helpers;
 using Dispatcher.ServiceMenu;
 using Interfaces.DB;
 using PostSharp;
-using PostSharp.Extensibility;
 using PostSharpAttributes.Attributes;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.TerminalServer.UpdatesService;
@@ -203,7 +202,7 @@ namespace Dispatcher.ServiceMenu
                     // thread and may touch controls.
                     timeSynchronizerThread.RunWorkerAsync();
 
-                    UIDispatcher.ShowMessage("UnavaibleMessage", "Подождите, выполняется синхронизация времени с сервером...");
+                    UIDispatcher.ShowMessage("UnavaibleMessage", "Подождите, выполняется синхронизация времени с сервером...", 10);
                     return;
                 }
                 else
@@ -239,7 +238,7 @@ namespace Dispatcher.ServiceMenu
             // proceeds, since DoEncashment is called after both branches.
             if (runWorkerCompletedEventArgs.Error != null)
             {
-                UIDispatcher.ShowMessage("UnavaibleMessage", "Синхронизация с сервером не выполнена");
+                UIDispatcher.ShowMessage("UnavaibleMessage", "Синхронизация с сервером не выполнена", 5);
                 Logger.ErrorFormat(runWorkerCompletedEventArgs.Error.Message);
             }
             else
@@ -255,7 +254,7 @@ namespace Dispatcher.ServiceMenu
         {
             // ProgressPercentage carries the remaining seconds from CheckUpdateTimeStatus (10 down
             // to 0), not a percentage.
-            UIDispatcher.ShowMessage("UnavaibleMessage", "Подождите, выполняется синхронизация времени с сервером " + progressChangedEventArgs.ProgressPercentage);
+            UIDispatcher.ShowMessage("UnavaibleMessage", "Подождите, выполняется синхронизация времени с сервером " + progressChangedEventArgs.ProgressPercentage, 10);
         }
 
         // need to sync time with server every encashment
@@ -311,7 +310,8 @@ namespace Dispatcher.ServiceMenu
                 // пробуем выполнить инкассацию (даже если некоторые операции по инкассации не выполнены, а кассета проинкасирована - печатается чек снятия)
                 bool encashPerformStatus = ModuleContext.EncashmentManager.PerformEncash(ServiceMenuContext.Instance.UserID,
                                                                                          ServiceMenuContext.Instance.UserName,
-                                                                                         ServiceMenuContext.Instance.UserLogin);
+                                                                                         ServiceMenuContext.Instance.UserLogin,
+                                                                                         DBContext.KioskData.CanBeEncashedWithoutCassette);
 
                 if (encashPerformStatus)
                 {

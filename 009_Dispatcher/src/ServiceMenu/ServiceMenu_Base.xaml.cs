@@ -216,6 +216,18 @@ namespace Dispatcher.ServiceMenu
         #region Events Validator
 
         /// <summary>
+        /// The bill validator raises its events on its own thread: true when the handler was
+        /// passed to the UI thread instead of running here.
+        /// </summary>
+        private bool Redispatched<T>(Action<object, T> handler, object sender, T e)
+        {
+            if (CheckAccess())
+                return false;
+            Dispatcher.BeginInvoke(handler, sender, e);
+            return true;
+        }
+
+        /// <summary>
         /// Shared by the unload handler and the navigation clicks. It does nothing when there is no
         /// open device, and a failing Disable is only logged, so the caller always goes on to
         /// switch screens.
@@ -241,6 +253,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnInitializing(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnInitializing, sender, e)) return;
+
             ValidatorStateText = "Ініціалізація пристрою";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -255,6 +269,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnIdling(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnIdling, sender, e)) return;
+
             ValidatorStateText = "Очікування купюри";
 
             ButtonTestBillValidator.IsEnabled = true;
@@ -269,6 +285,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnAcceptingBill(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnAcceptingBill, sender, e)) return;
+
             ValidatorStateText = "Купюра прийнята та перевіряється";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -282,6 +300,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnEscrowBill(object sender, Interfaces.CashValidator.Events.EscrowBillEventArgs e)
         {
+            if (Redispatched(ValidatorOnEscrowBill, sender, e)) return;
+
             ValidatorStateText = String.Format("Купюра номіналом {0} пройшла перевірку", e.Denomination);
 
             ButtonTestBillValidator.IsEnabled = true;
@@ -292,6 +312,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnReturningBill(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnReturningBill, sender, e)) return;
+
             ValidatorStateText = "Купюра буде повернена";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -300,6 +322,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnRejectingBill(object sender, Interfaces.CashValidator.Events.RejectingBillEventArgs e)
         {
+            if (Redispatched(ValidatorOnRejectingBill, sender, e)) return;
+
             // Shows the reject code as at least two hex digits followed by the device's text for
             // it; for example, code 28 is shown as 0x1C. Convert.ToByte throws for a value outside
             // 0–255.
@@ -315,6 +339,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnBillReturned(object sender, Interfaces.CashValidator.Events.BillReturnedEventArgs e)
         {
+            if (Redispatched(ValidatorOnBillReturned, sender, e)) return;
+
             ValidatorStateText = String.Format("Купюра номіналом {0} повернена", e.Denomination);
 
             ButtonTestBillValidator.IsEnabled = true;
@@ -323,6 +349,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnHoldingBill(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnHoldingBill, sender, e)) return;
+
             ValidatorStateText = "Купюра затримана на 10 секунд";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -331,6 +359,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnCheated(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnCheated, sender, e)) return;
+
             ValidatorStateText = "Спроба шахрайства";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -343,6 +373,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnDisabled(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnDisabled, sender, e)) return;
+
             ValidatorStateText = "Пристрій заблоковано";
 
             ButtonTestBillValidator.IsEnabled = true;
@@ -357,6 +389,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnPause(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnPause, sender, e)) return;
+
             ValidatorStateText = "Пауза в работі";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -369,6 +403,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnFailure(object sender, Interfaces.CashValidator.Events.FailureEventArgs e)
         {
+            if (Redispatched(ValidatorOnFailure, sender, e)) return;
+
             ValidatorStateText = String.Format("Помилка пристрою. Код помилки: 0x{0:X2} ({1})", Convert.ToByte(e.ValidatorFailureCode), validator.GetFailureCodeDescr(e.ValidatorFailureCode));
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -381,6 +417,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnCassetteRemoved(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnCassetteRemoved, sender, e)) return;
+
             ValidatorStateText = "Стекер знятий";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -391,6 +429,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnCassetteFull(object sender, System.EventArgs e)
         {
+            if (Redispatched(ValidatorOnCassetteFull, sender, e)) return;
+
             ValidatorStateText = "Стекер заповнений";
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -399,6 +439,8 @@ namespace Dispatcher.ServiceMenu
 
         private void ValidatorOnBusy(object sender, Interfaces.CashValidator.Events.BusyEventArgs e)
         {
+            if (Redispatched(ValidatorOnBusy, sender, e)) return;
+
             ValidatorStateText = String.Format("Пристрій заблоковано на {0} секунд", e.MilliSec);
 
             ButtonTestBillValidator.IsEnabled = false;
@@ -411,6 +453,8 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void ValidatorOnBillJammed(object sender, Interfaces.CashValidator.Events.BillJammedEventArgs e)
         {
+            if (Redispatched(ValidatorOnBillJammed, sender, e)) return;
+
             if (e.InValidator)
                 ValidatorStateText = "Купюра зажувана в механізмі купюроприймача";
             if (e.InCassette)

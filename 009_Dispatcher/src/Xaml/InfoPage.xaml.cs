@@ -104,8 +104,8 @@ namespace Dispatcher.Xaml
 				// Отобразить сообщения
 				Header.Text = string.Format(
 					"{0} ({1} №{2})",
-					ModuleContext.LanguageContext.Translate(Interfaces.DB.Enums.LanguageKeys.Info),
-				    ModuleContext.LanguageContext.Translate(Interfaces.DB.Enums.LanguageKeys.TerminalNumberLabel),
+					ModuleContext.LanguageContext.Translate((int)Interfaces.DB.Enums.LanguageKeys.Info),
+				    ModuleContext.LanguageContext.Translate((int)Interfaces.DB.Enums.LanguageKeys.TerminalNumberLabel),
 					Certificates.TerminalID);
 			}
 			catch (Exception _error)

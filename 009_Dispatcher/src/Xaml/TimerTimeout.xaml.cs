@@ -29,8 +29,10 @@ namespace Dispatcher.Xaml
         public TimerTimeout()
         { 
             InitializeComponent();
-            timeoutTimer.Elapsed += timeoutTimer_Elapsed;
-            halfTimeoutTimer.Elapsed += halfTimeoutTimer_Elapsed;
+            // The timers tick on a pool thread; the handlers show the countdown and change the
+            // page, so they run on the UI thread.
+            timeoutTimer.Elapsed += (sender, e) => Dispatcher.BeginInvoke(new ElapsedEventHandler(timeoutTimer_Elapsed), sender, e);
+            halfTimeoutTimer.Elapsed += (sender, e) => Dispatcher.BeginInvoke(new ElapsedEventHandler(halfTimeoutTimer_Elapsed), sender, e);
         }
         [Diagnostic]
         void halfTimeoutTimer_Elapsed(object sender, ElapsedEventArgs e)

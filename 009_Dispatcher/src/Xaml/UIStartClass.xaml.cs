@@ -8,12 +8,9 @@ using System.Windows.Controls;
 using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
-using Dispatcher.Data;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Map;
-using Garvifen.Terminal.Interfaces;
-using Garvifen.Terminal.Interfaces.ContextManagement;
 using Utilities;
 
 namespace Dispatcher.Xaml
@@ -60,7 +57,8 @@ namespace Dispatcher.Xaml
 		private void OnStateIdle(object sender, EventArgs e)
 		{
 			ModuleContext.PaymentsReceiver.StateIdle -= OnStateIdle;
-			LoadStartPage();
+			// The receiver raises StateIdle on its own thread; pages change on the UI thread.
+			Dispatcher.BeginInvoke(new Action(LoadStartPage));
 		}
 
 		private void LoadStartPage()

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Map;
 using Utilities;
-using Dispatcher.Data;
 using Dispatcher.Helpers;
 
 namespace Dispatcher.Xaml

@@ -25,7 +25,6 @@ using Interfaces.UI.Interfaces;
 using SettingsConfig;
 using SettingsConfig.Sections;
 using Utilities;
-using WPFToolkit.Utilities;
 using Location = Utilities.Location;
 
 namespace Dispatcher.Xaml

@@ -5,10 +5,8 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Positions.Controls;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects.Enums;
-using Garvifen.Common.BusinessObjects.Keyboard;
 using Utilities;
 
 namespace Dispatcher.Xaml.Bratavex

@@ -10,8 +10,6 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Keyboards;
 using Dispatcher.Helpers;
-using Region = Dispatcher.Controls.Region;
-using Regions = Dispatcher.Controls.Regions;
 
 namespace Dispatcher.Xaml.Generic
 {

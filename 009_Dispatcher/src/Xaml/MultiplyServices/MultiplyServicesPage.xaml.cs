@@ -17,7 +17,6 @@ using Dispatcher.Helpers;
 using Interfaces;
 using Interfaces.ClientService;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Dispatcher;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.MultiplyServices

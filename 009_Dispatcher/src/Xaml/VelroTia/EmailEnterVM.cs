@@ -7,6 +7,7 @@
  * dialog.
  */
 using System.Windows.Input;
+using Dispatcher.Annotations;
 using Dispatcher.Commands;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Context;
