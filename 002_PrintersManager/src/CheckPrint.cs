@@ -379,13 +379,12 @@ namespace PrintersManager
 
                         case ("signature"):
                         {
-                            // Only an empty signature element is filled; the nested PrintElement
-                            // call sees the new text and so does not sign again.
+                            // Only an empty signature element is filled; its new text is printed
+                            // with the children below.
                             if (string.IsNullOrEmpty(element.InnerText))
                             {
                                 element.InnerText = GetSignature();
                                 DigitalSignature = element.InnerText;
-                                PrintElement(element);
                             }
                             
                             break;

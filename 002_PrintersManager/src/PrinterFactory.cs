@@ -46,7 +46,7 @@ namespace PrintersManager {
         #region Methods
 
         /// <summary>
-        /// With PrinterType.None every concrete IPrinter in the assembly is a candidate, otherwise
+        /// With PrinterType.Unknown every concrete IPrinter in the assembly is a candidate, otherwise
         /// only the type whose name equals the enum value. A plain WindowsPrinter is built with the
         /// printer name, its subclasses with no arguments and other types with the port. A
         /// candidate that fails is logged and the next is tried; null is returned when none opens.
@@ -57,7 +57,7 @@ namespace PrintersManager {
                 var types = Assembly.GetExecutingAssembly().GetTypes().Where(type =>
                     type.GetInterfaces().Contains(typeof (IPrinter))
                     && !type.IsAbstract
-                    && (printerType == PrinterType.None || type.Name == printerType.ToString()));
+                    && (printerType == PrinterType.Unknown || type.Name == printerType.ToString()));
 
                 foreach (var type in types) {
                     try {
@@ -162,14 +162,14 @@ namespace PrintersManager {
         }
 
         private IPrinter GetPrinterBySettings(PrinterTypeSettings settings = null) {
-            var printerType = PrinterType.None;
+            var printerType = PrinterType.Unknown;
             string port = null;
             string name = null;
 
             if (settings != null) {
                 // An explicit type or port takes precedence over the last used one; with no
                 // settings every type is tried with null port and name.
-                printerType = settings.PrinterType != PrinterType.None ? settings.PrinterType : settings.LastUsedPrinterType;
+                printerType = settings.PrinterType != PrinterType.Unknown ? settings.PrinterType : settings.LastUsedPrinterType;
                 port = settings.PortName ?? settings.LastUsedPortName;
                 name = settings.Name;
             }
