@@ -102,10 +102,12 @@ namespace Tests.Printers
             opened.Add(printer);
             var parameters = new StringDictionary { { "sum", "12,50" } };
 
+            new CheckPrint().PrintCheck(new List<IPrinter> { printer }, "<check type=\"image\">x</check>", parameters, false);
             new CheckPrint().PrintCheck(new List<IPrinter> { printer }, "<check><b>Итого %sum%</b><br/><barcode>0305</barcode></check>", parameters, true);
             printer.Close();
 
             var bytes = File.ReadAllBytes(port);
+            Assert.Equal(new byte[] { 0x1D, 0x76, 0x30, 0x00, 64, 0 }, bytes.Take(6));
             var text = Encoding.GetEncoding(866).GetString(bytes);
             var bold = text.IndexOf("\x1B!\x08", StringComparison.Ordinal);
             Assert.True(bold >= 0 && bold < text.IndexOf("Итого 12,50", StringComparison.Ordinal));
@@ -128,6 +130,10 @@ namespace Tests.Printers
 
             Assert.Equal(new[] { "Epson@" + first, "Custom@" + second }, found.Select(Describe));
             Assert.Equal(new[] { "Epson", first }, new[] { Printers[0].LastUsedPrinter, Printers[0].LastUsedPort });
+
+            new CheckPrint().PrintCheck(found, "<check>second</check>", new StringDictionary(), false, true);
+            found[1].Close();
+            Assert.Contains("second", File.ReadAllText(second));
         }
 
         [Fact]
