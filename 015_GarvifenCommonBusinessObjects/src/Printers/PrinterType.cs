@@ -7,7 +7,6 @@ namespace Garvifen.Common.BusinessObjects.Printers
     public enum PrinterType
     {
         Unknown,
-        None,
         WindowsPrinter,
         WINSPU,
         Citizen,
