@@ -232,20 +232,24 @@ namespace PaymentsSender
 					{
                         // The client starts as null and is fetched from ConnectionManager inside
                         // the process methods only once there is something to send.
-                        using (IPaymentsService client = null)
+                        // Both process methods share it, and it is given back after the pass.
+                        IPaymentsService client = null;
+					    try
 					    {
-					        try
-					        {
-                                ProcessPayment(client, failedSend);
-                                ProcessNotification(client, failedNotificationSend);
-					        }
-					        catch (FaultException<PaymentsServiceException> _fe)
-					        {
-					            logger.Error(_fe.Detail.Message);
-					            // A service fault pushes the next send attempt one minute ahead;
-					            // the backlog check still runs every second.
-					            connectionNotEstablishexTimeout = DateTime.Now.AddMinutes(1);
-					        }
+                            ProcessPayment(ref client, failedSend);
+                            ProcessNotification(ref client, failedNotificationSend);
+					    }
+					    catch (FaultException<PaymentsServiceException> _fe)
+					    {
+					        logger.Error(_fe.Detail.Message);
+					        // A service fault pushes the next send attempt one minute ahead;
+					        // the backlog check still runs every second.
+					        connectionNotEstablishexTimeout = DateTime.Now.AddMinutes(1);
+					    }
+					    finally
+					    {
+					        if (client != null)
+					            client.Dispose();
 					    }
 					}
 				}
@@ -276,7 +280,7 @@ namespace PaymentsSender
 	    /// cassettes are looked up and sent only alongside, so a send that throws ends the whole
 	    /// batch.
 	    /// </summary>
-	    void ProcessPayment(IPaymentsService client, HashSet<string> failedSend)
+	    void ProcessPayment(ref IPaymentsService client, HashSet<string> failedSend)
 	    {
 	        Payment payment;
             Cassette cassette = null;
@@ -360,7 +364,7 @@ namespace PaymentsSender
 		/// Loops while the manager reports unsent notifications, sending and marking one
 		/// notification per iteration.
 		/// </summary>
-		void ProcessNotification(IPaymentsService client, HashSet<string> failedSend)
+		void ProcessNotification(ref IPaymentsService client, HashSet<string> failedSend)
 		{
 			while (PaymentManager.NotSendPaymentNotificationCount > 0)
 			{
