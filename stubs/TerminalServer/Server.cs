@@ -459,6 +459,10 @@ namespace TerminalServer
                 bool known = State.Services.Any(o => o.Service.ServiceID == args.ServiceID);
                 answer = new OutValidateArgs { ValidateResult = known, ValidateMessage = known ? null : "Unknown service " + args.ServiceID };
             }
+            else if (answer == null)
+            {
+                throw new FaultException<PaymentsServiceException>(new PaymentsServiceException("No answer for service " + args.ServiceID));
+            }
             return ArchiverSerializer.ArchiveObject(answer);
         }
 

@@ -47,7 +47,7 @@ namespace TerminalServer
         [DataMember] public Dictionary<string, string> Banks { get; set; }
         /// <summary>
         /// Answers to online validation by service id. A service with no entry is valid when the
-        /// catalogue holds it.
+        /// catalogue holds it; a null answer fails the check with the service's fault.
         /// </summary>
         [DataMember] public Dictionary<int, OutValidateArgs> Validation { get; set; }
 
