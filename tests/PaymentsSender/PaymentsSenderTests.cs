@@ -51,7 +51,7 @@ namespace Tests.PaymentsSender
 
             Db.MarkPaymentAsSent(payId);
             Assert.True(on.WaitOne(Wait));
-            Assert.True(sender.ReceivePaymentsEnabled);
+            Assert.True(SpinWait.SpinUntil(() => sender.ReceivePaymentsEnabled, Wait));
             Assert.Empty(Server.Calls);
         }
 
@@ -76,7 +76,7 @@ namespace Tests.PaymentsSender
             Assert.Equal(4, Server.Received<Cassette>("CloseCassette").Single().RemovedBy);
             Assert.True(SpinWait.SpinUntil(() => Db.RemovedCassette == null, Wait));
             // Every client taken for a pass is given back.
-            Assert.Equal(0, Connection.ActiveClientsCount);
+            Assert.True(SpinWait.SpinUntil(() => Connection.ActiveClientsCount == 0, Wait));
         }
 
         [Fact]
