@@ -5,7 +5,9 @@ using System.Linq;
 using System.Threading;
 using Garvifen.Common.BusinessObjects;
 using Interfaces.ClientService;
+using Interfaces.UI;
 using Moq;
+using Tests.BusinessObjects;
 using Xunit;
 using Sender = PaymentsSender.PaymentsSender;
 
@@ -53,6 +55,29 @@ namespace Tests.PaymentsSender
             Assert.True(on.WaitOne(Wait));
             Assert.True(SpinWait.SpinUntil(() => sender.ReceivePaymentsEnabled, Wait));
             Assert.Empty(Server.Calls);
+        }
+
+        /// <summary>
+        /// An IUIManager can be made only where PresentationCore is (not under Mono).
+        /// </summary>
+        [DataHolderRulesTests.WpfFact]
+        public void PaymentsGoOffAtTheLimitOnlyWhileTheUserIsIdle()
+        {
+            Settings.NotSendPaymentsLimit = 1;
+            var userActive = true;
+            var ui = new Mock<IUIManager>();
+            ui.Setup(o => o.IsUserActive).Returns(() => userActive);
+            Register(ui.Object);
+            var off = new ManualResetEvent(false);
+            sender.DisableReceivePayments += (o, e) => off.Set();
+            sender.Initialize();
+            Assert.True(SpinWait.SpinUntil(() => sender.ReceivePaymentsEnabled, Wait));
+
+            ClosedPayment();
+            Assert.False(off.WaitOne(2500));
+            userActive = false;
+            Assert.True(off.WaitOne(Wait));
+            Assert.True(SpinWait.SpinUntil(() => !sender.ReceivePaymentsEnabled, Wait));
         }
 
         [Fact]
