@@ -53,7 +53,7 @@ namespace Dispatcher.Xaml.BratavexSeance
             var periods = new Serializer<List<Period>>()
                 .ExtractObject(Encoding.UTF8.GetBytes(Variables["entertainment_periods"].ToString()));
             // Only the first period is used; an empty list makes First throw.
-            Variables["Entertainments"] = periods.First().Entertainments;
+            Variables["entertainments_list"] = periods.First().Entertainments;
             UIDispatcher.LoadPage("BratavexUni/SeanceSelect");
         }
 

@@ -21,6 +21,7 @@ using Garvifen.Common.BusinessObjects.Archiver;
 using Garvifen.Common.BusinessObjects.Entertainments;
 using Garvifen.Common.BusinessObjects.Validation;
 using Page = Dispatcher.Controls.Page;
+using Archiver = Garvifen.Common.BusinessObjects.Archiver;
 
 namespace Dispatcher.Xaml.BratavexUni
 {

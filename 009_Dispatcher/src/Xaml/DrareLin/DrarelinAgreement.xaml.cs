@@ -6,7 +6,6 @@
  * validation page loads.
  */
 using Dispatcher.Controls.Base;
-using Dispatcher.Converters;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects.Validation;
 using System.Linq;

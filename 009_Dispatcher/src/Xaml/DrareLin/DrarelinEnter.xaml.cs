@@ -15,13 +15,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Dispatcher.Controls.Base;
 using Dispatcher.AnimationKeyboards.AutoComplete;
-using Dispatcher.AnimationKeyboards.Calendar;
-using Dispatcher.AnimationKeyboards.Keyboard;
-using Dispatcher.AnimationKeyboards.KeyboardLayouts;
-using Dispatcher.Converters;
 using Dispatcher.Helpers;
 using Interfaces.UI.Interfaces;
-using Microsoft.Windows.Controls;
 using Garvifen.Common.BusinessObjects.Tickets.Transport;
 using Garvifen.Common.BusinessObjects.Validation;
 
@@ -192,7 +187,7 @@ namespace Dispatcher.Xaml.DrareLin {
         /// </summary>
         private void FindSaleClick(object sender, RoutedEventArgs e) {
             SaveData();
-            UIDispatcher.LoadPage("Drarelin/FindSale", backCmd: false);
+            UIDispatcher.LoadPage("Drarelin/FindSale", isBackProcess: false);
         }
 
         /// <summary>
@@ -204,7 +199,7 @@ namespace Dispatcher.Xaml.DrareLin {
                 case "GetStartStations":
                 case "GetEndStations":
                     if (!string.IsNullOrEmpty(CurrentValidationResult.Message)) {
-                        UIDispatcher.ShowTextMessageBox(CurrentValidationResult.Message, 10, autoClose: false);
+                        UIDispatcher.ShowTextMessageBox(CurrentValidationResult.Message, 10, returnToDefaultPage: false);
                     } else {
                         UIDispatcher.ShowTextMessageBox(1437, 10);
                     }
@@ -245,7 +240,7 @@ namespace Dispatcher.Xaml.DrareLin {
                     ShowAutoCompleteKeyboard(TbxToCity, EndStations);
                     break;
                 default:
-                    UIDispatcher.LoadPage("Drarelin/DrarelinSelectTrip", backCmd: false);
+                    UIDispatcher.LoadPage("Drarelin/DrarelinSelectTrip", isBackProcess: false);
                     break;
             }
         }
@@ -260,12 +255,12 @@ namespace Dispatcher.Xaml.DrareLin {
             // The destination look-up requires the departure city and the date first; each missing
             // field shows its own message and stops the request.
             if (String.IsNullOrEmpty(TbxFromCity.Text)) {
-                UIDispatcher.ShowMessageBox(MessageBoxTypes.MessageBoxChoise, 1438, autoCLosePage: 10);
+                UIDispatcher.ShowMessageBox("MessageBoxChoise", 1438, null, 10);
                 return;
             }
 
             if (String.IsNullOrEmpty(TbxSearchDate.Text)) {
-                UIDispatcher.ShowMessageBox(MessageBoxTypes.MessageBoxChoise, 1267, autoCLosePage: 10);
+                UIDispatcher.ShowMessageBox("MessageBoxChoise", 1267, null, 10);
                 return;
             }
 

@@ -7,7 +7,6 @@
  */
 using Dispatcher.Context;
 using Dispatcher.Controls.Base;
-using Dispatcher.Converters;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.Drarelin;
 using System;
@@ -125,7 +124,7 @@ namespace Dispatcher.Xaml.DrareLin {
         private void NextClick(object sender, RoutedEventArgs e) {
             Variables["SelectedTripItem"] = SelectedItem;
             UserVariables["trip_id"] = SelectedItem.TripId;
-            UIDispatcher.LoadPage("Drarelin/DrarelinEnterPassengerInfo", backCmd: false);
+            UIDispatcher.LoadPage("Drarelin/DrarelinEnterPassengerInfo", isBackProcess: false);
         }        
     }
 }

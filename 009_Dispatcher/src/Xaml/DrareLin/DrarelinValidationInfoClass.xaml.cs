@@ -7,17 +7,10 @@ using Dispatcher.Helpers;
 using Dispatcher.Controls;
 using System.Windows;
 using Dispatcher.Controls.Buttons;
-using Dispatcher.Core.ServiceHandlers;
-using Dispatcher.Core.ViewModel;
-using Dispatcher.Reporter;
-using Dispatcher.Reporter.XtraReports;
-using Dispatcher.WindowsAuthenticationHelper;
 using Garvifen.Common.BusinessObjects;
 
-using Garvifen.DispatcherService;
 using Utilities.ExtensionHelpers;
 
-using NCalc;
 using Dispatcher.Context;
 
 namespace Dispatcher.Xaml.Drarelin

@@ -14,14 +14,10 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Dispatcher.Context;
-using Dispatcher.Controls.Converters;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects;
 
-using Garvifen.DispatcherService;
 using Utilities.ExtensionHelpers;
-using Dispatcher.WindowsAuthenticationHelper;
-using NCalc;
 
 namespace Dispatcher.Xaml.Drarelin
 {

@@ -9,14 +9,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using Dispatcher.Context;
-using Dispatcher.Core.ServiceHandlers;
 using Dispatcher.Helpers;
 using Dispatcher.Controls;
 using System.Windows;
 using Garvifen.Common.BusinessObjects;
 
-using Dispatcher.WindowsAuthenticationHelper;
-using NCalc;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.Drarelin

@@ -36,19 +36,19 @@ namespace Dispatcher.Xaml.DrarelinBlock
 
         private void ShowAnimDatePicker(Interfaces.UI.Interfaces.ITextInput sender)
         {
-            List<Microsoft.Windows.Controls.CalendarDateRange> dates = new List<Microsoft.Windows.Controls.CalendarDateRange>();
+            List<System.Windows.Controls.CalendarDateRange> dates = new List<System.Windows.Controls.CalendarDateRange>();
 
             // Both ranges are blacked out. Everything before today is blocked, and so is
             // everything from today plus six months on, since AddMonths(6) itself is the start of
             // the second range. The last date that can be picked is therefore the day before the
             // same day-of-month six months later.
-            var beforeOldDate = new Microsoft.Windows.Controls.CalendarDateRange(System.DateTime.MinValue, System.DateTime.Today.AddDays(-1));
-            var afterFuturDate = new Microsoft.Windows.Controls.CalendarDateRange(System.DateTime.Today.AddMonths(6), System.DateTime.MaxValue);
+            var beforeOldDate = new System.Windows.Controls.CalendarDateRange(System.DateTime.MinValue, System.DateTime.Today.AddDays(-1));
+            var afterFuturDate = new System.Windows.Controls.CalendarDateRange(System.DateTime.Today.AddMonths(6), System.DateTime.MaxValue);
 
             dates.Add(beforeOldDate);
             dates.Add(afterFuturDate);
 
-            UIDispatcher.ShowDatePicker(sender, new System.Collections.ObjectModel.ReadOnlyCollection<Microsoft.Windows.Controls.CalendarDateRange>(dates), Microsoft.Windows.Controls.CalendarMode.Month);
+            UIDispatcher.ShowDatePicker(sender, new System.Collections.ObjectModel.ReadOnlyCollection<System.Windows.Controls.CalendarDateRange>(dates), System.Windows.Controls.CalendarMode.Month);
         }
 
         #endregion

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using Dispatcher.Helpers;
 using Dispatcher.Controls;
 using Interfaces.UI.Interfaces;
-using Microsoft.Windows.Controls;
+using CalendarDateRange = System.Windows.Controls.CalendarDateRange;
 using Garvifen.Common.BusinessObjects.Validation;
 
 namespace Dispatcher.Xaml.TicketsUA

@@ -16,8 +16,6 @@ namespace Dispatcher.Xaml.TicketsUA
 	using System.Windows;
 	using System.Windows.Data;
 
-	using Controls.PagesParts;
-
 	using Dispatcher.Controls;
 	using Dispatcher.Controls.Buttons;
 	using Dispatcher.Context;

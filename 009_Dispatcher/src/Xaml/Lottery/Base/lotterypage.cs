@@ -13,7 +13,6 @@ using Dispatcher.Controls.Base;
 using Dispatcher.Controls.Commands;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.Lottery.Models;
-using Dispatcher.Xaml.Lottery.SessionData;
 using Interfaces.ClientService;
 
 namespace Dispatcher.Xaml.Lottery.Base
