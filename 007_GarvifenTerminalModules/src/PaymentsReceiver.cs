@@ -21,6 +21,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Interfaces;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
@@ -2459,8 +2460,16 @@ namespace Garvifen.Terminal.Modules
         /// PaymentAllowed or PaymentProhibited. The finally block sets the stacking handle again
         /// even on failure.
         /// </summary>
-        [OnBackgroundThread]
         private void OnBillStacked(object sender, BillStackedEventArgs e)
+        {
+            // [OnBackgroundThread] has no weaver in this build, so the bill is applied on a worker
+            // thread here. The validator's later BillStacked handlers (the payment page disables
+            // the validator until BillStackingComplete) then run first, as they do with the aspect.
+            Task.Run(() => ApplyStackedBill(sender, e));
+        }
+
+        [OnBackgroundThread]
+        private void ApplyStackedBill(object sender, BillStackedEventArgs e)
         {
             lock (BillLocker)
             {

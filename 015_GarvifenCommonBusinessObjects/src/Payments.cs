@@ -178,22 +178,23 @@ namespace Garvifen.Common.BusinessObjects
     }
 
     /// <summary>
-    /// Ошибки, из-за которых приём платежей останавливается.
+    /// Ошибки, из-за которых приём платежей останавливается; флаги, их может быть несколько сразу.
     /// </summary>
+    [Flags]
     [DataContract(Namespace = "")]
     public enum PR_ERROR_TYPE
     {
         [EnumMember] NONE = 0,
-        [EnumMember] VALIDATOR,
-        [EnumMember] PRINTER,
-        [EnumMember] CONNECTION,
-        [EnumMember] DATABASE,
-        [EnumMember] CERTIFICATE,
-        [EnumMember] BLOCKED,
-        [EnumMember] PAYMENTS_SENDER,
-        [EnumMember] DiskSpace,
-        [EnumMember] EncashmentFailed,
-        [EnumMember] PrinterError
+        [EnumMember] VALIDATOR = 1,
+        [EnumMember] PRINTER = 2,
+        [EnumMember] CONNECTION = 4,
+        [EnumMember] DATABASE = 8,
+        [EnumMember] CERTIFICATE = 16,
+        [EnumMember] BLOCKED = 32,
+        [EnumMember] PAYMENTS_SENDER = 64,
+        [EnumMember] DiskSpace = 128,
+        [EnumMember] EncashmentFailed = 256,
+        [EnumMember] PrinterError = 512
     }
 
     /// <summary>
