@@ -29,7 +29,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 	public class CashValidator : ICashValidator
 	{
 		private static readonly TimeSpan EscrowTimeout = TimeSpan.FromSeconds(10d);
-		private readonly object decisionLock = new object();
+		private readonly object sync = new object();
 		private volatile ValidatorState state;
 		private volatile bool enabled;
 		private volatile bool escrow;
@@ -171,14 +171,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 			Settle();
 		}
 
+		/// <summary>Takes no more bills; a bill already inside is finished first.</summary>
 		public void Disable()
 		{
 			CheckOpen();
 			enabled = false;
-			if (!IsReceivingMoney)
-			{
-				Settle();
-			}
+			Settle();
 		}
 
 		public void Enable(bool bEscrow)
@@ -186,10 +184,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 			CheckOpen();
 			escrow = bEscrow;
 			enabled = true;
-			if (!IsReceivingMoney)
-			{
-				Settle();
-			}
+			Settle();
 		}
 
 		public void StackBill() => Decide(ValidatorState.Stacking);
@@ -198,7 +193,7 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 		/// <summary>Keeps the bill in escrow ten seconds more.</summary>
 		public void HoldBill()
 		{
-			lock (decisionLock)
+			lock (sync)
 			{
 				if (state != ValidatorState.Escrow && state != ValidatorState.Holding)
 				{
@@ -232,16 +227,25 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 			}
 		}
 
-		/// <summary>Idling when enabled, Disabled otherwise (the cassette stays out until put back).</summary>
+		/// <summary>
+		/// Idling when enabled, Disabled otherwise, once no bill is inside (the cassette stays out
+		/// until put back). Commands and the device's own thread both come here, so the state is
+		/// changed under the lock and the event raised outside it.
+		/// </summary>
 		private void Settle()
 		{
-			ValidatorState target = enabled ? ValidatorState.Idling : ValidatorState.Disabled;
-			if (state == target || state == ValidatorState.CassetteRemoved)
+			bool on;
+			lock (sync)
 			{
-				return;
+				on = enabled;
+				ValidatorState target = on ? ValidatorState.Idling : ValidatorState.Disabled;
+				if (state == target || state == ValidatorState.CassetteRemoved || IsReceivingMoney)
+				{
+					return;
+				}
+				state = target;
 			}
-			state = target;
-			if (enabled)
+			if (on)
 			{
 				OnIdling();
 			}
@@ -253,12 +257,12 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 
 		private void Decide(ValidatorState next)
 		{
-			lock (decisionLock)
+			lock (sync)
 			{
 				if (state == ValidatorState.Escrow || state == ValidatorState.Holding)
 				{
 					decision = next;
-					Monitor.PulseAll(decisionLock);
+					Monitor.PulseAll(sync);
 				}
 			}
 		}
@@ -338,36 +342,45 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 		/// <summary>Takes one bill through the device: rejected, or escrow, then stacked or returned.</summary>
 		private void Insert(ulong nominal, ValidatorCurrency currency)
 		{
-			if (!enabled || state != ValidatorState.Idling)
+			bool taken;
+			lock (sync)
 			{
-				Reject(ValidatorRejectCode.ValidatorDisabled);
+				taken = enabled && state == ValidatorState.Idling;
+				if (taken)
+				{
+					state = ValidatorState.Accepting;
+				}
+			}
+			if (!taken)
+			{
+				OnRejectingBill(new RejectingBillEventArgs(ValidatorRejectCode.ValidatorDisabled));
 				return;
 			}
-			state = ValidatorState.Accepting;
 			OnAcceptingBill();
 			if (nominal == 0)
 			{
-				Reject(ValidatorRejectCode.InvalidNote);
+				state = ValidatorState.Rejecting;
+				OnRejectingBill(new RejectingBillEventArgs(ValidatorRejectCode.InvalidNote));
+				Settle();
 				return;
 			}
 			ValidatorState next = ValidatorState.Stacking;
 			if (escrow)
 			{
-				lock (decisionLock)
+				lock (sync)
 				{
 					decision = ValidatorState.Undefined;
 					escrowDeadline = DateTime.Now + EscrowTimeout;
 					state = ValidatorState.Escrow;
 				}
 				OnEscrowBill(new EscrowBillEventArgs(nominal, currency));
-				lock (decisionLock)
+				lock (sync)
 				{
 					while (decision == ValidatorState.Undefined && DateTime.Now < escrowDeadline)
 					{
-						Monitor.Wait(decisionLock, 100);
+						Monitor.Wait(sync, 100);
 					}
 					next = decision == ValidatorState.Stacking ? ValidatorState.Stacking : ValidatorState.Returning;
-					state = next;
 				}
 			}
 			state = next;
@@ -383,15 +396,6 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 				state = ValidatorState.BillReturned;
 				OnBillReturned(new BillReturnedEventArgs(nominal, currency));
 			}
-			Settle();
-		}
-
-		private void Reject(ValidatorRejectCode code)
-		{
-			ValidatorState before = state;
-			state = ValidatorState.Rejecting;
-			OnRejectingBill(new RejectingBillEventArgs(code));
-			state = before;
 			Settle();
 		}
 	}

@@ -34,6 +34,7 @@ namespace Tests.PaymentsReceiver
         internal readonly ClientServiceManager Manager = new ClientServiceManager();
         internal readonly ClientServiceContext Context = new ClientServiceContext();
         private readonly PrState receiverState = PaymentProcessing.PaymentReceiverState;
+        private readonly XmlServiceDictionary dictionary = new XmlServiceDictionary();
 
         protected ReceiverTest()
         {
@@ -51,7 +52,9 @@ namespace Tests.PaymentsReceiver
             Register<IClientServiceManager>(Manager);
             Register<IClientServiceContext>(Context);
             Register<IClientService>(() => Manager.CurrentItem);
-            Register<IServiceDictionary>(new XmlServiceDictionary());
+            Register<Interfaces.Printers.IXmlCheckPrint>(Mock.Of<Interfaces.Printers.IXmlCheckPrint>()); // TEMP until printers
+            Register<IServiceDictionary>(dictionary);
+            Register<IServiceParametersProvider>(dictionary);
             Settings.ValidatorSettings.SelectedValidator = "CashCode";
             Settings.PrintersSettings.WorkWithoutPrinter = true;
             Db.AddToKioskConfigSettings(KioskConfigParameters.Validator, "CashCode");
@@ -67,6 +70,24 @@ namespace Tests.PaymentsReceiver
         {
             Receiver.Initialize();
             WaitFor(() => Receiver.CanSearchPrinter);
+        }
+
+        /// <summary>
+        /// Makes an active service in the validator's currency (UAH is 1), with a 2.5 % cash fee,
+        /// the customer's current choice, its requisites entered and validated.
+        /// </summary>
+        protected IClientService Choose(int id, decimal? payMin, decimal? payMax, string template = "%service_name% %total_cash_sum% %pay_id%")
+        {
+            var info = NewService(id, payMin, payMax, new[] { Fee(PaymentMethod.Cash, 0.025m) }, Param(1, "EntryPage", "Other/Enter"));
+            info.Service.Currency = new Currency { CurrencyID = 1, CurrencyName = "Hryvnia", CurrencyShortName = "UAH" };
+            info.Service.CheckTemplate = template;
+            Db.UpdateServicesInfo(info, "hash");
+            dictionary.Load();
+            Context.ChangeUpService(id);
+            var item = Manager.CurrentItem;
+            item["account", VariableType.Requisite] = "42";
+            item.IsValid = true;
+            return item;
         }
 
         /// <summary>

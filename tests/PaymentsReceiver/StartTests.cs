@@ -1,5 +1,6 @@
 // Start-up: the validator of the kiosk's configuration, the printers, the open cassette and the
 // flags that keep the receiver out of Idle when a part is missing.
+using System.IO;
 using System.Linq;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Terminal.Modules;
@@ -7,6 +8,7 @@ using Interfaces.CashValidator.Enums;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Device;
+using Interfaces.Event;
 using Utilities;
 using Xunit;
 
@@ -31,6 +33,35 @@ namespace Tests.PaymentsReceiver
             Assert.NotEqual(0, Db.LastOpenCassetteId);
             Assert.Equal((int)DeviceType.Validator, Db.KioskDevices.DeviceTypeID);
             Assert.Equal("CashCode", Db.KioskDevices.DeviceModel);
+        }
+
+        [Fact]
+        public void WithoutCertificateOrDatabaseTheirFlagsStayRaised()
+        {
+            // Without a certificate the program puts the stand-in layer, which holds no validator
+            // configuration, behind the database interfaces; this database failed to open.
+            var dummy = new DummyTerminalDbLayer();
+            Register<IDBPaymentContext>(dummy);
+            Register<IDBSettingsConfig>(dummy);
+            Register<IDBEventManager>(dummy);
+            Register<IDBKioskDeviceManager>(dummy);
+            Register<IDBKioskData>(dummy);
+            Db.HasError = true;
+            Start();
+            Assert.Equal(PR_ERROR_TYPE.VALIDATOR | PR_ERROR_TYPE.DATABASE | PR_ERROR_TYPE.CERTIFICATE, Receiver.ErrorType);
+            Assert.Equal(PrState.Error, Receiver.State);
+            Assert.Null(Receiver.Validator);
+        }
+
+        [Fact]
+        public void AValidatorPortWithNoDeviceRaisesTheValidatorFlag()
+        {
+            ImportCertificate(TerminalId);
+            File.Delete(Port);
+            Start();
+            Assert.Equal(PR_ERROR_TYPE.VALIDATOR, Receiver.ErrorType);
+            Assert.Equal(PrState.Error, Receiver.State);
+            Assert.Contains(Db.EventLogs, o => o.EventID == (int)EventCode.ValidatorNotFound);
         }
     }
 }

@@ -1,0 +1,109 @@
+// Cash for the customer's services: the escrow decision on each bill, the payment and its bills
+// stored as the bills are stacked, the session closed (paid, underpaid or with nothing paid) with
+// its receipt, and the bills the device hands back or cannot read counted in the statistics.
+using System.Collections.Generic;
+using System.Linq;
+using Garvifen.Common.BusinessObjects;
+using Interfaces.CashValidator.Enums;
+using Xunit;
+
+namespace Tests.PaymentsReceiver
+{
+    public class CashPaymentTests : ReceiverTest
+    {
+        public CashPaymentTests()
+        {
+            ImportCertificate(TerminalId);
+            Start();
+        }
+
+        [Fact]
+        public void StackedBillsMakeOnePaymentClosedWithItsReceipt()
+        {
+            var item = Choose(101, 10, 1000);
+            var validator = Receiver.Validator;
+            var closed = 0;
+            Receiver.PaymentOkClosed += (s, e) => closed++;
+
+            Receiver.BeginReceive();
+            Assert.Equal(PrState.Receiving, Receiver.State);
+            Feed("100");
+            WaitFor(() => item.TotalCashSum == 100m && !Receiver.IsBillStackingInProgress && validator.CurrentState == ValidatorState.Idling);
+            Assert.Equal(TerminalId, item.PayId >> 32);
+            Assert.Equal(100m, Db.GetPayment(item.PayId).CashAmount);
+            Feed("50");
+            WaitFor(() => item.TotalCashSum == 150m && !Receiver.IsBillStackingInProgress);
+            Receiver.CompleteReceive();
+
+            Assert.Equal(1, closed);
+            Assert.Equal(PrState.Idle, Receiver.State);
+            Assert.Equal(ValidatorState.Disabled, validator.CurrentState);
+            var payment = Db.PaymentToSend("");
+            Assert.Equal(item.PayId, payment.PayID);
+            Assert.Equal(150m, payment.CashAmount);
+            Assert.Equal(146.34m, payment.PayAmount);
+            Assert.Equal(new decimal[] { 100, 50 }, payment.Bills.Select(o => o.Denomination));
+            Assert.Equal(Db.LastOpenCassetteId, payment.Cassette.CassetteID);
+        }
+
+        [Fact]
+        public void EscrowReturnsTheBillsTheServiceCannotTakeAndCountsThem()
+        {
+            Db.UpdateBillAcceptInfos(new List<BillAcceptInfo> { new BillAcceptInfo { Denomination = 500, Allowed = false } });
+            Db.UpdateStatisticsTypes(new List<StatisticType>
+            {
+                new StatisticType { StatisticTypeID = (int)StatisticTypes.BillReturned, GroupPeriodType = (int)StatisticGroupPeriodType.Day },
+                new StatisticType { StatisticTypeID = (int)StatisticTypes.BillRejected, GroupPeriodType = (int)StatisticGroupPeriodType.Day }
+            });
+            var item = Choose(101, 10, 100);
+            item.Service.Service.FirstBill = 50;
+            var told = new List<string>();
+            Receiver.BillIncorrect += (s, e) => told.Add("not accepted " + e.Nominal);
+            Receiver.MessageShow += (s, e) => told.Add("message " + e.Uid);
+            Receiver.FirstBillIncorrect += (s, e) => told.Add("first bill " + e.Nominal);
+            Receiver.PaymentAmountExceeded += (s, e) => told.Add("above " + e.Amount);
+            var returned = new List<string>();
+            Receiver.Validator.BillReturned += (s, e) => returned.Add(e.Denomination + " " + e.ValidatorCurrency);
+
+            Receiver.BeginReceive();
+            // Each check in turn: accepted nominals, currency, the 1-unit note, the first-bill
+            // minimum, the maximum pay sum after the 2.5 % fee (195 of 200); 50 passes them all
+            // and goes with the count of unreadable notes before it.
+            Feed("500", "100 USD", "1", "20", "200", "reject", "50");
+            WaitFor(() => item.TotalCashSum == 50m && !Receiver.IsBillStackingInProgress && Db.StatisticsToSend.Count == 6);
+
+            Assert.Equal(new[] { "500 UAH", "100 USD", "1 UAH", "20 UAH", "200 UAH" }, returned);
+            Assert.Equal(new[] { "not accepted 500", "message 1617", "first bill 50", "above 100" }, told);
+            Assert.Equal(new[] { "1:1", "20:1", "100:1", "200:1", "500:1" }, Db.StatisticsToSend
+                .Where(o => o.StatisticTypeID == (int)StatisticTypes.BillReturned).Select(o => o.StatisticObjectID + ":" + o.StatisticCount).OrderBy(o => o.Length).ThenBy(o => o));
+            Assert.Single(Db.StatisticsToSend, o => o.StatisticTypeID == (int)StatisticTypes.BillRejected);
+            Receiver.CompleteReceive();
+            Assert.Equal(1, Db.PaymentToSend("").Bills.Single().UnsuccessfulTries);
+        }
+
+        [Fact]
+        public void ClosingWithNothingCancelsAndClosingUnderpaidMarksThePayment()
+        {
+            var item = Choose(101, 100, 1000);
+            var closes = new List<string>();
+            Receiver.PaymentOkClosed += (s, e) => closes.Add("ok");
+            Receiver.PaymentCancelClosed += (s, e) => closes.Add("cancel");
+
+            Receiver.BeginReceive();
+            Receiver.CompleteReceive();
+            Assert.Equal(new[] { "cancel" }, closes);
+            Assert.Equal(0L, item.PayId);
+
+            Receiver.BeginReceive();
+            Feed("50");
+            WaitFor(() => item.TotalCashSum == 50m && !Receiver.IsBillStackingInProgress);
+            Receiver.CompleteReceive();
+            Assert.Equal(new[] { "cancel", "ok" }, closes);
+            Assert.Equal(PrState.Idle, Receiver.State);
+            var payment = Db.GetPayment(item.PayId);
+            Assert.Equal(16, payment.StatusCodeId);
+            Assert.Contains("48.78", payment.PayDesc);
+            Assert.Equal(payment.PayID, Db.PaymentToSend("").PayID);
+        }
+    }
+}
