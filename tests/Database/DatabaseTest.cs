@@ -6,6 +6,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Garvifen.Terminal.Modules;
@@ -30,6 +31,7 @@ namespace Tests.Database
         private readonly FileStream machineLock = LockMachine();
         private readonly bool folderExisted = Directory.Exists(Folder);
         private X509Certificate2 certificate;
+        private RSACryptoServiceProvider monoKey;
         internal TerminalDbLayer Db;
 
         protected DatabaseTest(bool open = true)
@@ -42,9 +44,12 @@ namespace Tests.Database
 
         /// <summary>
         /// Puts a self-signed terminal certificate, made by openssl as the server issues one (a PFX
-        /// protected with the kiosk id), into the store through the program's import.
+        /// protected with the kiosk id), into the store through the program's import. Mono's store
+        /// keeps only the certificate of what is added to it and gives the private key back from the
+        /// machine key container named by the SHA-256 of the certificate's to-be-signed part, so
+        /// under Mono withKey puts the key there too (Windows keeps it on import).
         /// </summary>
-        protected X509Certificate2 ImportCertificate(int terminalId)
+        protected X509Certificate2 ImportCertificate(int terminalId, bool withKey = false)
         {
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -52,12 +57,37 @@ namespace Tests.Database
             {
                 OpenSsl(dir, "req -x509 -newkey rsa:2048 -keyout k.pem -out c.pem -days 2 -nodes -subj /CN=" + terminalId);
                 OpenSsl(dir, "pkcs12 -export -inkey k.pem -in c.pem -out c.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:" + terminalId);
-                return certificate = Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
+                certificate = Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
             }
             finally
             {
                 Directory.Delete(dir, true);
             }
+            if (withKey && Type.GetType("Mono.Runtime") != null)
+            {
+                var der = certificate.RawData;
+                var start = Header(der, 0);
+                var name = BitConverter.ToString(SHA256.Create().ComputeHash(der, start, Header(der, start) + Length(der, start))).Replace("-", "");
+                monoKey = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = name, Flags = CspProviderFlags.UseMachineKeyStore });
+                monoKey.ImportParameters(certificate.GetRSAPrivateKey().ExportParameters(true));
+                monoKey.PersistKeyInCsp = true;
+            }
+            return certificate;
+        }
+
+        private static int Header(byte[] der, int at)
+        {
+            return der[at + 1] < 0x80 ? 2 : 2 + (der[at + 1] & 0x7F);
+        }
+
+        private static int Length(byte[] der, int at)
+        {
+            if (der[at + 1] < 0x80)
+                return der[at + 1];
+            var length = 0;
+            for (var i = 0; i < (der[at + 1] & 0x7F); i++)
+                length = length * 256 + der[at + 2 + i];
+            return length;
         }
 
         private static void OpenSsl(string dir, string arguments)
@@ -98,6 +128,11 @@ namespace Tests.Database
             Db?.Uninitialize();
             DeleteFiles();
             if (!folderExisted && Directory.Exists(Folder)) Directory.Delete(Folder);
+            if (monoKey != null)
+            {
+                monoKey.PersistKeyInCsp = false;
+                monoKey.Clear();
+            }
             if (certificate != null)
             {
                 var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);

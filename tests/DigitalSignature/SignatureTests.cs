@@ -20,7 +20,6 @@ namespace Tests.DigitalSignature
     public class SignatureTests : DatabaseTest, IDisposable
     {
         private readonly IDigitalSignatureProvider registered = DependencyManager.Resolve<IDigitalSignatureProvider>();
-        private RSACryptoServiceProvider monoKey;
 
         public SignatureTests()
             : base(false)
@@ -33,47 +32,7 @@ namespace Tests.DigitalSignature
         void IDisposable.Dispose()
         {
             DependencyManager.RegisterDependency(registered);
-            if (monoKey != null)
-            {
-                monoKey.PersistKeyInCsp = false;
-                monoKey.Clear();
-            }
             Dispose();
-        }
-
-        /// <summary>
-        /// The terminal certificate with its private key. Mono's store keeps only the certificate
-        /// of what is added to it and gives the private key back from the machine key container
-        /// named by the SHA-256 of the certificate's to-be-signed part, so under Mono the key is
-        /// put there too.
-        /// </summary>
-        private X509Certificate2 Terminal()
-        {
-            var certificate = ImportCertificate(1234);
-            if (Type.GetType("Mono.Runtime") == null)
-                return certificate;
-            var der = certificate.RawData;
-            var start = Header(der, 0);
-            var name = BitConverter.ToString(SHA256.Create().ComputeHash(der, start, Header(der, start) + Length(der, start))).Replace("-", "");
-            monoKey = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = name, Flags = CspProviderFlags.UseMachineKeyStore });
-            monoKey.ImportParameters(certificate.GetRSAPrivateKey().ExportParameters(true));
-            monoKey.PersistKeyInCsp = true;
-            return certificate;
-        }
-
-        private static int Header(byte[] der, int at)
-        {
-            return der[at + 1] < 0x80 ? 2 : 2 + (der[at + 1] & 0x7F);
-        }
-
-        private static int Length(byte[] der, int at)
-        {
-            if (der[at + 1] < 0x80)
-                return der[at + 1];
-            var length = 0;
-            for (var i = 0; i < (der[at + 1] & 0x7F); i++)
-                length = length * 256 + der[at + 2 + i];
-            return length;
         }
 
         private static bool Verifies(X509Certificate2 certificate, string text, string signature)
@@ -88,7 +47,7 @@ namespace Tests.DigitalSignature
             var provider = DependencyManager.Resolve<IDigitalSignatureProvider>();
             Assert.Throws<InvalidOperationException>(() => provider.Sign("receipt"));
 
-            var certificate = Terminal();
+            var certificate = ImportCertificate(1234, true);
             var signature = Convert.ToBase64String(provider.Sign("receipt"));
 
             Assert.True(Verifies(certificate, "receipt", signature));
@@ -98,7 +57,7 @@ namespace Tests.DigitalSignature
         [Fact]
         public void AReceiptWithASignatureTagCarriesTheSignatureOfItsText()
         {
-            var certificate = Terminal();
+            var certificate = ImportCertificate(1234, true);
             var parameters = new StringDictionary { { "sum", "5" } };
             const string template = "<check>Sum %sum%<signature/></check>";
 

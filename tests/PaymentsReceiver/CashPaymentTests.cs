@@ -1,8 +1,13 @@
 // Cash for the customer's services: the escrow decision on each bill, the payment and its bills
 // stored as the bills are stacked, the session closed (paid, underpaid or with nothing paid) with
 // its receipt, and the bills the device hands back or cannot read counted in the statistics.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using Garvifen.Common.BusinessObjects;
 using Interfaces.CashValidator.Enums;
 using Xunit;
@@ -11,16 +16,21 @@ namespace Tests.PaymentsReceiver
 {
     public class CashPaymentTests : ReceiverTest
     {
+        private readonly X509Certificate2 certificate;
+
         public CashPaymentTests()
         {
-            ImportCertificate(TerminalId);
+            certificate = ImportCertificate(TerminalId, true);
             Start();
         }
 
         [Fact]
         public void StackedBillsMakeOnePaymentClosedWithItsReceipt()
         {
-            var item = Choose(101, 10, 1000);
+            var item = Choose(101, 10, 1000, "<check>%service_name% %total_cash_sum% %pay_id% %vaucher_value%</check>");
+            // A voucher the server sent encrypted for this terminal.
+            var voucher = ((RSA)certificate.PublicKey.Key).Encrypt(Encoding.UTF8.GetBytes("V-77"), RSAEncryptionPadding.Pkcs1);
+            item["vaucher_crypt_value", VariableType.Internal] = Convert.ToBase64String(voucher);
             var validator = Receiver.Validator;
             var closed = 0;
             Receiver.PaymentOkClosed += (s, e) => closed++;
@@ -44,6 +54,11 @@ namespace Tests.PaymentsReceiver
             Assert.Equal(146.34m, payment.PayAmount);
             Assert.Equal(new decimal[] { 100, 50 }, payment.Bills.Select(o => o.Denomination));
             Assert.Equal(Db.LastOpenCassetteId, payment.Cassette.CassetteID);
+            var receipt = "Service 101 150.00 " + item.PayId + " V-77";
+            Assert.Equal("<check>" + receipt + "</check>", Db.GetPaymentCheck(item.PayId));
+            // The print command of the payment page.
+            Receiver.PrintChecks();
+            Assert.Contains(receipt, File.ReadAllText(PrinterPort));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // The payments receiver joined as DependencyConfigurator joins it: the real database layer behind
-// the database interfaces, the client services, statistics and the stand-in bill validator on a
+// the database interfaces, the client services, statistics, the settings (files put aside), the
+// legacy printer factory with an Epson printer on a file port, and the stand-in bill validator on a
 // file port named in the kiosk's configuration. The network, remote control and payments sender
 // allow payments. Bills reach the receiver as the device reports them: lines fed to the port.
 using System;
@@ -15,12 +16,15 @@ using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Modules;
+using Interfaces.Printers;
 using Interfaces.Statistic;
 using Moq;
+using PrintersManager;
 using Repositories.Dictionary;
 using SettingsConfig;
 using Statistic;
 using Tests.ClientServices;
+using Tests.SettingsConfig;
 using Utilities;
 using Xunit;
 
@@ -35,6 +39,9 @@ namespace Tests.PaymentsReceiver
         internal readonly ClientServiceContext Context = new ClientServiceContext();
         private readonly PrState receiverState = PaymentProcessing.PaymentReceiverState;
         private readonly XmlServiceDictionary dictionary = new XmlServiceDictionary();
+        private readonly SettingsManagerTests settingsFiles = new SettingsManagerTests();
+        private readonly SettingsManager settingsManager = SettingsManagerTests.Start();
+        protected readonly string PrinterPort = Path.GetTempFileName();
 
         protected ReceiverTest()
         {
@@ -52,11 +59,15 @@ namespace Tests.PaymentsReceiver
             Register<IClientServiceManager>(Manager);
             Register<IClientServiceContext>(Context);
             Register<IClientService>(() => Manager.CurrentItem);
-            Register<Interfaces.Printers.IXmlCheckPrint>(Mock.Of<Interfaces.Printers.IXmlCheckPrint>()); // TEMP until printers
             Register<IServiceDictionary>(dictionary);
             Register<IServiceParametersProvider>(dictionary);
-            Settings.ValidatorSettings.SelectedValidator = "CashCode";
-            Settings.PrintersSettings.WorkWithoutPrinter = true;
+            Register(settingsManager);
+            Register(settingsManager.Settings);
+            Settings.PrintersSettings.DefaultPrinter.Type = "Epson";
+            Settings.PrintersSettings.DefaultPrinter.Port = PrinterPort;
+            Register<IPrinterFactory>(new global::Printers.PrinterFactory());
+            Register<ICheckPrint>(() => new CheckPrint());
+            Register<IXmlCheckPrint>(() => new XmlCheckPrint());
             Db.AddToKioskConfigSettings(KioskConfigParameters.Validator, "CashCode");
             Db.AddToKioskConfigSettings(KioskConfigParameters.ComPort, Port);
         }
@@ -76,7 +87,7 @@ namespace Tests.PaymentsReceiver
         /// Makes an active service in the validator's currency (UAH is 1), with a 2.5 % cash fee,
         /// the customer's current choice, its requisites entered and validated.
         /// </summary>
-        protected IClientService Choose(int id, decimal? payMin, decimal? payMax, string template = "%service_name% %total_cash_sum% %pay_id%")
+        protected IClientService Choose(int id, decimal? payMin, decimal? payMax, string template = "<check>%service_name% %total_cash_sum% %pay_id%</check>")
         {
             var info = NewService(id, payMin, payMax, new[] { Fee(PaymentMethod.Cash, 0.025m) }, Param(1, "EntryPage", "Other/Enter"));
             info.Service.Currency = new Currency { CurrencyID = 1, CurrencyName = "Hryvnia", CurrencyShortName = "UAH" };
@@ -110,6 +121,9 @@ namespace Tests.PaymentsReceiver
             Receiver.Uninitialize();
             PaymentProcessing.PaymentReceiverState = receiverState;
             File.Delete(Port);
+            settingsManager.Dispose();
+            settingsFiles.Dispose();
+            File.Delete(PrinterPort);
             base.Dispose();
         }
     }
