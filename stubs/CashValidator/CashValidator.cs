@@ -267,10 +267,10 @@ namespace Garvifen.Terminal.Devices.Validators.CashValidator
 			}
 		}
 
-		/// <summary>Reads the lines appended to the port file until the port is closed.</summary>
+		/// <summary>Reads the lines appended to the port file until the port is closed (or opened again).</summary>
 		private void Read()
 		{
-			while (IsOpen)
+			while (IsOpen && reader == Thread.CurrentThread)
 			{
 				foreach (string line in NewLines())
 				{

@@ -9,6 +9,7 @@ using Interfaces.DB;
 using Interfaces.DB.Enums;
 using Interfaces.Device;
 using Interfaces.Event;
+using Interfaces.Printers.Enum;
 using Utilities;
 using Xunit;
 
@@ -30,6 +31,8 @@ namespace Tests.PaymentsReceiver
             Assert.Equal(Port, Receiver.Validator.PortName);
             Assert.Equal(ValidatorState.Disabled, Receiver.BillValidatorState);
             Assert.Equal(TerminalId, Receiver.TerminalId);
+            Assert.Equal(PrinterPort, Receiver.DefaultPrinter.PortName);
+            Assert.Equal(PrinterState.PrinterStateOnline, Receiver.PrinterState);
             Assert.NotEqual(0, Db.LastOpenCassetteId);
             Assert.Equal((int)DeviceType.Validator, Db.KioskDevices.DeviceTypeID);
             Assert.Equal("CashCode", Db.KioskDevices.DeviceModel);
