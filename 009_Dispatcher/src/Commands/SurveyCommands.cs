@@ -40,7 +40,7 @@ namespace Dispatcher.Commands
                 {
                     // Only AnswerViewModel items from a list parameter are kept; a parameter that
                     // is not an IList returns without changes.
-                    var answers = (selectedAnswers as IList)?.OfType<SurveyViewModel.AnswerViewModel>().ToList();
+                    var answers = (selectedAnswers as IList)?.OfType<Xaml.Survey.SurveyViewModel.AnswerViewModel>().ToList();
                     if (answers == null)
                         return;
 

@@ -13,12 +13,10 @@ using System.Windows.Data;
 using System.Xml;
 using Dispatcher.Context;
 using Dispatcher.Helpers;
-using PostSharp.Patterns.Xaml;
 using Interfaces.Printers.Enum;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Archiver;
 using Garvifen.TerminalServer.PaymentsService;
-using PostSharp.Patterns.Model;
 using Utilities.ExtensionHelpers;
 
 namespace Dispatcher.Xaml.InfoPages

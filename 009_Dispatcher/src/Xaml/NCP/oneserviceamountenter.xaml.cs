@@ -14,7 +14,6 @@ using Dispatcher.Controls;
 using Dispatcher.Helpers;
 
 using Garvifen.Common.BusinessObjects;
-using PostSharp.Aspects;
 
 namespace Dispatcher.Xaml.NCP
 {

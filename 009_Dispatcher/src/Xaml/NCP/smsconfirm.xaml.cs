@@ -10,8 +10,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects;
-using PostSharp.Aspects;
-using PostSharp.Extensibility;
 
 namespace Dispatcher.Xaml.NCP
 {

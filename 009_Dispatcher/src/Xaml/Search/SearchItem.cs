@@ -5,7 +5,6 @@
  */
 using Garvifen.Common.BusinessObjects;
 using Dispatcher.Helpers;
-using PostSharp.Patterns.Model;
 using System.Windows.Media.Imaging;
 using Dispatcher.Context;
 

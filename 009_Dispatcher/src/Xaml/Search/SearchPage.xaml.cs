@@ -9,7 +9,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls.Buttons;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
-using Dispatcher.Tools;
 using Dispatcher.DataContexts.StatisticContext;
 using Garvifen.Common.BusinessObjects;
 

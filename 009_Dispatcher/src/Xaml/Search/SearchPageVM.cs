@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dispatcher.Context;
 using System.Windows.Input;
-using PostSharp.Patterns.Model;
 using Dispatcher.Controls;
 using Utilities.ExtensionHelpers;
 using Dispatcher.Controls.Keyboards;
@@ -22,7 +21,6 @@ using PostSharp.Patterns.Threading;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Controls.Helpers;
 using System.Windows;
-using Dispatcher.Controls.ValidationRules;
 using System.Globalization;
 
 namespace Dispatcher.Xaml.Search

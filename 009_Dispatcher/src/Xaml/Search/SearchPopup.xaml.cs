@@ -10,8 +10,6 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Helpers;
-using Dispatcher.ManagedServices.PaymentServices.Interfaces;
-using Dispatcher.Tools;
 using Dispatcher.DataContexts.StatisticContext;
 using Garvifen.Common.BusinessObjects;
 

@@ -8,7 +8,6 @@ using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Interfaces.DB;
 using Utilities;
-using Dispatcher.Items;
 using Dispatcher.Xaml.Survey.SurveyViewModel;
 
 namespace Dispatcher.Xaml.Survey

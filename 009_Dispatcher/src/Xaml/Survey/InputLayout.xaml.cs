@@ -6,10 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Dispatcher.Controls.Operations.Viewmodels;
 using Dispatcher.Xaml.Survey.SurveyViewModel;
 using Garvifen.Common.BusinessObjects.Enums;
-using Garvifen.Common.BusinessObjects.Keyboard;
 
 namespace Dispatcher.Xaml.Survey
 {

@@ -44,5 +44,13 @@ namespace Dispatcher.Xaml.VelroTia
                 DataContext = new EmailEnterVM(_payId);
             }
         }
+
+        private void EmailTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        {
+            // The view model's Next waits for a complete address.
+            var viewModel = DataContext as EmailEnterVM;
+            if (viewModel != null)
+                viewModel.IsComplete = EmailTextBox.IsComplete;
+        }
     }
 }
