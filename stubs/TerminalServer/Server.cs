@@ -6,13 +6,15 @@
  * /EventsService and /TerminalService. It answers from its ServerState, keeps every call it
  * receives (Received, Calls) and prints it, and hands out the kiosk commands written to a
  * commands file, one a line: "<KioskCommandType name or number>[TAB raw args[TAB extended data]]".
- * The file is emptied as its lines are taken. What a plain stand-in cannot do (non-cash payments,
- * news, weather, certificates from a public key, and any certificate under Mono) answers with the
- * service's typed fault.
+ * The file is emptied as its lines are taken. A card payment (StartNcp) gets a confirmation code,
+ * kept as "Sms" in place of the bank's SMS, and is confirmed only with that code. What a plain
+ * stand-in cannot do (news, weather, certificates from a public key, and any certificate under
+ * Mono) answers with the service's typed fault.
  */
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,6 +24,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.Text;
 using System.Xml;
+using System.Xml.Linq;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Archiver;
 using Garvifen.Common.BusinessObjects.Certificates;
@@ -47,6 +50,8 @@ namespace TerminalServer
         private readonly Queue<KioskCommand> commands = new Queue<KioskCommand>();
         private readonly List<KeyValuePair<string, object>> received = new List<KeyValuePair<string, object>>();
         private readonly Dictionary<int, List<Payment>> paymentBatches = new Dictionary<int, List<Payment>>();
+        private readonly Dictionary<int, string> ncpCodes = new Dictionary<int, string>();
+        private readonly Random random = new Random();
         private readonly List<ServiceHost> hosts = new List<ServiceHost>();
         private long lastCommandId;
 
@@ -504,12 +509,33 @@ namespace TerminalServer
 
         public OutStartNcpArgs StartNcp(InStartNcpArgs inArgs)
         {
-            throw Fault(new PaymentsServiceException());
+            Keep("StartNcp", inArgs);
+            int ncpId;
+            string code;
+            lock (locker)
+            {
+                ncpId = ncpCodes.Count + 1;
+                code = random.Next(1000000).ToString("D6");
+                ncpCodes[ncpId] = code;
+            }
+            Keep("Sms", code);
+            return new OutStartNcpArgs { Result = true, NcpId = ncpId, ClientDisplayMessage = "SMS code sent for payment " + ncpId };
         }
 
+        /// <summary>
+        /// Confirms a started card payment once, with the code sent for it.
+        /// </summary>
         public OutConfirmNcpArgs ConfirmNcp(InConfirmNcpArgs inArgs)
         {
-            throw Fault(new PaymentsServiceException());
+            Keep("ConfirmNcp", inArgs);
+            string code;
+            lock (locker)
+            {
+                if (!ncpCodes.TryGetValue(inArgs.NcpId, out code) || code == null || code != inArgs.SmsCode)
+                    return new OutConfirmNcpArgs { Result = false, ClientDisplayMessage = "Wrong SMS code" };
+                ncpCodes[inArgs.NcpId] = null;
+            }
+            return new OutConfirmNcpArgs { Result = true };
         }
 
         public void Ping()
@@ -541,9 +567,20 @@ namespace TerminalServer
             Keep("SendPaymentNotification", notification);
         }
 
+        /// <summary>
+        /// The encashment receipt (a receipt template) of a cassette the kiosk closed.
+        /// </summary>
         public string GetEncashmentCheck(long cassetteId)
         {
-            throw Fault(new PaymentsServiceException());
+            Keep("GetEncashmentCheck", cassetteId);
+            Cassette cassette = Received<Cassette>("CloseCassette").LastOrDefault(o => o.CassetteID == cassetteId);
+            if (cassette == null)
+                throw new FaultException<PaymentsServiceException>(new PaymentsServiceException("Unknown cassette " + cassetteId));
+            var check = new XElement("check", "Encashment " + cassetteId, new XElement("br"), cassette.TimeRemoved, new XElement("br"));
+            foreach (BillsInfo bills in cassette.BillsInfos)
+                check.Add(string.Format(CultureInfo.InvariantCulture, "{0:0.##} x {1}", bills.Denomination, bills.BillsCount), new XElement("br"));
+            check.Add(string.Format(CultureInfo.InvariantCulture, "Total {0:0.00}", cassette.BillsInfos.Sum(o => o.Denomination * o.BillsCount)), new XElement("cut_paper"));
+            return check.ToString(SaveOptions.DisableFormatting);
         }
 
         #endregion

@@ -45,7 +45,9 @@ namespace Dispatcher.Xaml.Search
 
         public SearchPageVM()
         {
-            LoadSearchInfo();
+            // [Dispatched] (no weaver here): the load is posted to the UI thread's queue, so it
+            // runs once the page has handed over its Keyboard and TextBox.
+            Application.Current.Dispatcher.BeginInvoke(new Action(LoadSearchInfo));
 
             PreviousResultsCommand = new RelayCommand(o =>
             {
