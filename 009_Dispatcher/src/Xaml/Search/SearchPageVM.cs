@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dispatcher.Context;
 using System.Windows.Input;
-using PostSharp.Patterns.Model;
 using Dispatcher.Controls;
 using Utilities.ExtensionHelpers;
 using Dispatcher.Controls.Keyboards;
@@ -22,7 +21,6 @@ using PostSharp.Patterns.Threading;
 using Dispatcher.Controls.Inputs;
 using Dispatcher.Controls.Helpers;
 using System.Windows;
-using Dispatcher.Controls.ValidationRules;
 using System.Globalization;
 
 namespace Dispatcher.Xaml.Search
@@ -47,7 +45,9 @@ namespace Dispatcher.Xaml.Search
 
         public SearchPageVM()
         {
-            LoadSearchInfo();
+            // [Dispatched] (no weaver here): the load is posted to the UI thread's queue, so it
+            // runs once the page has handed over its Keyboard and TextBox.
+            Application.Current.Dispatcher.BeginInvoke(new Action(LoadSearchInfo));
 
             PreviousResultsCommand = new RelayCommand(o =>
             {
