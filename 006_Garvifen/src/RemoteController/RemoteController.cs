@@ -61,7 +61,6 @@ namespace RemoteController
 {
     using global::RemoteController.Info;
     using global::RemoteController.Model;
-    using global::RemoteController.Routines;
 
     using IUpdatesService = Garvifen.TerminalServer.UpdatesService.IUpdatesService;
     using System.Windows.Input;
@@ -254,7 +253,7 @@ namespace RemoteController
         /// </summary>
         static RemoteController()
         {
-            AutoMapper.Mapper.CreateMap<global::RemoteController.Model.PrinterTypeSettings, Garvifen.Common.BusinessObjects.Printers.PrinterTypeSettings>();
+            AutoMapper.Mapper.Initialize(cfg => cfg.CreateMap<global::RemoteController.Model.PrinterTypeSettings, Garvifen.Common.BusinessObjects.Printers.PrinterTypeSettings>());
         }
 
         #region Properties

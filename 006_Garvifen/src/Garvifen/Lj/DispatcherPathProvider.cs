@@ -1,7 +1,7 @@
 /*
  * Builds the dispatcher's folder paths under a Dispatcher folder at the root of the drive that
- * holds the Windows system directory. Every path ends in a backslash, so callers append file names
- * directly. In the default CreateNotExisting mode each getter creates its folder and any missing
+ * holds the Windows system directory. Every path ends in the path separator, so callers append file
+ * names directly. In the default CreateNotExisting mode each getter creates its folder and any missing
  * parents, so reading a property writes to disk.
  */
 using System;
@@ -23,7 +23,7 @@ namespace Garvifen.Lj
         {
             switch (Mode)
             {
-                case DispatcherPathProviderMode.SimplyReturnPath:
+                case DispatcherPathProviderMode.None:
                     break;
                 case DispatcherPathProviderMode.CreateNotExisting:
                     if (!Directory.Exists(path))
@@ -41,7 +41,7 @@ namespace Garvifen.Lj
             get
             {
                 // GetPathRoot yields the drive root with its backslash, for example C:\.
-                return CheckDirectory(Path.GetPathRoot(Environment.SystemDirectory) + @"Dispatcher\");
+                return CheckDirectory(Path.Combine(Path.GetPathRoot(Environment.SystemDirectory + Path.DirectorySeparatorChar), "Dispatcher") + Path.DirectorySeparatorChar);
             }
         }
 
@@ -49,7 +49,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(RootFolder + @"Logs\");
+                return CheckDirectory(RootFolder + "Logs" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -57,7 +57,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(RootFolder + @"Tmp\");
+                return CheckDirectory(RootFolder + "Tmp" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(TmpFolder + @"LogPacks\");
+                return CheckDirectory(TmpFolder + "LogPacks" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(TmpFolder + @"QueryResultFolder\");
+                return CheckDirectory(TmpFolder + "QueryResultFolder" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -81,7 +81,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(TmpFolder + @"Films\");
+                return CheckDirectory(TmpFolder + "Films" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Garvifen.Lj
         {
             get
             {
-                return CheckDirectory(RootFolder + @"Media\");
+                return CheckDirectory(RootFolder + "Media" + Path.DirectorySeparatorChar);
             }
         }
 
@@ -98,7 +98,7 @@ namespace Garvifen.Lj
             get
             {
                 // LogFolder creates the folder in the default mode, so null comes back only in
-                // SimplyReturnPath mode when the folder is missing. The pattern also matches names
+                // None mode when the folder is missing. The pattern also matches names
                 // that continue after Dispatcher.log.
                 if (Directory.Exists(LogFolder))
                 {

@@ -6,7 +6,6 @@ using System.IO;
 
 
 using Garvifen.TerminalServer.UpdatesService;
-using Garvifen.Common.api;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common;
 

@@ -18,11 +18,9 @@ using System.IO;
 
 using Garvifen.Common;
 using Garvifen.TerminalServer.UpdatesService;
-using Garvifen.Common.api;
 using Garvifen.Common.BusinessObjects;
 using System.Collections;
 using Utilities;
-using Garvifen.Aurora2.BusinessObjects;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Globalization;
@@ -235,8 +233,6 @@ namespace Garvifen.Lj
             Log.Info("Парсинг и валидация аргументов команды выполнены");
             Log.Info("Копирование файлов логгирования и журналов...");
             var dateRange = new DateTimeRange(dateFrom, dateTo);
-            // Taken on every run, whatever TakeScreenshot says.
-            String screenshotFilePath = ScreenshotTaker.GetScreenshot();
 
 
             var sbPackName = new StringBuilder();
@@ -249,11 +245,11 @@ namespace Garvifen.Lj
                 this.dateTo.ToString(SendLogsLogic.dateFormat),
                 this.Command.KioskID,
                 (systemEventLogSend ? "S" : "") + (appEventLogSend ? "A" : "") + (dispatcherLogSend ? "D" : ""));
-            // LogPackFolder is only a naming base: GetDirectoryName drops its trailing backslash,
+            // LogPackFolder is only a naming base: GetDirectoryName drops its trailing separator,
             // and the real folders are siblings named after it with _Journals or _<log file name>
             // appended.
-            LogPackFolder = DispatcherPathProvider.LogPacksFolder + sbPackName + @"\";
-            var jourPath = String.Format(@"{0}_{1}\\", Path.GetDirectoryName(LogPackFolder), "Journals");
+            LogPackFolder = DispatcherPathProvider.LogPacksFolder + sbPackName + Path.DirectorySeparatorChar;
+            var jourPath = String.Format("{0}_{1}{2}", Path.GetDirectoryName(LogPackFolder), "Journals", Path.DirectorySeparatorChar);
             RCLogic.SafeDeleteDirectory(LogPackFolder);
             DispatcherPathProvider.CheckDirectory(jourPath);
             // будем отправлять скриншот если есть соответствующий аргумент
@@ -261,7 +257,7 @@ namespace Garvifen.Lj
             var paramsTakeScreenshot = ParsedArgs["TakeScreenshot"];
             if (paramsTakeScreenshot != null && paramsTakeScreenshot.Equals("1"))
             {
-                File.Move(screenshotFilePath, jourPath + @"screenshot.jpg");
+                File.Move(ScreenshotTaker.GetScreenshot(), jourPath + @"screenshot.jpg");
             }
 
             if (appEventLogSend)
@@ -353,7 +349,7 @@ namespace Garvifen.Lj
             var range2 = dateTo;
 
             StringBuilder dirName = new StringBuilder();
-            dirName.AppendFormat("{0}_{1}\\", Path.GetDirectoryName(LogPackFolder), fileName);
+            dirName.AppendFormat("{0}_{1}{2}", Path.GetDirectoryName(LogPackFolder), fileName, Path.DirectorySeparatorChar);
             StringBuilder fileCopy = new StringBuilder();
             fileCopy.AppendFormat(Path.Combine(dirName.ToString(), fileName));
 
@@ -411,9 +407,9 @@ namespace Garvifen.Lj
                                     (systemEventLogSend ? "S" : "") + (appEventLogSend ? "A" : "") + (dispatcherLogSend ? "D" : ""));
                                 sbDir.Length = 0;
 
-                                sbDir.Append(DispatcherPathProvider.LogPacksFolder + sbFileName + @"\");
+                                sbDir.Append(DispatcherPathProvider.LogPacksFolder + sbFileName + Path.DirectorySeparatorChar);
                                 sbMoveDir.Length = 0;
-                                sbMoveDir.AppendFormat("{0}_{1}\\", Path.GetDirectoryName(sbDir.ToString()), fileName);
+                                sbMoveDir.AppendFormat("{0}_{1}{2}", Path.GetDirectoryName(sbDir.ToString()), fileName, Path.DirectorySeparatorChar);
                                 var oldDirMove = dirName.ToString();
                                 var newDirMove = sbMoveDir.ToString();
                                 // The renamed folder gives the archive and the mail subject the
@@ -434,7 +430,7 @@ namespace Garvifen.Lj
                                 if (peek != -1)
                                 {
                                     dirName.Length = 0;
-                                    dirName.AppendFormat("{0}_{1}\\", Path.GetDirectoryName(LogPackFolder), fileName);
+                                    dirName.AppendFormat("{0}_{1}{2}", Path.GetDirectoryName(LogPackFolder), fileName, Path.DirectorySeparatorChar);
                                     fileCopy.Length = 0;
                                     fileCopy.AppendFormat("{0}_{1}_{2}", dirName, Path.GetFileNameWithoutExtension(filePath), Path.GetExtension(filePath));
                                 }

@@ -109,7 +109,7 @@ namespace RemoteController.ExecuteQuery
 			ZipUtil.ZipFiles(dir, fileName);
 			Log.Info(string.Format("Архивация файла {0} выполнена ...", fileName));
 
-			return string.Format("{0}\\{1}", dir, fileName);
+			return Path.Combine(dir, fileName);
 		}
 
 		private void SendFile(string pathZipName)

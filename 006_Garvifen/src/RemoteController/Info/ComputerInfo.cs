@@ -5,6 +5,8 @@ using Garvifen.Common.BusinessObjects.HardwareInfo;
 using IComputer = OpenHardwareMonitor.Hardware.IComputer;
 using IHardware = OpenHardwareMonitor.Hardware.IHardware;
 using ISensor = OpenHardwareMonitor.Hardware.ISensor;
+using HardwareType = Garvifen.Common.BusinessObjects.HardwareInfo.HardwareType;
+using SensorType = Garvifen.Common.BusinessObjects.HardwareInfo.SensorType;
 
 namespace RemoteController.Info
 {
@@ -37,14 +39,14 @@ namespace RemoteController.Info
 					if(hardware.Sensors.Any())
 						result.Add(new HardwareData 
 						{
-							HardwareType = hardware.HardwareType,
+							HardwareType = (HardwareType)hardware.HardwareType,
 							Name = hardware.Name,
 							Sensors = hardware.Sensors.Where(o => o.Value != null).Select(o => new SensorData
 																			{
 																				Name = o.Name,
 																				Max = o.Max,
 																				Min = o.Min,
-																				SensorType = o.SensorType,
+																				SensorType = (SensorType)o.SensorType,
 																				Value = o.Value
 																			}
 																		).ToArray()
