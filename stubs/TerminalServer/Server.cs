@@ -57,7 +57,7 @@ namespace TerminalServer
         }
 
         public ServerState State { get; private set; }
-        public string CommandsFile { get; private set; }
+        public string CommandsFile { get; set; }
         public int Port { get; private set; }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace TerminalServer
         public PlannedConnectResult DoPlannedConnect(PlannedConnectArgs args)
         {
             Keep("DoPlannedConnect", args);
-            return new PlannedConnectResult { AllowReceivePayments = true, CommandsCount = GetCommandsCount() };
+            return new PlannedConnectResult { AllowReceivePayments = State.AllowReceivePayments, CommandsCount = GetCommandsCount() };
         }
 
         public int GetCommandsCount()

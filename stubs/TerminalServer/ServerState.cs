@@ -27,6 +27,10 @@ namespace TerminalServer
         /// Kiosk id written into the commands handed out.
         /// </summary>
         [DataMember] public int KioskId { get; set; }
+        /// <summary>
+        /// The answer to a kiosk's status report: whether it may take payments.
+        /// </summary>
+        [DataMember] public bool AllowReceivePayments { get; set; }
         [DataMember] public Dictionary<string, string> KioskProperties { get; set; }
         [DataMember] public List<ServiceInfo> Services { get; set; }
         [DataMember] public List<User> Users { get; set; }
@@ -65,6 +69,7 @@ namespace TerminalServer
         private void SetDefaults()
         {
             KioskId = 1;
+            AllowReceivePayments = true;
             KioskProperties = new Dictionary<string, string>
             {
                 { "KioskID", "1" },

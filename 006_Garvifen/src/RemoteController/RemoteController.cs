@@ -18,6 +18,7 @@ using System.Deployment.Application;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.ServiceModel;
@@ -968,14 +969,15 @@ namespace RemoteController
                 var identity = WindowsIdentity.GetCurrent();
                 // The report carries the last opened cassette ID, the UTC kiosk time, the hardware
                 // snapshot, the last touch time and the current Windows account name and SID
-                // string. User can be null for some identities, and the SID is then sent as null.
+                // string. The SID is read from the identity's primary SID claim, the same value as
+                // its User (which Mono does not implement); identities without one send null.
                 PlannedConnectArgs args = new PlannedConnectArgs(this.CassetteManager.LastOpenCassetteId)
                 {
                     KioskTimeUtc = DateTime.UtcNow,
                     ComputerInfo = this._computerInfo.CurrentData,
                     LastTouchDate = this._touchTime,
                     MachineName = identity.Name,
-                    UserId = identity.User == null ? null : identity.User.Value,
+                    UserId = identity.FindFirst(ClaimTypes.PrimarySid)?.Value,
                 };
 
                 string balanceStr = null;
@@ -1060,15 +1062,15 @@ namespace RemoteController
                 Logger.InfoFormat("Выход на связь... Обьем трафика до начала операции: {0}", this.ConnectionManager.CurrentInterfaceTrafficUsage);
                 var identity = WindowsIdentity.GetCurrent();
                 // Builds the same status report as DoPlannedConnect. Here the answer also sets
-                // payment permission and the number of queued commands. Both the identity and its
-                // User are checked for null.
+                // payment permission and the number of queued commands. The identity is checked
+                // for null.
                 PlannedConnectArgs args = new PlannedConnectArgs(this.CassetteManager.LastOpenCassetteId)
                 {
                     KioskTimeUtc = DateTime.UtcNow,
                     ComputerInfo = this._computerInfo.CurrentData,
                     LastTouchDate = this._touchTime,
                     MachineName = identity == null ? null : identity.Name,
-                    UserId = identity == null || identity.User == null ? null : identity.User.Value,
+                    UserId = identity == null ? null : identity.FindFirst(ClaimTypes.PrimarySid)?.Value,
                 };
 
                 string balanceStr = null;
@@ -1511,24 +1513,28 @@ namespace RemoteController
             Logger.InfoFormat("Отсылка версии ПО на сервер... Обьем трафика до начала операции: {0}", this.ConnectionManager.CurrentInterfaceTrafficUsage);
             using (IUpdatesService client = this.ConnectionManager.UpdatesService)
             {
-                string version;
-                // A ClickOnce-deployed run reports the deployment version, the same value that
-                // UpdateSoftware compares against. Otherwise the entry assembly's version is sent.
-                if (ApplicationDeployment.IsNetworkDeployed)
-                {
-                    version = ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
-                }
-                else
-                {
-                    version = Assembly.GetEntryAssembly().GetName().Version.ToString();
-                }
-
-                client.UpdateSoftwareVersion(version);
+                client.UpdateSoftwareVersion(SoftwareVersion());
 
                 Logger.Info("Отсылка версии ПО на сервер выполнена");
                 this._needSendSoftwareVersion = false;
             }
             Logger.InfoFormat("Отсылка версии ПО на сервер. Обьем трафика после завершения операции: {0}", this.ConnectionManager.CurrentInterfaceTrafficUsage);
+        }
+
+        /// <summary>
+        /// A ClickOnce-deployed run reports the deployment version, the same value that
+        /// UpdateSoftware compares against. Otherwise the entry assembly's version is sent. Kept
+        /// apart from SendSoftVersion, so a runtime without ClickOnce (Mono) fails only here and
+        /// not the whole controller tick, which runs SendSoftVersion first.
+        /// </summary>
+        private static string SoftwareVersion()
+        {
+            if (ApplicationDeployment.IsNetworkDeployed)
+            {
+                return ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
+            }
+
+            return Assembly.GetEntryAssembly().GetName().Version.ToString();
         }
 
         /// <summary>
