@@ -123,9 +123,9 @@ namespace Tests.RemoteControl
         /// <summary>
         /// A file on the FTP server as the server describes media: its catalogue, name and MD5.
         /// </summary>
-        protected Multimedia Media(string content)
+        protected Multimedia Media(int id, string content)
         {
-            var media = new Multimedia { MultimediaId = 50, MultimediaCatalog = Ftp.Uri("media"), MultimediaName = Guid.NewGuid().ToString("N") + ".png" };
+            var media = new Multimedia { MultimediaId = id, MultimediaCatalog = Ftp.Uri("media"), MultimediaName = Guid.NewGuid().ToString("N") + ".png" };
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(content);
             Ftp.Files[media.MultimediaName] = bytes;
             media.MultimediaMd5 = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(bytes)).Replace("-", string.Empty).ToLowerInvariant();

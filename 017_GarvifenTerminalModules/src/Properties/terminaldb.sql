@@ -132,7 +132,7 @@ CREATE TABLE SERVICES (
   service_hash           TEXT,
   search_keys            TEXT,
   importance             INTEGER,
-  integrity_data         BOOLEAN);                                           -- NULL not checked, 0 broken media, 1 complete
+  integrity_data         BOOLEAN DEFAULT 'False');                           -- 'False' media not checked yet (listed as not valid, kept by a delete), 0 broken media (removed by a delete), 1 complete
 CREATE INDEX IX_SERVICES_BUTTON ON SERVICES (button_id);
 CREATE TABLE SERVICE_GROUPS (group_id INTEGER PRIMARY KEY, group_name TEXT, group_descr TEXT);
 CREATE TABLE PROVIDERS (prov_id INTEGER PRIMARY KEY, prov_name TEXT, prov_descr TEXT);
