@@ -37,8 +37,9 @@ namespace Tests.RemoteControl
             Controller.DisableReceivePayments += (o, e) => disabled.Set();
 
             Start();
+            // The switch is announced first and recorded after.
             Assert.True(enabled.WaitOne(Wait));
-            Assert.True(Controller.ReceivePaymentsEnabled);
+            Assert.True(SpinWait.SpinUntil(() => Controller.ReceivePaymentsEnabled, Wait));
             var report = Server.Received<PlannedConnectArgs>("DoPlannedConnect").First();
             Assert.Equal(cassetteId, report.LastOpenCassetteId);
             Assert.InRange(report.KioskTimeUtc, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
@@ -47,7 +48,7 @@ namespace Tests.RemoteControl
             Server.State.AllowReceivePayments = false;
             Reconnect();
             Assert.True(disabled.WaitOne(Wait));
-            Assert.False(Controller.ReceivePaymentsEnabled);
+            Assert.True(SpinWait.SpinUntil(() => !Controller.ReceivePaymentsEnabled, Wait));
         }
 
         [Fact]

@@ -42,7 +42,6 @@ namespace Garvifen.Lj
         private bool systemEventLogSend = true;
         private bool appEventLogSend = true;
         private bool dispatcherLogSend = true;
-        private byte[] byteZip;
 
         public SendLogsLogic(KioskCommand command, IUpdatesService client)
             : base(command, client)
@@ -104,8 +103,9 @@ namespace Garvifen.Lj
                         requestFTP.Method = WebRequestMethods.Ftp.UploadFile;
 
                         // The whole archive is read into memory so that ContentLength can be set
-                        // before the body is written.
-                        byteZip = File.ReadAllBytes(zipFileName);
+                        // before the body is written. Each upload keeps its own bytes: the parts
+                        // are sent from several pool threads at once.
+                        var byteZip = File.ReadAllBytes(zipFileName);
 
                         requestFTP.ContentLength = byteZip.Length;
 
