@@ -117,7 +117,7 @@ namespace Tests.RemoteControl
             else
                 Start();
             Assert.True(SpinWait.SpinUntil(() => Statuses.Count >= before + commands.Length, Wait));
-            return Statuses.Skip(before).ToList();
+            return Statuses.Skip(before).Take(commands.Length).ToList();
         }
 
         /// <summary>
