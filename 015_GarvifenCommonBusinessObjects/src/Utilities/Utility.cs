@@ -27,7 +27,7 @@ namespace Garvifen.Common.BusinessObjects.Utilities
         [DataMember] public bool IsSumToPay { get; set; }
         [DataMember] public bool IsVisible { get; set; }
         [DataMember] public bool IsReadOnly { get; set; }
-        public bool IsComplete { get; set; }
+        [DataMember] public bool IsComplete { get; set; }
 
         [DataMember]
         public string Value

@@ -18,6 +18,9 @@ namespace Dispatcher.Controls.Base
 		public static readonly RoutedEvent InputStartedEvent =
 			EventManager.RegisterRoutedEvent("InputStarted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BaseLabel));
 
+		public static readonly DependencyProperty IsCompleteProperty =
+			DependencyProperty.Register("IsComplete", typeof(bool), typeof(BaseLabel));
+
 		public static readonly DependencyProperty TextProperty =
 			DependencyProperty.Register("Text", typeof(string), typeof(BaseLabel),
 				new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, TextChangedCallback));
@@ -67,9 +70,14 @@ namespace Dispatcher.Controls.Base
 			get { return string.IsNullOrEmpty(Text); }
 		}
 
+		/// <summary>
+		/// Whether the text matches CompleteMask, set on every text change, so a view model can
+		/// bind it one way to source.
+		/// </summary>
 		public bool IsComplete
 		{
-			get { return InputRules.IsComplete(Text, CompleteMask); }
+			get { return (bool)GetValue(IsCompleteProperty); }
+			set { SetValue(IsCompleteProperty, value); }
 		}
 
 		/// <summary>
@@ -134,6 +142,7 @@ namespace Dispatcher.Controls.Base
 		{
 			var label = (BaseLabel)dependencyObject;
 			label.Content = label.FormatText((string)args.NewValue);
+			label.SetCurrentValue(IsCompleteProperty, InputRules.IsComplete(label.Text, label.CompleteMask));
 			label.NotifyPropertyChanged("Text");
 			label.NotifyPropertyChanged("IsEmpty");
 			label.NotifyPropertyChanged("IsComplete");

@@ -8,7 +8,6 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Inputs;
 using System;
 using System.Windows;
-using Garvifen.Common.Enums;
 using Dispatcher.Controls.Panels;
 using System.Windows.Input;
 using Dispatcher.Controls.Commands;

@@ -12,14 +12,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Dispatcher;
-using Dispatcher.AnimationKeyboards.Amounts;
 using Dispatcher.AnimationKeyboards.AutoComplete;
-using Dispatcher.AnimationKeyboards.Keyboards;
-using Dispatcher.Bundles;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Helpers;
-using Dispatcher.Xaml.Payment;
 using Interfaces.UI.Interfaces;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Validation;
@@ -70,9 +66,8 @@ namespace Dispatcher.Xaml.Address
                 {
                     culture = "uk-UA";
                 }
-                // Expects "id|name" items separated by ';'. Each of the three keys receives a list
-                // parsed from this same call.
-                string[] list = LanguageContext.Translate(1264).Split(';');
+                // Expects "id|name" items separated by ';', in the key's language.
+                string[] list = LanguageContext.Translate(1264, culture).Split(';');
                 var lst = new List<AutoCompleteEntry>();
                 foreach (var item in list)
                 {

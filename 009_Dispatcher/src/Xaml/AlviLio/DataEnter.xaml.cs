@@ -104,7 +104,7 @@ namespace Dispatcher.Xaml.AlviLio
         private void BackClick(object sender, RoutedEventArgs e)
         {
             // The result variable is dropped before going back to the entry page.
-            Variables.Remove("elbelioResultXML");
+            Variables.Remove("elbelioXML");
             UIDispatcher.LoadEntryPage();
         }
 

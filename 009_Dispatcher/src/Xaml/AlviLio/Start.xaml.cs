@@ -6,11 +6,8 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Dispatcher.AnimationKeyboards.Keyboard;
 using Dispatcher.Controls.Base;
-using Dispatcher.Converters;
 using Dispatcher.Helpers;
-using Dispatcher.Xaml.Base;
 using Interfaces.ClientService;
 using Garvifen.Common.BusinessObjects.Validation;
 using System;

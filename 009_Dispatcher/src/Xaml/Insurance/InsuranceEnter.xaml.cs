@@ -8,7 +8,8 @@ using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Interfaces.ClientService;
 using Interfaces.UI.Interfaces;
-using Microsoft.Windows.Controls;
+using CalendarDateRange = System.Windows.Controls.CalendarDateRange;
+using CalendarMode = System.Windows.Controls.CalendarMode;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -63,7 +64,7 @@ namespace Dispatcher.Xaml.Insurance
 
         private void PayerNameMouseUp(object sender, MouseButtonEventArgs e)
         {
-            UIDispatcher.ShowTextKeyboard(sender as ITextInput, false, (RoutedEventHandler)null);
+            UIDispatcher.ShowTextKeyboard(sender as ITextInput, false, null);
         }
     }
 }

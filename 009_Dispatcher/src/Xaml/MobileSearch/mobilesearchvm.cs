@@ -16,7 +16,6 @@ using Dispatcher.Controls;
 using Dispatcher.Controls.Commands;
 using Interfaces;
 using Garvifen.Common.BusinessObjects;
-using PostSharp.Aspects;
 using Utilities;
 using Utilities.ExtensionHelpers;
 

@@ -5,7 +5,6 @@
  * summary or payment-receive page.
  */
 using Dispatcher.Helpers;
-using Garvifen.Dispatcher;
 using System.Windows;
 using Utilities.ExtensionHelpers;
 

@@ -164,7 +164,7 @@ namespace Dispatcher.Xaml.PaymentBatch
 					}
 				}
 			}
-			UIDispatcher.ShowTextMessageBox(sb.ToString());
+			UIDispatcher.ShowTextMessageBox(sb.ToString(), 60);
 		}
 
 		private void ShowNotValidatedServices(IEnumerable<IClientService> payments)
@@ -186,9 +186,13 @@ namespace Dispatcher.Xaml.PaymentBatch
 			UIDispatcher.ShowTextMessageBox(1836);
 		}
 
+		/// <summary>
+		/// Runs on a thread-pool thread from OnInitialized, so the validation window goes through
+		/// the UI manager, which shows and closes it on the UI thread.
+		/// </summary>
 		private void ValidateInner(bool show)
 		{
-			UIDispatcher.ShowValidationWindow();
+			UIManager.ShowValidationWindow();
 			_validatedList.Clear();
 			var selected = SourceList.Where(o => o.IsUserSelected);
 			foreach (var payment in selected) {
@@ -205,7 +209,7 @@ namespace Dispatcher.Xaml.PaymentBatch
 			// The requery is sent to the UI thread at Send priority because this method can run on
 			// a thread-pool thread.
 			Dispatcher.BeginInvoke(DispatcherPriority.Send, (Action) CommandManager.InvalidateRequerySuggested);
-			UIDispatcher.CloseDialogWindow();
+			UIManager.CloseDialog();
 		}
 
 		private void ShowValidationResult()

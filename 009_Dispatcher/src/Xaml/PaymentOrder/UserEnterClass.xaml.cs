@@ -25,7 +25,6 @@ namespace Dispatcher.Xaml.PaymentOrder
 	using Interfaces;
 	using Interfaces.UI.Interfaces;
 
-	using Langs;
 
 	using Garvifen.Common.BusinessObjects;
 	using Garvifen.Common.BusinessObjects.Validation;

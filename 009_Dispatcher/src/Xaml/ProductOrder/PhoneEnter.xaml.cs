@@ -10,7 +10,7 @@ using Dispatcher.Controls.Panels;
 using Dispatcher.Controls.Primitive;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects;
-using Dispatcher.Validation;
+using Dispatcher.MessageBoxes;
 
 namespace Dispatcher.Xaml.ProductOrder
 {

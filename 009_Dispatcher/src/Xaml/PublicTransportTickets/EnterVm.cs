@@ -8,12 +8,9 @@ using System.Windows;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Buttons;
 using Dispatcher.Controls.Commands;
-using Dispatcher.Controls.Converters;
 using Dispatcher.Controls.Panels;
 using Dispatcher.Helpers;
 using Dispatcher.Properties;
-using Dispatcher.XAML.Models.Selectables;
-using NCalc;
 using Garvifen.Common.BusinessObjects;
 using Utilities.ExtensionHelpers;
 

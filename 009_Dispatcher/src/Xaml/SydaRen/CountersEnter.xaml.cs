@@ -6,7 +6,6 @@
  */
 using Dispatcher.Context;
 using Dispatcher.Controls;
-using Dispatcher.Controls.VirtualKeyboard;
 using Dispatcher.Helpers;
 using Dispatcher.Xaml.SydaRen.Models;
 using Garvifen.Common.BusinessObjects;

@@ -3,7 +3,6 @@
  * RequisitesValidator.CloseKioskLock as soon as its XAML is loaded.
  */
 using Dispatcher.Controls;
-using Dispatcher.Controls.New.Buttons;
 using Dispatcher.Helpers;
 
 namespace Dispatcher.Xaml.SydaRen

@@ -51,7 +51,8 @@ namespace Dispatcher.Xaml.Utilities.Converter
                 return Decimal.Zero;
             decimal amount;
             if (!string.IsNullOrEmpty(parameter1.Formula))
-                amount = (Decimal)(double)new Expression(UtilityConverterHelper.Substitute(parameter1.Formula, utility.Parameters)).Evaluate();
+                // NCalc gives an int for whole-number formulas and a double otherwise.
+                amount = Convert.ToDecimal(new Expression(UtilityConverterHelper.Substitute(parameter1.Formula, utility.Parameters)).Evaluate(), CultureInfo.InvariantCulture);
             else
                 Decimal.TryParse(parameter1.Value, NumberStyles.Number, (IFormatProvider)ConverterHelper.Culture, out amount);
             return amount;

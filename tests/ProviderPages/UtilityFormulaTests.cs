@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using Dispatcher.Xaml.SydaRen.Models;
+using Dispatcher.Xaml.Utilities.Converter;
+using Garvifen.Common.BusinessObjects.Utilities;
+using Xunit;
+
+namespace Tests.ProviderPages
+{
+    /// <summary>
+    /// The amounts of the utility pages: a meter's sum from its formula over NCalc (CounterList),
+    /// and the tiered tariffs of SydaRen.
+    /// </summary>
+    public class UtilityFormulaTests
+    {
+        private static Utility Meter(string formula, string sum = null)
+        {
+            return new Utility
+            {
+                Parameters = new List<UtilityParameter>
+                {
+                    new UtilityParameter { Name = "previous", Value = "100" },
+                    new UtilityParameter { Name = "current", Value = "112" },
+                    new UtilityParameter { Name = "tariff", Value = "4.25" },
+                    new UtilityParameter { Name = "sum", Formula = formula, Value = sum, IsSumToPay = true }
+                }
+            };
+        }
+
+        [Fact]
+        public void TheSumToPayComesFromTheFormulaWhetherItGivesAWholeNumberOrNot()
+        {
+            Assert.Equal(51m, UtilityConverterHelper.CalculateFormula(Meter("(%current%-%previous%)*%tariff%")));
+            // A formula over whole numbers only: NCalc answers with an int.
+            Assert.Equal(12m, UtilityConverterHelper.CalculateFormula(Meter("%current%-%previous%")));
+
+            var meter = Meter("(%current%-%previous%)*%tariff%");
+            UtilityConverterHelper.SetAmountFromFormula(meter);
+            Assert.Equal("51.00", meter.Parameters[3].Value);
+        }
+
+        [Fact]
+        public void WithoutAFormulaTheSumIsTheValueAndWithoutASumParameterItIsZero()
+        {
+            Assert.Equal(37.5m, UtilityConverterHelper.CalculateFormula(Meter(null, "37.50")));
+            var meter = Meter(null, "37.50");
+            meter.Parameters[3].IsSumToPay = false;
+            Assert.Equal(0m, UtilityConverterHelper.CalculateFormula(meter));
+        }
+
+        [Fact]
+        public void ATariffHasFourPricesAndAnyOtherCountIsRefused()
+        {
+            var tariff = new SydaRenTariff("0.9|1.68|2.5|0.45");
+            Assert.Equal(new[] { 0.9m, 1.68m, 2.5m, 0.45m },
+                new[] { tariff.FirstLimitPrice, tariff.SecondLimitPrice, tariff.ThirdLimitPrice, tariff.BenefitPrice });
+            Assert.Throws<ArgumentException>(() => new SydaRenTariff("0.9|1.68|2.5"));
+        }
+    }
+}
