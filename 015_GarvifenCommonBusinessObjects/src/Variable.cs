@@ -50,7 +50,6 @@ namespace Garvifen.Common.BusinessObjects
         [EnumMember] None,
         [EnumMember] Filter,
         [EnumMember] Requisite,
-        [EnumMember] UserEntered,
         [EnumMember] Internal,
         [EnumMember] Hidden,
         [EnumMember] History,
@@ -60,6 +59,10 @@ namespace Garvifen.Common.BusinessObjects
         [EnumMember] Integer,
         [EnumMember] String,
         [EnumMember] Text,
-        [EnumMember] UTF8
+        [EnumMember] UTF8,
+        /// <summary>
+        /// What the customer typed is a requisite: it goes to the server with the payment.
+        /// </summary>
+        UserEntered = Requisite
     }
 }

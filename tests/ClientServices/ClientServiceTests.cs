@@ -142,18 +142,19 @@ namespace Tests.ClientServices
         public void PropertiesStringEscapesSeparatorsAndVariableViewsFilterByType()
         {
             context.ChangeUpService(101);
-            context.UserVariables["phone"] = "050";
             context.AllVariables["account", VariableType.Requisite] = "a=b;c";
             manager.CurrentItem["note"] = "internal";
 
             Assert.Equal("account=a%3Db%3Bc;", manager.CurrentItem.PropsStr);
+            // What the customer types is a requisite too.
+            context.UserVariables["phone"] = "050";
             Assert.Equal("050", context.UserVariables["phone"]);
-            Assert.Null(context.UserVariables["account"]);
+            Assert.Null(context.UserVariables["note"]);
             Assert.Equal("a=b;c", context.AllVariables["account"]);
             Assert.True(context.UserVariables.HasVariable("PHONE"));
-            Assert.False(context.UserVariables.Remove("account"));
+            Assert.False(context.UserVariables.Remove("note"));
             Assert.True(context.AllVariables.Remove("account"));
-            Assert.Equal(string.Empty, manager.CurrentItem.PropsStr);
+            Assert.Equal("phone=050;", manager.CurrentItem.PropsStr);
         }
     }
 }
