@@ -7,9 +7,9 @@ namespace Garvifen.Common.Language
     public enum LanguageUid
     {
         InformationMessage,
-        ErrorPayMaxMessage,
-        ErrorPayMinMessage,
+        VoucherDescr,
         PayInformationProcessing,
-        VoucherDescr
+        ErrorPayMaxMessage,
+        ErrorPayMinMessage
     }
 }
