@@ -1,10 +1,12 @@
 /*
- * Registers the uk-UA, ru-RU and en-US cultures on a new LanguageContext and then loads the
- * language, running on a pool thread.
+ * Registers the uk-UA, ru-RU and en-US cultures on the registered LanguageContext and then loads
+ * the language, running on a pool thread.
  */
 using System.Globalization;
 using Interfaces;
+using Interfaces.Language;
 using Repositories.Language;
+using Utilities;
 
 namespace AppConfigurator.Loaders
 {
@@ -12,7 +14,7 @@ namespace AppConfigurator.Loaders
     {
         public void Load()
         {
-            var langContext = new LanguageContext();
+            var langContext = (LanguageContext)DependencyManager.Resolve<ILanguageContext>();
 
             var lang = new[] { "uk-UA", "ru-RU", "en-US" };
 
