@@ -220,9 +220,10 @@ namespace AppConfigurator
                 terminalDbLayer = new Garvifen.Terminal.Modules.DummyTerminalDbLayer();
             else
                 terminalDbLayer = new Garvifen.Terminal.Modules.TerminalDbLayer();
-            // IDBManager always gets its own new TerminalDbLayer, whether or not a certificate
-            // exists, and it is a different object from terminalDbLayer.
-            dbManager = new Garvifen.Terminal.Modules.TerminalDbLayer();
+            // IDBManager always gets a TerminalDbLayer: the same one when there is a certificate (a
+            // second layer would re-key the file under the connection the layers share), its own
+            // otherwise.
+            dbManager = terminalDbLayer as Garvifen.Terminal.Modules.TerminalDbLayer ?? new Garvifen.Terminal.Modules.TerminalDbLayer();
 
             // One terminalDbLayer object serves all of the interfaces from here through
             // IDBLogsManager.
