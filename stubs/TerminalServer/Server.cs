@@ -57,7 +57,7 @@ namespace TerminalServer
         }
 
         public ServerState State { get; private set; }
-        public string CommandsFile { get; private set; }
+        public string CommandsFile { get; set; }
         public int Port { get; private set; }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace TerminalServer
         public PlannedConnectResult DoPlannedConnect(PlannedConnectArgs args)
         {
             Keep("DoPlannedConnect", args);
-            return new PlannedConnectResult { AllowReceivePayments = true, CommandsCount = GetCommandsCount() };
+            return new PlannedConnectResult { AllowReceivePayments = State.AllowReceivePayments, CommandsCount = GetCommandsCount() };
         }
 
         public int GetCommandsCount()
@@ -458,6 +458,10 @@ namespace TerminalServer
             {
                 bool known = State.Services.Any(o => o.Service.ServiceID == args.ServiceID);
                 answer = new OutValidateArgs { ValidateResult = known, ValidateMessage = known ? null : "Unknown service " + args.ServiceID };
+            }
+            else if (answer == null)
+            {
+                throw new FaultException<PaymentsServiceException>(new PaymentsServiceException("No answer for service " + args.ServiceID));
             }
             return ArchiverSerializer.ArchiveObject(answer);
         }
