@@ -6,6 +6,7 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
+using AppConfigurator;
 using Dispatcher.Context;
 using Dispatcher.Helpers;
 using Dispatcher.SystemTasks;
@@ -41,7 +42,9 @@ namespace Dispatcher
 			Logger.Info("Запуск программы");
 			try
 			{
+				// The modules come first: the main window and its first page read them.
 				var uiManager = new UIManager(Dispatcher);
+				DependencyConfigurator.RegisterAndInitialize(uiManager);
 				uiManager.Attach(ModuleContext.RequisitesValidator, ModuleContext.PaymentsReceiver);
 				// The link checks wait for the connection manager's Initialize, so they start here.
 				ModuleContext.ConnectionManager.Start();
@@ -60,6 +63,7 @@ namespace Dispatcher
 
 		protected override void OnExit(ExitEventArgs e)
 		{
+			DependencyConfigurator.UnregisterAndUninitialize();
 			Logger.InfoFormat("Завершение программы (код {0})", e.ApplicationExitCode);
 			base.OnExit(e);
 		}
