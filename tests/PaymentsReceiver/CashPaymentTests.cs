@@ -42,7 +42,7 @@ namespace Tests.PaymentsReceiver
             Assert.Equal(TerminalId, item.PayId >> 32);
             Assert.Equal(100m, Db.GetPayment(item.PayId).CashAmount);
             Feed("50");
-            WaitFor(() => item.TotalCashSum == 150m && !Receiver.IsBillStackingInProgress);
+            WaitFor(() => item.TotalCashSum == 150m && !Receiver.IsBillStackingInProgress && validator.CurrentState == ValidatorState.Idling);
             Receiver.CompleteReceive();
 
             Assert.Equal(1, closed);
