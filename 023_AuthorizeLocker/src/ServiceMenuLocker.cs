@@ -1,6 +1,7 @@
 /*
  * A lock of the service-menu login, rebuilt from the EVENT_LOG row that recorded it: when it
- * began and how many locks led to it. The database keeps a lock in force for 120 minutes.
+ * began and how many failed logins led to it. The database keeps a lock in force for 120
+ * minutes.
  */
 using System;
 using Interfaces.Authorizer;
