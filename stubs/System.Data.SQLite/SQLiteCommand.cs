@@ -14,10 +14,6 @@ namespace System.Data.SQLite
 	/// <summary>SQL text with its parameters, run on a connection.</summary>
 	public sealed class SQLiteCommand : IDisposable
 	{
-		public SQLiteCommand()
-		{
-		}
-
 		public SQLiteCommand(SQLiteConnection connection) : this(null, connection)
 		{
 		}
@@ -166,11 +162,6 @@ namespace System.Data.SQLite
 				if (parameter == null) throw new IndexOutOfRangeException("No parameter " + parameterName);
 				return parameter;
 			}
-		}
-
-		public int Count
-		{
-			get { return items.Count; }
 		}
 
 		internal SQLiteParameter Find(string name)
