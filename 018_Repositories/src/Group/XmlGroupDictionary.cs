@@ -43,39 +43,17 @@ namespace Repositories.Group
 
         public Uri GetImage(int groupId)
         {
-            return this.GetItem(groupId).ImagePath;
+            return this.GetValue<Uri>(groupId, "Image");
         }
 
         public int GetSortOrder(int groupId)
         {
-            return this.GetItem(groupId).SortOrder;
+            return this.GetValue<int>(groupId, "SortOrder");
         }
 
         public int GetUid(int groupId)
         {
-            return this.GetItem(groupId).LanguageID;
-        }
-
-        private IGroupItem GetItem(int groupId)
-        {
-            return new GroupItem
-            {
-                ID = groupId,
-                ImagePath = this.GetValue<Uri>(groupId, "Image"),
-                LanguageID = this.GetValue<int>(groupId, "Uid"),
-                SortOrder = this.GetValue<int>(groupId, "SortOrder")
-            };
-        }
-
-        /// <summary>
-        /// Settings of one group.
-        /// </summary>
-        private class GroupItem : IGroupItem
-        {
-            public int ID { get; set; }
-            public Uri ImagePath { get; set; }
-            public int LanguageID { get; set; }
-            public int SortOrder { get; set; }
+            return this.GetValue<int>(groupId, "Uid");
         }
     }
 }
