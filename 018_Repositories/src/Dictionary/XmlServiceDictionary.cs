@@ -1,8 +1,8 @@
 /*
  * The service dictionary: the parameters of every service, read through XmlDictionary, plus the
  * mobile top-up services found by phone number. A mobile service lists its operator prefixes in
- * the "Codes" parameter of its "Phone" group, separated by '|' (as the mobile search page reads
- * them), and these services are the additional services offered besides a payment.
+ * the "Codes" parameter of its "Phone" group, separated by '|', and these services are the
+ * additional services offered besides a payment.
  */
 namespace Repositories.Dictionary
 {
