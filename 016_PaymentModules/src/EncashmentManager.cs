@@ -208,8 +208,7 @@ namespace PaymentModules
         {
             Logger.InfoFormat("Печать инкассационного чека. Инкассатор {0}({1})", userName, userLogin);
 
-            // Checked first, so nothing is built or sent when the printer is not in the Ready
-            // state.
+            // Checked first, so nothing is built or sent when the printer is not online.
             if (PaymentsReceiver.PrinterState != PrinterState.PrinterStateOnline)
             {
                 Logger.Info("Принтер не готов к печати, инкассационной чек не может быть напечатан");
