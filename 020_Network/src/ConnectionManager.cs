@@ -199,7 +199,7 @@ namespace Network
         private X509Certificate2 certificate;
         /// <summary>
         /// True after a check that ended without reaching the server. The next CheckAndConnect then
-        /// walks the interface list even if some interface still reports Connected.
+        /// walks the interface list even if some interface still reports Active.
         /// </summary>
         private bool previousConnectFailed;
         /// <summary>
@@ -1712,7 +1712,7 @@ namespace Network
 
                     bool hasActiveConnections = hasConnection || Interfaces.Any(o => o.Interface.Status == NetworkStatus.Active);
                     // Reconnects only if the server is unreachable and the last check also failed,
-                    // the run is forced, or no interface reports Connected. A first failure while
+                    // the run is forced, or no interface reports Active. A first failure while
                     // some link is still up therefore only sets previousConnectFailed, and the
                     // list walk comes on the next check.
                     if (!hasConnection && ((previousConnectFailed | forcePrimaryInterface) || !hasActiveConnections))

@@ -1893,7 +1893,7 @@ namespace RemoteController
         /// <summary>
         /// Applies a JSON configuration from RawArgs. The language is set first; then the network,
         /// logger, validator, UI and printer sections are copied onto the live Settings. It then
-        /// saves, reports success and requests a Restart restart. Any exception, including a
+        /// saves, reports success and requests a restart. Any exception, including a
         /// rejected language, is reported as a failure and skips the restart, while sections
         /// already copied stay in the in-memory settings.
         /// </summary>
@@ -2032,7 +2032,7 @@ namespace RemoteController
 
         /// <summary>
         /// Reads user_id and enable_route from RawArgs, stores the flag in the database config and
-        /// in NetworkSettings, saves, reports success and then requests a Restart restart.
+        /// in NetworkSettings, saves, reports success and then requests a restart.
         /// Convert.ToBoolean accepts "true" or "false" in any case, returns false for a null string
         /// and throws FormatException for anything else, which is then reported as a failure.
         /// </summary>
@@ -2078,7 +2078,7 @@ namespace RemoteController
         }
         /// <summary>
         /// On a non-null list it stores the properties, raises KioskPropertiesUpdated, reports the
-        /// command and requests a Restart restart. A null list only writes a log line and
+        /// command and requests a restart. A null list only writes a log line and
         /// leaves the stored properties untouched.
         /// </summary>
         private void UpdateKioskProperties(IUpdatesService client)
@@ -2944,7 +2944,7 @@ namespace RemoteController
         }
 
         /// <summary>
-        /// Writes an SoftwareAuthorizationUnlocked security event whose data is the duration argument
+        /// Writes a SoftwareAuthorizationUnlocked security event whose data is the duration argument
         /// exactly as received. That log entry is what records the unlock here, and the status goes
         /// out after it.
         /// </summary>
@@ -3205,7 +3205,7 @@ namespace RemoteController
         /// Re-registers the kiosk. It sends the kiosk ID, user ID, previous certificate serial,
         /// Windows key and the HDD and bill acceptor serials, imports the returned PFX and logs the
         /// change. It then reports success, re-keys the database with the new certificate and
-        /// requests a Restart restart.
+        /// requests a restart.
         /// </summary>
         private void GenerateCertificate(IUpdatesService client, KioskCommand kioskCommand)
         {

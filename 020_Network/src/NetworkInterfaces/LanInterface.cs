@@ -2,7 +2,7 @@
  * Reports the live state of one wired network adapter, found by matching its description against
  * the current adapter list. Every property looks the adapter up again through PhysicalInterface,
  * so the values follow the adapter as it changes or disappears. A missing adapter gives empty
- * strings, zero or Unknown. Connect, Disconnect and Reconnect only read the link status and change
+ * strings, zero or Invalid. Connect, Disconnect and Reconnect only read the link status and change
  * nothing. The gateway fallback needs a route provider given through SetDataProvider.
  */
 using System;
@@ -64,7 +64,7 @@ namespace Network.NetworkInterfaces
         }
 
         /// <summary>
-        /// Renders as "Name [Connected]", whereas ToString gives "Name:Connected".
+        /// Renders as "Name [Active]", whereas ToString gives "Name:Active".
         /// </summary>
         public string Info
         {
@@ -167,7 +167,7 @@ namespace Network.NetworkInterfaces
                 if (physicalInterface != null)
                 {
                     // Only Up and Down map to a known state. Testing, Dormant, NotPresent and the
-                    // other statuses give Unknown.
+                    // other statuses give Invalid.
                     switch (physicalInterface.OperationalStatus)
                     {
                         case OperationalStatus.Up:
