@@ -8,12 +8,13 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 using Dispatcher.Controls.Inputs;
+using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects.Enums;
 using Interfaces.UI.Interfaces;
 
 namespace Dispatcher.Controls.Base
 {
-	public partial class BaseLabel : BaseContentControl, ITextInput
+	public class BaseLabel : BaseContentControl, ITextInput
 	{
 		public static readonly RoutedEvent InputStartedEvent =
 			EventManager.RegisterRoutedEvent("InputStarted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BaseLabel));
@@ -113,15 +114,18 @@ namespace Dispatcher.Controls.Base
 				ClearValue(BorderBrushProperty);
 		}
 
+		/// <summary>
+		/// A phone input gets the phone keyboard, every other input the keyboard its service names
+		/// for it.
+		/// </summary>
 		public void ShowKeyboard()
 		{
-			OnShowKeyboard();
+			var phoneInput = this as IPhoneInput;
+			if (phoneInput != null)
+				UIDispatcher.ShowPhoneNumberKeyboard(phoneInput);
+			else
+				UIDispatcher.ShowKeyboard(this);
 		}
-
-		/// <summary>
-		/// Opens the keyboard through UIDispatcher (InputKeyboards.cs).
-		/// </summary>
-		partial void OnShowKeyboard();
 
 		protected virtual string FormatText(string text)
 		{

@@ -9,12 +9,13 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects.Enums;
 using Interfaces.UI.Interfaces;
 
 namespace Dispatcher.Controls.Inputs
 {
-	public partial class ExtTextBox : TextBox, ITextInput
+	public class ExtTextBox : TextBox, ITextInput
 	{
 		public static readonly RoutedEvent InputStartedEvent =
 			EventManager.RegisterRoutedEvent("InputStarted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ExtTextBox));
@@ -113,13 +114,8 @@ namespace Dispatcher.Controls.Inputs
 
 		public void ShowKeyboard()
 		{
-			OnShowKeyboard();
+			UIDispatcher.ShowKeyboard(this);
 		}
-
-		/// <summary>
-		/// Opens the keyboard through UIDispatcher (InputKeyboards.cs).
-		/// </summary>
-		partial void OnShowKeyboard();
 
 		protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
 		{
