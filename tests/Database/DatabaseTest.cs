@@ -43,26 +43,14 @@ namespace Tests.Database
         }
 
         /// <summary>
-        /// Puts a self-signed terminal certificate, made by openssl as the server issues one (a PFX
-        /// protected with the kiosk id), into the store through the program's import. Mono's store
-        /// keeps only the certificate of what is added to it and gives the private key back from the
+        /// Puts a new terminal certificate into the store (ImportNewCertificate). Mono's store keeps
+        /// only the certificate of what is added to it and gives the private key back from the
         /// machine key container named by the SHA-256 of the certificate's to-be-signed part, so
         /// under Mono withKey puts the key there too (Windows keeps it on import).
         /// </summary>
         protected X509Certificate2 ImportCertificate(int terminalId, bool withKey = false)
         {
-            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                OpenSsl(dir, "req -x509 -newkey rsa:2048 -keyout k.pem -out c.pem -days 2 -nodes -subj /CN=" + terminalId);
-                OpenSsl(dir, "pkcs12 -export -inkey k.pem -in c.pem -out c.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:" + terminalId);
-                certificate = Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            certificate = ImportNewCertificate(terminalId);
             if (withKey && Type.GetType("Mono.Runtime") != null)
             {
                 var der = certificate.RawData;
@@ -88,6 +76,35 @@ namespace Tests.Database
             for (var i = 0; i < (der[at + 1] & 0x7F); i++)
                 length = length * 256 + der[at + 2 + i];
             return length;
+        }
+
+        /// <summary>
+        /// Puts a self-signed terminal certificate, made by openssl as the server issues one (a PFX
+        /// protected with the kiosk id), into the store through the program's import.
+        /// </summary>
+        internal static X509Certificate2 ImportNewCertificate(int terminalId)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                OpenSsl(dir, "req -x509 -newkey rsa:2048 -keyout k.pem -out c.pem -days 2 -nodes -subj /CN=" + terminalId);
+                OpenSsl(dir, "pkcs12 -export -inkey k.pem -in c.pem -out c.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:" + terminalId);
+                return Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        internal static void RemoveFromStore(X509Certificate2 certificate)
+        {
+            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadWrite);
+            foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
+                store.Remove(stored);
+            store.Close();
         }
 
         private static void OpenSsl(string dir, string arguments)
@@ -133,14 +150,7 @@ namespace Tests.Database
                 monoKey.PersistKeyInCsp = false;
                 monoKey.Clear();
             }
-            if (certificate != null)
-            {
-                var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-                store.Open(OpenFlags.ReadWrite);
-                foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
-                    store.Remove(stored);
-                store.Close();
-            }
+            if (certificate != null) RemoveFromStore(certificate);
             machineLock.Dispose();
         }
     }

@@ -5,13 +5,10 @@
 // store is removed.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using Garvifen.Common.BusinessObjects;
-using Garvifen.Terminal.Modules;
 using Garvifen.TerminalServer.EventsService;
 using Garvifen.TerminalServer.PaymentsService;
 using Garvifen.TerminalServer.TerminalService;
@@ -22,6 +19,7 @@ using Network;
 using Network.ServiceClients.Base;
 using SettingsConfig;
 using SettingsConfig.Sections;
+using Tests.Database;
 using Tests.SettingsConfig;
 using TerminalServer;
 using Utilities;
@@ -77,33 +75,11 @@ namespace Tests.Network
         }
 
         /// <summary>
-        /// Puts a terminal certificate, made by openssl as the server issues one, into the store
-        /// through the program's import.
+        /// Puts a terminal certificate into the store as the database tests do.
         /// </summary>
         protected void ImportCertificate(int terminalId)
         {
-            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                OpenSsl(dir, "req -x509 -newkey rsa:2048 -keyout k.pem -out c.pem -days 2 -nodes -subj /CN=" + terminalId);
-                OpenSsl(dir, "pkcs12 -export -inkey k.pem -in c.pem -out c.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:" + terminalId);
-                certificate = Certificates.ImportFromPFX(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), terminalId.ToString());
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
-        }
-
-        private static void OpenSsl(string dir, string arguments)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
-            {
-                process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
+            certificate = DatabaseTest.ImportNewCertificate(terminalId);
         }
 
         /// <summary>
@@ -125,12 +101,7 @@ namespace Tests.Network
             DependencyManager.RegisterDependency(default(IDBTrafficManager));
             DependencyManager.RegisterDependency(default(SettingsManager));
             settingsFiles.Dispose();
-            if (certificate == null) return;
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            foreach (var stored in store.Certificates.Find(X509FindType.FindByThumbprint, certificate.Thumbprint, false))
-                store.Remove(stored);
-            store.Close();
+            if (certificate != null) DatabaseTest.RemoveFromStore(certificate);
         }
     }
 }
