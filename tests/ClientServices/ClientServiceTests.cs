@@ -6,11 +6,8 @@
 using System;
 using ClientServices;
 using Garvifen.Common.BusinessObjects;
-using Interfaces;
-using Interfaces.ClientService;
 using Interfaces.PaymentReceiver;
 using Moq;
-using Repositories.Dictionary;
 using Xunit;
 
 namespace Tests.ClientServices
@@ -23,12 +20,7 @@ namespace Tests.ClientServices
         public ClientServiceTests()
         {
             Register<IPaymentsReceiver>(new Mock<IPaymentsReceiver>().Object);
-            Register<IClientServiceManager>(manager);
-            Register<IClientServiceContext>(context);
-            Register<IClientService>(() => manager.CurrentItem);
-            var dictionary = new XmlServiceDictionary();
-            Register<IServiceDictionary>(dictionary);
-            Register<IServiceParametersProvider>(dictionary);
+            var dictionary = RegisterSession(manager, context);
 
             // 2.5 % in cash, 1 % by card; the second service takes cash only, 3 of fee.
             SaveService(101, 10, 1000, new[] { Fee(PaymentMethod.Cash, 0.025m), Fee(PaymentMethod.BankCard, 0.01m) },

@@ -4,8 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ClientServices;
 using Garvifen.Common.BusinessObjects;
+using Interfaces;
+using Interfaces.ClientService;
 using Interfaces.DB;
+using Repositories.Dictionary;
 using Tests.Database;
 using Utilities;
 
@@ -37,6 +41,21 @@ namespace Tests.ClientServices
             var old = DependencyManager.Resolve<T>();
             restore.Add(() => DependencyManager.RegisterDependency(old));
             DependencyManager.RegisterDependency(factory);
+        }
+
+        /// <summary>
+        /// The customer's session as DependencyConfigurator registers it: the basket, its context,
+        /// the current service and the service dictionary over the database.
+        /// </summary>
+        internal XmlServiceDictionary RegisterSession(ClientServiceManager manager, ClientServiceContext context)
+        {
+            var dictionary = new XmlServiceDictionary();
+            Register<IClientServiceManager>(manager);
+            Register<IClientServiceContext>(context);
+            Register<IClientService>(() => manager.CurrentItem);
+            Register<IServiceDictionary>(dictionary);
+            Register<IServiceParametersProvider>(dictionary);
+            return dictionary;
         }
 
         protected static Commission Fee(PaymentMethod method, decimal rate, decimal sum = 0)

@@ -38,7 +38,7 @@ namespace Tests.PaymentsReceiver
         internal readonly ClientServiceManager Manager = new ClientServiceManager();
         internal readonly ClientServiceContext Context = new ClientServiceContext();
         private readonly PrState receiverState = PaymentProcessing.PaymentReceiverState;
-        private readonly XmlServiceDictionary dictionary = new XmlServiceDictionary();
+        private readonly XmlServiceDictionary dictionary;
         private readonly SettingsManagerTests settingsFiles = new SettingsManagerTests();
         private readonly SettingsManager settingsManager = SettingsManagerTests.Start();
         protected readonly string PrinterPort = Path.GetTempFileName();
@@ -56,11 +56,7 @@ namespace Tests.PaymentsReceiver
             Register<IDBKioskDeviceManager>(Db);
             Register<IDBBillsManager>(Db);
             Register<IStatisticAccounter>(new StatisticsManager());
-            Register<IClientServiceManager>(Manager);
-            Register<IClientServiceContext>(Context);
-            Register<IClientService>(() => Manager.CurrentItem);
-            Register<IServiceDictionary>(dictionary);
-            Register<IServiceParametersProvider>(dictionary);
+            dictionary = RegisterSession(Manager, Context);
             Register(settingsManager);
             Register(settingsManager.Settings);
             Settings.PrintersSettings.DefaultPrinter.Type = "Epson";

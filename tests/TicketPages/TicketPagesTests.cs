@@ -16,12 +16,9 @@ using Dispatcher.Xaml.Drarelin;
 using Dispatcher.Xaml.Lottery.Models;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Tickets.UZ;
-using Interfaces;
-using Interfaces.ClientService;
 using Interfaces.Language;
 using Interfaces.PaymentReceiver;
 using Moq;
-using Repositories.Dictionary;
 using Tests.ClientServices;
 using Xunit;
 
@@ -35,12 +32,7 @@ namespace Tests.TicketPages
         public TicketPagesTests()
         {
             Register<IPaymentsReceiver>(new Mock<IPaymentsReceiver>().Object);
-            Register<IClientServiceManager>(manager);
-            Register<IClientServiceContext>(context);
-            Register<IClientService>(() => manager.CurrentItem);
-            var dictionary = new XmlServiceDictionary();
-            Register<IServiceDictionary>(dictionary);
-            Register<IServiceParametersProvider>(dictionary);
+            var dictionary = RegisterSession(manager, context);
             var language = new Mock<ILanguageContext>();
             language.Setup(o => o.Translate(It.IsAny<int>())).Returns<int>(uid => "T" + uid);
             language.Setup(o => o.Translate(1264, "uk-UA")).Returns("7|Київ;8|Львів;|Без коду;1|2|3");
