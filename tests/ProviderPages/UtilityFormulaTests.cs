@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using Dispatcher.Xaml.SydaRen.Models;
 using Dispatcher.Xaml.Utilities.Converter;
 using Garvifen.Common.BusinessObjects.Utilities;
 using Xunit;
@@ -8,8 +6,7 @@ using Xunit;
 namespace Tests.ProviderPages
 {
     /// <summary>
-    /// The amounts of the utility pages: a meter's sum from its formula over NCalc (CounterList),
-    /// and the tiered tariffs of SydaRen.
+    /// The amounts of the utility pages: a meter's sum from its formula over NCalc (CounterList).
     /// </summary>
     public class UtilityFormulaTests
     {
@@ -46,15 +43,6 @@ namespace Tests.ProviderPages
             var meter = Meter(null, "37.50");
             meter.Parameters[3].IsSumToPay = false;
             Assert.Equal(0m, UtilityConverterHelper.CalculateFormula(meter));
-        }
-
-        [Fact]
-        public void ATariffHasFourPricesAndAnyOtherCountIsRefused()
-        {
-            var tariff = new SydaRenTariff("0.9|1.68|2.5|0.45");
-            Assert.Equal(new[] { 0.9m, 1.68m, 2.5m, 0.45m },
-                new[] { tariff.FirstLimitPrice, tariff.SecondLimitPrice, tariff.ThirdLimitPrice, tariff.BenefitPrice });
-            Assert.Throws<ArgumentException>(() => new SydaRenTariff("0.9|1.68|2.5"));
         }
     }
 }

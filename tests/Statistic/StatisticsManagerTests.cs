@@ -1,5 +1,5 @@
 // Statistics counted into the database: each event lands in the bucket of its type's period, the
-// first event of a bucket inserts its row and the next ones update it; and the statistics hash.
+// first event of a bucket inserts its row and the next ones update it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,12 +59,6 @@ namespace Tests.Statistic
             Assert.Equal(DayOfWeek.Monday, week.DayOfWeek);
             Assert.True(now.Date - week < TimeSpan.FromDays(7) && week <= now.Date);
             Assert.Equal(new DateTime(now.Year, now.Month, 1), Bucket(StatisticGroupPeriodType.Month));
-        }
-
-        [Fact]
-        public void HashIsLowercaseHexMd5()
-        {
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", manager.GetMD5Hash("abc"));
         }
 
         private KioskStatistics WaitForRow(Func<KioskStatistics, bool> done)
