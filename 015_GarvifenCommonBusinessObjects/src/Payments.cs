@@ -204,13 +204,19 @@ namespace Garvifen.Common.BusinessObjects
     {
         NotInitialized,
         Idle,
-        ReadyToWork,
         Receiving,
         Validating,
-        WaitingForValidationResult,
         Closing,
         Error,
-        EncashmentFailed
+        EncashmentFailed,
+        /// <summary>
+        /// Ready to take a payment: the receiver is idle.
+        /// </summary>
+        ReadyToWork = Idle,
+        /// <summary>
+        /// An online check of the requisites is in flight: the receiver is validating.
+        /// </summary>
+        WaitingForValidationResult = Validating
     }
 
     [DataContract(Name = "PaymentBatch", Namespace = "")]

@@ -163,10 +163,13 @@ namespace Garvifen.Common.BusinessObjects
 
     public enum ServiceStatus
     {
-        Standard,
-        Enabled,
         Activated,
-        Expired
+        Expired,
+        /// <summary>
+        /// The pages ask for a service that can be paid under these names: an activated one.
+        /// </summary>
+        Standard = Activated,
+        Enabled = Activated
     }
 
     [DataContract(Name = "ServiceInfoHash", Namespace = "")]

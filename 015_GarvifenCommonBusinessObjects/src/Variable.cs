@@ -54,15 +54,19 @@ namespace Garvifen.Common.BusinessObjects
         [EnumMember] Hidden,
         [EnumMember] History,
         [EnumMember] Memory,
-        [EnumMember] Persistent,
-        [EnumMember] Service,
         [EnumMember] Integer,
-        [EnumMember] String,
-        [EnumMember] Text,
-        [EnumMember] UTF8,
         /// <summary>
         /// What the customer typed is a requisite: it goes to the server with the payment.
         /// </summary>
-        UserEntered = Requisite
+        UserEntered = Requisite,
+        /// <summary>
+        /// The pages put values the server needs under these names (the address, the end station,
+        /// the parking time, the show, the lottery number, the meter readings): requisites too.
+        /// </summary>
+        Persistent = Requisite,
+        Service = Requisite,
+        String = Requisite,
+        Text = Requisite,
+        UTF8 = Requisite
     }
 }

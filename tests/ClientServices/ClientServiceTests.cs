@@ -147,6 +147,11 @@ namespace Tests.ClientServices
             Assert.False(context.UserVariables.Remove("note"));
             Assert.True(context.AllVariables.Remove("account"));
             Assert.Equal("phone=050;", manager.CurrentItem.PropsStr);
+            // The other kinds the pages put the server's values under go too; cached data does not.
+            context.UserVariables["end_station_id", VariableType.Text] = 5;
+            context.AllVariables["street_id", VariableType.Persistent] = 7;
+            context.AllVariables["cached", VariableType.Integer] = 1;
+            Assert.Equal("street_id=7;end_station_id=5;phone=050;", manager.CurrentItem.PropsStr);
         }
     }
 }

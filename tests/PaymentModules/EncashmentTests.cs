@@ -1,7 +1,8 @@
-// Encashment as the service menu and the server's command start it: the cassette closed on the
-// stand-in terminal server and in the database, and its receipt printed by CheckPrint onto an
-// ESC/POS printer whose port is a file, or rendered as HTML for e-mail. The payments receiver and
-// the bill validator are mocks (the real ones drive devices).
+// Encashment as the service menu and the server's command start it, on the state of the payments
+// receiver joined as the program joins it (the stand-in bill validator on a file port, connected to
+// the stand-in terminal server): the cassette closed on the server and in the database, and its
+// receipt printed by CheckPrint onto the receiver's ESC/POS printer, whose port is a file, or
+// rendered as HTML for e-mail.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -11,46 +12,34 @@ using System.Text;
 using System.Text.RegularExpressions;
 using BarCodeDesigner;
 using Garvifen.Common.BusinessObjects;
+using Interfaces.Modules;
 using Interfaces.CashValidator;
-using Interfaces.CashValidator.Enums;
 using Interfaces.ClientService;
 using Interfaces.PaymentReceiver;
-using Interfaces.Printers;
-using Interfaces.Printers.Enum;
 using Moq;
 using PaymentModules;
 using PaymentModules.Encashment.Facotory;
 using PrintersManager;
-using Tests.PaymentsSender;
+using Tests.PaymentsReceiver;
 using Xunit;
-using Epson = Printers.Printers.Epson.Epson;
 
 namespace Tests.PaymentModules
 {
-    public class EncashmentTests : TerminalTest
+    public class EncashmentTests : ReceiverTest
     {
         private const string Title = "ИНКАССАЦИЯ";
-        private readonly string port = Path.GetTempFileName();
-        private readonly Epson printer;
-        private readonly Mock<IPaymentsReceiver> receiver = new Mock<IPaymentsReceiver>();
-        private readonly Mock<ICashValidator> validator = new Mock<ICashValidator>();
         private readonly EncashmentManager encashment = new EncashmentManager();
         private readonly long cassetteId;
 
         public EncashmentTests()
         {
-            printer = new Epson(port);
-            printer.Open();
-            receiver.Setup(o => o.State).Returns(PrState.ReadyToWork);
-            receiver.Setup(o => o.PrinterState).Returns(PrinterState.PrinterStateOnline);
-            receiver.Setup(o => o.Printers).Returns(new List<IPrinter> { printer });
-            validator.Setup(o => o.CurrentState).Returns(ValidatorState.CassetteRemoved);
-            Register(receiver.Object);
-            Register(validator.Object);
+            ImportCertificate(TerminalId);
+            Register<IConnectionManager>(Connection);
+            Connect();
+            Register<IPaymentsReceiver>(Receiver);
+            Register<ICashValidator>(() => Receiver.Validator);
             Register<IBarCodeDesigner>(() => new NorviliaFlatBarCodeDesigner());
             Register<IEncashmentCheckFactory>(() => new EncashmentCheckFactory());
-            Register<ICheckPrint>(() => new CheckPrint());
-            Register<IXmlCheckPrint>(() => new XmlCheckPrint());
             Db.UpdateKioskProperties(new Dictionary<string, string>
             {
                 { "DBAlias", "ABC" }, { "KioskID", "7" }, { "кUniversalCheckHeaderPath", "Header" }, { "кUniversalCheckFooterPath", "Footer" }, { "кTerminalAddress", "Street 1" }
@@ -65,18 +54,13 @@ namespace Tests.PaymentModules
                 transaction.Commit();
                 Db.ClosePayment(payId);
             }
-        }
-
-        public override void Dispose()
-        {
-            printer.Close();
-            File.Delete(port);
-            base.Dispose();
+            Start();
+            WaitFor(() => Receiver.State == PrState.Idle);
         }
 
         private string Printed
         {
-            get { return Encoding.GetEncoding(866).GetString(File.ReadAllBytes(port)); }
+            get { return Encoding.GetEncoding(866).GetString(File.ReadAllBytes(PrinterPort)); }
         }
 
         private static int Count(string text, string part)
@@ -85,9 +69,10 @@ namespace Tests.PaymentModules
         }
 
         [Fact]
-        public void LocalEncashmentClosesTheCassetteOnTheServerAndHereAndPrintsItsReceipt()
+        public void LocalEncashmentOfTheIdleReceiverClosesTheCassetteOnTheServerAndHereAndPrintsItsReceipt()
         {
-            Assert.True(encashment.PerformEncash(4, "Collector", "col", false));
+            // The cassette is back in the validator: the kiosk allows encashment without it.
+            Assert.True(encashment.PerformEncash(4, "Collector", "col", true));
 
             var closed = Server.Received<Cassette>("CloseCassette").Single();
             Assert.Equal(cassetteId, closed.CassetteID);
@@ -98,7 +83,7 @@ namespace Tests.PaymentModules
             Assert.Equal(1, Count(receipt, Title));
             Assert.Contains("Инкассатор: Collector (col)", receipt);
             Assert.Contains("Кассета: " + cassetteId, receipt);
-            receiver.Verify(o => o.SetErrorType(PR_ERROR_TYPE.EncashmentFailed, false));
+            Assert.Equal(PrState.Idle, Receiver.State);
         }
 
         [Fact]
@@ -107,43 +92,40 @@ namespace Tests.PaymentModules
             Settings.PrintersSettings.PrintMultipleEncashmentChecks = true;
             Settings.PrintersSettings.EncashCheckCount = 2;
 
-            Assert.True(encashment.PerformEncash(4, "Collector", "col", false));
+            Assert.True(encashment.PerformEncash(4, "Collector", "col", true));
             Assert.Equal(2, Count(Printed, Title));
         }
 
         [Fact]
-        public void EncashmentIsRefusedWhileBusyWithTheCassetteInOrWithoutTheServer()
+        public void EncashmentIsRefusedWhileReceivingWithTheCassetteInOrWithoutTheServer()
         {
-            receiver.Setup(o => o.State).Returns(PrState.Receiving);
-            Assert.False(encashment.PerformEncash(4, "Collector", "col", false));
+            Choose(101, 10, 1000);
+            Receiver.BeginReceive();
+            Assert.False(encashment.PerformEncash(4, "Collector", "col", true));
+            Receiver.CompleteReceive();
 
-            receiver.Setup(o => o.State).Returns(PrState.EncashmentFailed);
-            validator.Setup(o => o.CurrentState).Returns(ValidatorState.Idling);
             Assert.False(encashment.PerformEncash(4, "Collector", "col", false));
 
             Server.Stop();
             Assert.False(encashment.PerformEncash(4, "Collector", "col", true));
             Assert.Equal(cassetteId, Db.LastOpenCassetteId);
-            Assert.Empty(Printed);
-            receiver.Verify(o => o.SetErrorType(It.IsAny<PR_ERROR_TYPE>(), It.IsAny<bool>()), Times.Never());
+            Assert.DoesNotContain(Title, Printed);
         }
 
         [Fact]
-        public void RemoteEncashmentClosesTheCassetteWithoutCheckOrReceipt()
+        public void RemoteEncashmentOfTheIdleKioskClosesTheCassetteWithoutCheckOrReceipt()
         {
-            validator.Setup(o => o.CurrentState).Returns(ValidatorState.Idling);
-
             Assert.True(encashment.PerformRemoteEncash(4));
             Assert.Equal(cassetteId, Server.Received<Cassette>("CloseCassette").Single().CassetteID);
             Assert.Equal(0, Db.LastOpenCassetteId);
-            Assert.Empty(Printed);
+            Assert.DoesNotContain(Title, Printed);
         }
 
         [Fact]
         public void ReceiptOfTheLastCassetteIsPrintedAgain()
         {
-            Assert.True(encashment.PerformEncash(4, "Collector", "col", false, false));
-            Assert.Empty(Printed);
+            Assert.True(encashment.PerformEncash(4, "Collector", "col", true, false));
+            Assert.DoesNotContain(Title, Printed);
 
             Assert.True(encashment.PrintEncashCheck(4, "Collector", "col"));
             Assert.Contains("Кассета: " + cassetteId, Printed);
@@ -152,14 +134,14 @@ namespace Tests.PaymentModules
         [Fact]
         public void ReceiptGoesToEMailAsHtml()
         {
-            Assert.True(encashment.PerformEncash(4, "Collector", "col", false, false));
+            Assert.True(encashment.PerformEncash(4, "Collector", "col", true, false));
 
             var html = encashment.GetEncashCheckForEmail(cassetteId, 4, "Collector", "col");
             Assert.Contains("<p>" + Title, html);
             Assert.Contains("<p>Инкассатор:&nbsp;Collector&nbsp;(col)", html);
             Assert.Contains("<br/>", html);
             Assert.Contains("data=0305030" + "1ABC7" + "20000\"/>", html);
-            Assert.Empty(Printed);
+            Assert.DoesNotContain(Title, Printed);
         }
 
         [Fact]

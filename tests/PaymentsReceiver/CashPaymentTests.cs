@@ -8,8 +8,14 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using Garvifen.Common.BusinessObjects;
+using Garvifen.Common.BusinessObjects.NonCashPayments;
+using Garvifen.Common.BusinessObjects.Validation;
+using Interfaces.Modules;
 using Interfaces.CashValidator.Enums;
+using Interfaces.PaymentReceiver;
+using PaymentModules;
 using Xunit;
 
 namespace Tests.PaymentsReceiver
@@ -17,11 +23,15 @@ namespace Tests.PaymentsReceiver
     public class CashPaymentTests : ReceiverTest
     {
         private readonly X509Certificate2 certificate;
+        // Made outside the test body: its AsyncOperation, which it never completes, would keep xunit
+        // waiting at the body's end.
+        private readonly RequisitesValidator requisites;
 
         public CashPaymentTests()
         {
             certificate = ImportCertificate(TerminalId, true);
             Start();
+            requisites = new RequisitesValidator();
         }
 
         [Fact]
@@ -59,6 +69,31 @@ namespace Tests.PaymentsReceiver
             // The print command of the payment page.
             Receiver.PrintChecks();
             Assert.Contains(receipt, File.ReadAllText(PrinterPort));
+        }
+
+        [Fact]
+        public void CashIsTakenAfterTheServerHasCheckedTheRequisites()
+        {
+            Register<IConnectionManager>(Connection);
+            Register<IPaymentsReceiver>(Receiver);
+            Connect();
+            var item = Choose(101, 10, 1000);
+            item.Service.Service.OnlineValidation = true;
+            Db.UpdateServicesInfo(item.Service, "hash");
+            Server.State.Validation[101] = new OutValidateArgs { ValidateResult = true };
+            var completed = new ManualResetEvent(false);
+            requisites.ValidationCompleted += (s, e) => completed.Set();
+
+            requisites.BeginValidate(new ValidationParam("ValidateAccount") { ShowValidationScreen = false });
+            Assert.True(completed.WaitOne(Wait));
+            WaitFor(() => !requisites.ValidationInProgress);
+            Assert.Equal(PrState.Idle, Receiver.State);
+            Receiver.BeginReceive();
+            Feed("100");
+            WaitFor(() => item.TotalCashSum == 100m && !Receiver.IsBillStackingInProgress);
+            Receiver.CompleteReceive();
+            Assert.Equal(item.KioskLockId, Server.Received<InValidateArgs>("ValidateExZip").Single().KioskLockId);
+            Assert.Equal(100m, Db.PaymentToSend("").CashAmount);
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 // The payments receiver joined as DependencyConfigurator joins it: the real database layer behind
-// the database interfaces, the client services, statistics, the settings (files put aside), the
+// the database interfaces, the client services, statistics, the settings of the senders' terminal
+// (files put aside, the stand-in terminal server; no certificate unless the test imports one), the
 // legacy printer factory with an Epson printer on a file port, and the stand-in bill validator on a
 // file port named in the kiosk's configuration. The network, remote control and payments sender
-// allow payments. Bills reach the receiver as the device reports them: lines fed to the port.
+// allow payments; a test that talks to the server registers the terminal's connection manager and
+// connects. Bills reach the receiver as the device reports them: lines fed to the port.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,44 +23,34 @@ using Interfaces.Statistic;
 using Moq;
 using PrintersManager;
 using Repositories.Dictionary;
-using SettingsConfig;
 using Statistic;
-using Tests.ClientServices;
-using Tests.SettingsConfig;
+using Tests.PaymentsSender;
 using Utilities;
 using Xunit;
 
 namespace Tests.PaymentsReceiver
 {
-    public abstract class ReceiverTest : KioskTest, IDisposable
+    public abstract class ReceiverTest : TerminalTest
     {
-        protected const int TerminalId = 7;
         protected readonly string Port = Path.GetTempFileName();
         internal readonly Garvifen.Terminal.Modules.PaymentsReceiver Receiver = new Garvifen.Terminal.Modules.PaymentsReceiver();
         internal readonly ClientServiceManager Manager = new ClientServiceManager();
         internal readonly ClientServiceContext Context = new ClientServiceContext();
         private readonly PrState receiverState = PaymentProcessing.PaymentReceiverState;
         private readonly XmlServiceDictionary dictionary;
-        private readonly SettingsManagerTests settingsFiles = new SettingsManagerTests();
-        private readonly SettingsManager settingsManager = SettingsManagerTests.Start();
         protected readonly string PrinterPort = Path.GetTempFileName();
 
-        protected ReceiverTest()
+        protected ReceiverTest() : base(false)
         {
             var connection = Mock.Of<IConnectionManager>(o => o.ReceivePaymentsEnabled && o.InitializationHandle == new ManualResetEvent(true));
             Register(connection);
             Register(Mock.Of<IRemoteController>(o => o.ReceivePaymentsEnabled));
             Register(Mock.Of<IPaymentsSender>(o => o.ReceivePaymentsEnabled));
             Register<IDBManager>(Db);
-            Register<IDBPaymentContext>(Db);
-            Register<IDBEventManager>(Db);
-            Register<IDBSettingsConfig>(Db);
             Register<IDBKioskDeviceManager>(Db);
             Register<IDBBillsManager>(Db);
             Register<IStatisticAccounter>(new StatisticsManager());
             dictionary = RegisterSession(Manager, Context);
-            Register(settingsManager);
-            Register(settingsManager.Settings);
             Settings.PrintersSettings.DefaultPrinter.Type = "Epson";
             Settings.PrintersSettings.DefaultPrinter.Port = PrinterPort;
             Register<IPrinterFactory>(new global::Printers.PrinterFactory());
@@ -67,8 +59,6 @@ namespace Tests.PaymentsReceiver
             Db.AddToKioskConfigSettings(KioskConfigParameters.Validator, "CashCode");
             Db.AddToKioskConfigSettings(KioskConfigParameters.ComPort, Port);
         }
-
-        protected static Settings Settings => DependencyManager.Resolve<Settings>();
 
         /// <summary>
         /// Starts the receiver as the program does and waits for its printer search to end.
@@ -112,13 +102,11 @@ namespace Tests.PaymentsReceiver
             Assert.True(condition());
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             Receiver.Uninitialize();
             PaymentProcessing.PaymentReceiverState = receiverState;
             File.Delete(Port);
-            settingsManager.Dispose();
-            settingsFiles.Dispose();
             File.Delete(PrinterPort);
             base.Dispose();
         }

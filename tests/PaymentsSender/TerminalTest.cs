@@ -23,9 +23,14 @@ namespace Tests.PaymentsSender
         private readonly Terminal terminal;
         internal readonly ConnectionManager Connection;
 
-        protected TerminalTest()
+        protected TerminalTest() : this(true)
         {
-            ImportCertificate(TerminalId);
+        }
+
+        protected TerminalTest(bool withCertificate)
+        {
+            if (withCertificate)
+                ImportCertificate(TerminalId);
             terminal = new Terminal();
             Register(DependencyManager.Resolve<SettingsManager>().Settings);
             Register<IDBPaymentManager>(Db);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Dispatcher.Xaml.Utilities.Converter;
 using Garvifen.Common.BusinessObjects.Utilities;
+using Utilities;
 using Xunit;
 
 namespace Tests.ProviderPages
@@ -34,6 +35,19 @@ namespace Tests.ProviderPages
             var meter = Meter("(%current%-%previous%)*%tariff%");
             UtilityConverterHelper.SetAmountFromFormula(meter);
             Assert.Equal("51.00", meter.Parameters[3].Value);
+        }
+
+        [Fact]
+        public void AWrittenSumOfAThousandOrMoreFeedsTheNextFormula()
+        {
+            var meter = Meter("(%current%-%previous%)*%tariff%");
+            meter.Parameters[2].Value = "200";
+            meter.Parameters.Add(new UtilityParameter { Name = "total", Formula = "%sum%+0.5" });
+            // What the meter's edit page writes into a read-only formula parameter.
+            meter.Parameters[3].Value = ValueFormatter.FormatAmount(UtilityConverterHelper.CalculateFormula(meter, meter.Parameters[3]), "N2");
+
+            Assert.Equal("2400.00", meter.Parameters[3].Value);
+            Assert.Equal(2400.5m, UtilityConverterHelper.CalculateFormula(meter, meter.Parameters[4]));
         }
 
         [Fact]

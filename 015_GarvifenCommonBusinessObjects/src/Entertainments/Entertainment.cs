@@ -45,6 +45,15 @@ namespace Garvifen.Common.BusinessObjects.Entertainments
         [JsonProperty("y")]
         [DataMember(EmitDefaultValue = false)]
         public int Y { get; set; }
+
+        /// <summary>
+        /// The seat as the customer and the server read it in a list of seats: its row and number,
+        /// for example "5-12".
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Format("{0}-{1}", Row, Number);
+        }
     }
 
     [DataContract(Name = "Label", Namespace = "")]

@@ -2,7 +2,7 @@
  * Lenient conversions of values that come as text or boxed numbers from variables, settings and
  * the server. Nothing here throws: a null, empty or unreadable value gives null for the nullable
  * forms, 0 for the others and an empty string for SafeString. Numbers are read in Culture, the
- * invariant culture, and a decimal comma is read as a point.
+ * invariant culture without digit groups, and a decimal comma is read as a point.
  */
 using System;
 using System.Globalization;
@@ -12,7 +12,11 @@ namespace Utilities.ExtensionHelpers
 {
     public static class ConverterHelper
     {
-        public static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
+        /// <summary>
+        /// Amounts are written and read in it: "2400.00", with no group separator, reads back here and
+        /// in the utility formulas.
+        /// </summary>
+        public static readonly CultureInfo Culture = UngroupedInvariantCulture();
 
         public static string SafeString(this object value)
         {
@@ -60,6 +64,13 @@ namespace Utilities.ExtensionHelpers
         {
             var languageContext = DependencyManager.Resolve<ILanguageContext>();
             return (languageContext == null ? null : languageContext.Translate(value)) ?? value;
+        }
+
+        private static CultureInfo UngroupedInvariantCulture()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NumberGroupSizes = new[] { 0 };
+            return CultureInfo.ReadOnly(culture);
         }
 
         private static string Text(object value)
