@@ -168,6 +168,13 @@ namespace Garvifen.Terminal.Modules
         [OnBackgroundThread]
         public void PrintChecks()
         {
+            // [OnBackgroundThread] has no weaver in this build, so the receipts are printed on a
+            // worker thread here: the payment page does not wait for the printer.
+            Task.Run(() => PrintChecksOnWorkerThread());
+        }
+
+        private void PrintChecksOnWorkerThread()
+        {
             try
             {
                 PrintChecksInternal(id => ServiceDictionary.GetValue<bool>(id, "UseSecondPrinter"));

@@ -42,16 +42,19 @@ namespace Dispatcher
 			Logger.Info("Запуск программы");
 			try
 			{
-				// The modules come first: the main window and its first page read them.
+				// The modules are registered first: the main window and its first page read them. The
+				// window comes before the modules start: the remote controller records the customer's
+				// taps on it.
 				var uiManager = new UIManager(Dispatcher);
-				DependencyConfigurator.RegisterAndInitialize(uiManager);
+				DependencyConfigurator.Register(uiManager);
+				MainWindow = new UIWindow();
+				DependencyConfigurator.Initialize();
 				uiManager.Attach(ModuleContext.RequisitesValidator, ModuleContext.PaymentsReceiver);
 				// The link checks wait for the connection manager's Initialize, so they start here.
 				ModuleContext.ConnectionManager.Start();
 				SystemTaskDispatcher.Dispatch();
 				ScheduleRestart();
 
-				MainWindow = new UIWindow();
 				MainWindow.Show();
 			}
 			catch (Exception ex)

@@ -197,7 +197,16 @@ namespace AppConfigurator
 
             DependencyManager.RegisterDependency<IEventsSender>(new EventsSender.EventsSender());
             DependencyManager.RegisterDependency<IMultimediaDownloader>(new Downloader());
-            DependencyManager.RegisterDependency<IRemoteController>(new RemoteController.RemoteController());
+            var remoteController = new RemoteController.RemoteController();
+            DependencyManager.RegisterDependency<IRemoteController>(remoteController);
+            // What the server's service updates bring reaches the service dictionary and the
+            // services pages. (ServiceParamsUpdated is raised only through a callback nothing
+            // posts.)
+            remoteController.ServicesUpdated += (sender, e) =>
+            {
+                serviceDictionary.Reload();
+                uiManager.UpdateServiceView();
+            };
 
             // Менеджер связи с модулем купюроприемника
             var paymentsReceiver = new Garvifen.Terminal.Modules.PaymentsReceiver();

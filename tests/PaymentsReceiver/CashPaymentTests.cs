@@ -68,7 +68,7 @@ namespace Tests.PaymentsReceiver
             Assert.Equal("<check>" + receipt + "</check>", Db.GetPaymentCheck(item.PayId));
             // The print command of the payment page.
             Receiver.PrintChecks();
-            Assert.Contains(receipt, File.ReadAllText(PrinterPort));
+            WaitFor(() => File.ReadAllText(PrinterPort).Contains(receipt));
         }
 
         [Fact]

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Linq;
+using System.Threading;
 using Dispatcher.Aspects;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
@@ -133,10 +134,15 @@ namespace Dispatcher.Controls
         private void OnValidatorCassetteRemoved(object sender, EventArgs e)
         {
             Logger.Warn("Касcета извлечена !");
-            // Blocks until the receiver's BillStackingHandle is signalled before leaving for the
-            // start page; a missing receiver throws here.
-            Context.ModuleContext.PaymentsReceiver.BillStackingHandle.WaitOne();
-            UIDispatcher.LoadPage("UIStart", false, false);
+            // The mark's work: the wait runs on a worker thread, not on the validator's, and the
+            // page changes on the UI thread.
+            ThreadPool.QueueUserWorkItem(o =>
+            {
+                // Blocks until the receiver's BillStackingHandle is signalled before leaving for
+                // the start page; a missing receiver throws here.
+                Context.ModuleContext.PaymentsReceiver.BillStackingHandle.WaitOne();
+                Dispatcher.BeginInvoke(new Action(() => UIDispatcher.LoadPage("UIStart", false, false)));
+            });
         }
 
         /// <summary>
@@ -166,11 +172,14 @@ namespace Dispatcher.Controls
                 Logger.Error(ex.Message, ex);
             }
 
-            UIDispatcher.MainWindow.HideDialogMessage();
+            // The validator stays disabled here on its own thread, before the receiver reports the
+            // stacking complete; the window changes on the UI thread.
+            Dispatcher.BeginInvoke(new Action(() => UIDispatcher.MainWindow.HideDialogMessage()));
         }
 
         private void PaymentsReceiverBillIncorrect(object sender, NominalEventArgs args)
         {
+            if (Redispatched(PaymentsReceiverBillIncorrect, sender, args)) return;
             try
             {
                 // Inserts the rejected bill's nominal into the translated text; a failure to show
@@ -190,6 +199,7 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstanceBillAccepted(object sender, Garvifen.Common.BusinessObjects.PaymentEventArgs e)
         {
+            if (Redispatched(InstanceBillAccepted, sender, e)) return;
             SetBackKeysState(false);
             UIDispatcher.StartTimer();
         }
@@ -197,6 +207,7 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstancePaymentOkClosed(object sender, EventArgs e)
         {
+            if (Redispatched(InstancePaymentOkClosed, sender, e)) return;
             ValidatorClosed = true;
             OnPaymentOkClosed();
         }
@@ -208,6 +219,7 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstancePaymentCancelClosed(object sender, EventArgs e)
         {
+            if (Redispatched(InstancePaymentCancelClosed, sender, e)) return;
             ValidatorClosed = true;
             if (TimerTimedout)
             {
@@ -220,12 +232,14 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstancePaymentAllowed(object sender, EventArgs e)
         {
+            if (Redispatched(InstancePaymentAllowed, sender, e)) return;
             OnPaymentAllowed();
         }
 
         [UIThread]
         private void InstancePaymentProhibited(object sender, EventArgs e)
         {
+            if (Redispatched(InstancePaymentProhibited, sender, e)) return;
             PaymentProhibited();
         }
 
@@ -238,6 +252,7 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstanceValidatorBusy(object sender, EventArgs e)
         {
+            if (Redispatched(InstanceValidatorBusy, sender, e)) return;
             SetBackKeysState(false);
             UIDispatcher.StartTimer();
             UIDispatcher.CloseDialogWindow();
@@ -252,6 +267,7 @@ namespace Dispatcher.Controls
         [UIThread]
         private void InstanceValidatorIdle(object sender, EventArgs e)
         {
+            if (Redispatched(InstanceValidatorIdle, sender, e)) return;
             var paymentsReceiver = Context.ModuleContext.PaymentsReceiver;
             // Back keys come back only when nothing is stacking and no cash has been paid; after
             // one bill is paid, PaidCash is above zero and they stay disabled. The timer restarts

@@ -336,6 +336,19 @@ namespace Dispatcher.Controls
 		{
 		}
 
+		/// <summary>
+		/// The work of a [UIThread] mark, which has no weaver here: the devices and the payments
+		/// receiver raise their events on their own threads, so a handler called there is passed
+		/// to the page's thread (true) instead of running on (false).
+		/// </summary>
+		protected bool Redispatched<T>(Action<object, T> handler, object sender, T e)
+		{
+			if (CheckAccess())
+				return false;
+			Dispatcher.BeginInvoke(handler, sender, e);
+			return true;
+		}
+
 		#region Dialog events handlers
 
 		/// <summary>

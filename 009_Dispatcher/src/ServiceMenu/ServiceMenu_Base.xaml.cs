@@ -216,18 +216,6 @@ namespace Dispatcher.ServiceMenu
         #region Events Validator
 
         /// <summary>
-        /// The bill validator raises its events on its own thread: true when the handler was
-        /// passed to the UI thread instead of running here.
-        /// </summary>
-        private bool Redispatched<T>(Action<object, T> handler, object sender, T e)
-        {
-            if (CheckAccess())
-                return false;
-            Dispatcher.BeginInvoke(handler, sender, e);
-            return true;
-        }
-
-        /// <summary>
         /// Shared by the unload handler and the navigation clicks. It does nothing when there is no
         /// open device, and a failing Disable is only logged, so the caller always goes on to
         /// switch screens.

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Data;
 using System.Xml;
@@ -99,7 +100,7 @@ namespace Dispatcher.Xaml.InfoPages
                 Info = null;
                 // The validation window stays open during the request; the finally block closes it
                 // whether the request succeeds or throws.
-                UIDispatcher.ShowValidationWindow();
+                UIManager.ShowValidationWindow();
                 var id = Convert.ToInt64(paymentID);
                 using (IPaymentsService service = ModuleContext.ConnectionManager.PaymentsService)
                 {
@@ -116,7 +117,7 @@ namespace Dispatcher.Xaml.InfoPages
             }
             finally
             {
-                UIDispatcher.CloseDialogWindow();
+                UIManager.CloseDialog();
             }
         }
 
@@ -147,8 +148,10 @@ namespace Dispatcher.Xaml.InfoPages
         public PaymentInfoResult()
         {
             InitializeComponent();
-            LoadPayment();
-            LoadEncashmentCheck();
+            // The work of the [Background] marks: the server is asked on worker threads, so the
+            // screen does not wait for its answers.
+            ThreadPool.QueueUserWorkItem(o => LoadPayment());
+            ThreadPool.QueueUserWorkItem(o => LoadEncashmentCheck());
         }
 
         void PrintCheck(object sender, RoutedEventArgs e)

@@ -102,6 +102,8 @@ namespace Dispatcher.Xaml.MultiplyServices
 
         private void CurrentIndexChanged(object sender, PropertyChangedEventArgs e)
         {
+            // The receiver moves to the next service on the bill's thread; the rows are read here.
+            if (Redispatched(CurrentIndexChanged, sender, e)) return;
             if (e.PropertyName == "CurrentIndex")
             {
                 // The offset is the sum of the heights of all rows above the current index. A row
