@@ -60,7 +60,7 @@ namespace Tests.PaymentModules
 
         private string Printed
         {
-            get { return Encoding.GetEncoding(866).GetString(File.ReadAllBytes(PrinterPort)); }
+            get { return Encoding.GetEncoding(1251).GetString(File.ReadAllBytes(PrinterPort)); }
         }
 
         private static int Count(string text, string part)

@@ -103,16 +103,16 @@ namespace Tests.Printers
             var parameters = new StringDictionary { { "sum", "12,50" } };
 
             new CheckPrint().PrintCheck(new List<IPrinter> { printer }, "<check type=\"image\">x</check>", parameters, false);
-            new CheckPrint().PrintCheck(new List<IPrinter> { printer }, "<check><b>Итого %sum%</b><br/><barcode>0305</barcode></check>", parameters, true);
+            new CheckPrint().PrintCheck(new List<IPrinter> { printer }, "<check><b>Комісія %sum% ІіҐґЄєЇї</b><br/><barcode>0305</barcode></check>", parameters, true);
             printer.Close();
 
             var bytes = File.ReadAllBytes(port);
             Assert.Equal(new byte[] { 0x1D, 0x76, 0x30, 0x00, 64, 0 }, bytes.Take(6));
-            var text = Encoding.GetEncoding(866).GetString(bytes);
+            var text = Encoding.GetEncoding(1251).GetString(bytes);
             var bold = text.IndexOf("\x1B!\x08", StringComparison.Ordinal);
-            Assert.True(bold >= 0 && bold < text.IndexOf("Итого 12,50", StringComparison.Ordinal));
+            Assert.True(bold >= 0 && bold < text.IndexOf("Комісія 12,50 ІіҐґЄєЇї", StringComparison.Ordinal));
             Assert.Contains("\x1D\x6B\x49\x06{B0305", text);
-            Assert.Equal(new byte[] { 0x1B, 0x40, 0x1B, 0x74, 17, 0x1D, 0x56, 0x42, 0x00 }, bytes.Skip(bytes.Length - 9));
+            Assert.Equal(new byte[] { 0x1B, 0x40, 0x1B, 0x74, 46, 0x1D, 0x56, 0x42, 0x00 }, bytes.Skip(bytes.Length - 9));
 
             var absent = new global::Printers.Printers.Epson.Epson(Port(false));
             Assert.Equal(StatusCode.StatusNotFound, Assert.Throws<PrinterException>(() => absent.Open()).StatusCode);

@@ -54,7 +54,7 @@ namespace Dispatcher.ServiceMenu
 		private void LoginClick(object sender, RoutedEventArgs e)
 		{
 			var login = LoginBox.Text;
-			var password = PasswordBox.Text;
+			var password = PasswordBox.UnmaskedText;
 			if (Authorizer.Login(() => SignIn(login, password)))
 			{
 				Logger.InfoFormat("Вход в сервисное меню: {0}", login);

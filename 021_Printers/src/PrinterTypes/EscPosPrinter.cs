@@ -3,7 +3,7 @@
  * factories construct are thin classes over it. The port is LPTn (LPTPrinter), COMn or a file
  * path that stands in for the device (StreamPort); with no port there is nothing to open. Before
  * each text the current FontSettings go out as commands, then the text in DefaultEncoding (code
- * page 866, selected by Init). With PrinterTextAsImage the text is drawn and sent as a raster
+ * page 1251, which holds the Ukrainian letters, selected by Init). With PrinterTextAsImage the text is drawn and sent as a raster
  * image. The state is online from Open to Close; the printer reports no status of its own.
  */
 using System;
@@ -37,7 +37,7 @@ namespace Printers.PrinterTypes
             ModelName = Name;
             SerialNumber = String.Empty;
             FirmwareVersion = String.Empty;
-            DefaultEncoding = Encoding.GetEncoding(866);
+            DefaultEncoding = Encoding.GetEncoding(1251);
             FontSettings = new FontSettings();
         }
 
@@ -167,12 +167,13 @@ namespace Printers.PrinterTypes
         }
 
         /// <summary>
-        /// ESC @ and the code page of DefaultEncoding (ESC t 17, PC866)
+        /// ESC @ and the code page of DefaultEncoding: ESC t 17 for PC866, which a Windows printer's
+        /// Encoding setting may name, ESC t 46 for WPC1251
         /// </summary>
         public void Init()
         {
             Command(PrinterCommands.ESC_AND);
-            Command(PrinterCommands.ESC_t_n, 17);
+            Command(PrinterCommands.ESC_t_n, DefaultEncoding.CodePage == 866 ? (byte)17 : (byte)46);
         }
 
         /// <summary>

@@ -2,7 +2,9 @@
  * The kiosk's text box, filled by on-screen keyboards through Add, ClearLast and ClearAll. A press
  * on it raises the bubbling InputStarted event, and the main window then asks it to show its
  * keyboard. MaxChars is the box's MaxLength, and the masks follow InputRules. Text changes are
- * also reported as PropertyChanged, so bindings to Text, IsEmpty and IsComplete follow typing.
+ * also reported as PropertyChanged, so bindings to Text, IsEmpty and IsComplete follow typing. A
+ * tap reaches the MouseUp handlers the pages attach, and a password box shows a dot for each
+ * character typed, keeping the characters in UnmaskedText.
  */
 using System.ComponentModel;
 using System.Globalization;
@@ -21,6 +23,18 @@ namespace Dispatcher.Controls.Inputs
 			EventManager.RegisterRoutedEvent("InputStarted", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ExtTextBox));
 
 		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// What the customer typed into a password box
+		/// </summary>
+		private string password = string.Empty;
+
+		public ExtTextBox()
+		{
+			// TextBox's own handler marks the mouse up handled while it holds the capture; the
+			// pages open their keyboards, pickers and lists from MouseUp, so the tap goes on to them.
+			AddHandler(MouseUpEvent, new MouseButtonEventHandler((sender, e) => e.Handled = false), true);
+		}
 
 		public int? MaxChars
 		{
@@ -49,7 +63,7 @@ namespace Dispatcher.Controls.Inputs
 
 		public string UnmaskedText
 		{
-			get { return Text; }
+			get { return IsPassword ? password : Text; }
 		}
 
 		public string PublicKeyToCrypt
@@ -84,19 +98,25 @@ namespace Dispatcher.Controls.Inputs
 
 		public void Add(string value)
 		{
-			Text = InputRules.Append(Text, value, MaxChars, ProcessMask);
+			SetInput(InputRules.Append(UnmaskedText, value, MaxChars, ProcessMask));
 			SetCaretToEnd();
 		}
 
 		public void ClearLast()
 		{
-			Text = InputRules.RemoveLast(Text);
+			SetInput(InputRules.RemoveLast(UnmaskedText));
 			SetCaretToEnd();
 		}
 
 		public void ClearAll()
 		{
-			Text = string.Empty;
+			SetInput(string.Empty);
+		}
+
+		private void SetInput(string value)
+		{
+			password = IsPassword ? value : string.Empty;
+			Text = IsPassword ? new string('●', value.Length) : value;
 		}
 
 		public void SetCaretToEnd()

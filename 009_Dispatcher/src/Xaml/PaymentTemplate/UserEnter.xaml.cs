@@ -14,6 +14,7 @@ using Dispatcher.Controls.Primitive;
 using Dispatcher.Helpers;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Enums;
+using Garvifen.Common.BusinessObjects.Templates;
 using Garvifen.Common.BusinessObjects.Validation;
 
 namespace Dispatcher.Xaml.PaymentTemplate
@@ -42,6 +43,7 @@ namespace Dispatcher.Xaml.PaymentTemplate
 
             AddHandler(ClearAllButton.ClearedEvent, new System.Windows.RoutedEventHandler(SumClearedTarget));
             AddHandler(ExtTextBox.InputStartedEvent, new System.Windows.RoutedEventHandler(InputStarted));
+            AddHandler(System.Windows.Controls.Primitives.TextBoxBase.TextChangedEvent, new System.Windows.Controls.TextChangedEventHandler(ParameterChanged));
 
             foreach (var param in model.ParameterSource)
             {
@@ -102,6 +104,18 @@ namespace Dispatcher.Xaml.PaymentTemplate
                     break;
             }
         }
+        /// <summary>
+        /// A parameter's box puts what the customer types into the requisite that the parameter's
+        /// display requisite names, so the validation and the payment send it.
+        /// </summary>
+        private void ParameterChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        {
+            var box = e.OriginalSource as ExtTextBox;
+            var param = box == null ? null : box.DataContext as PaymentTemplateParams;
+            if (param != null)
+                UserVariables[param.ParamName] = box.Text;
+        }
+
         /// <summary>
         /// Был очищен введенный с клавиатуры текст.
         /// </summary>
