@@ -3,8 +3,9 @@
  * factories construct are thin classes over it. The port is LPTn (LPTPrinter), COMn or a file
  * path that stands in for the device (StreamPort); with no port there is nothing to open. Before
  * each text the current FontSettings go out as commands, then the text in DefaultEncoding (code
- * page 1251, which holds the Ukrainian letters, selected by Init). With PrinterTextAsImage the text is drawn and sent as a raster
- * image. The state is online from Open to Close; the printer reports no status of its own.
+ * page 1251, which holds the Ukrainian letters, selected by Init). With PrinterTextAsImage the
+ * text is drawn and sent as a raster image. The state is online from Open to Close; the printer
+ * reports no status of its own.
  */
 using System;
 using System.Drawing;
