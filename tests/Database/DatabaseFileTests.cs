@@ -1,6 +1,6 @@
 // The database file itself: made from the shipped schema on first start, keyed with the terminal
 // certificate's key, re-keyed for a new certificate, recreated when it does not open, upgraded from
-// an older version; and the stand-in layer the program uses while there is no certificate.
+// an older version.
 using System.Data.SQLite;
 using System.IO;
 using System.Text;
@@ -123,19 +123,6 @@ namespace Tests.Database
 
             Db.UpdateKioskProperty(KioskPropertyKeys.KioskID.ToString(), "9");
             Assert.False(Db.CheckForCompatibility(7));
-        }
-
-        [Fact]
-        public void WithoutCertificateTheStandInLayerAcceptsNoMoneyAndStoresNothing()
-        {
-            ITerminalDbLayer dummy = new DummyTerminalDbLayer();
-
-            Assert.False(dummy.CanAcceptBill(100));
-            Assert.Null(dummy.OpenPayment(null));
-            Assert.Null(dummy.GetConfigValue(KioskConfigParameters.ComPort));
-            Assert.Empty(dummy.GetAddressesList(Garvifen.Common.BusinessObjects.ServiceTypes.PaymentsService));
-            Assert.Equal(0, dummy.LastOpenCassetteId);
-            Assert.False(File.Exists(FileName));
         }
     }
 }

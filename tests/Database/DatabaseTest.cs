@@ -117,7 +117,7 @@ namespace Tests.Database
             }
         }
 
-        private static FileStream LockMachine()
+        internal static FileStream LockMachine()
         {
             var stream = new FileStream(Path.Combine(Path.GetTempPath(), "kiosk-database-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             for (var tries = 0; ; tries++)

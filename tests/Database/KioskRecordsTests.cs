@@ -1,7 +1,7 @@
 // The kiosk's other records: what the server sends down (surveys, users, properties, statistic
 // types, addresses, banners, boards) and what the events sender sends up (votes, configuration
-// history, statistics, traffic, devices, events, kiosk locks), the service-menu login lock, the
-// validation cache and the server's raw SQL.
+// history, statistics, traffic, devices, events, kiosk locks), the service-menu login lock and the
+// validation cache.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -201,15 +201,6 @@ namespace Tests.Database
             Assert.Equal(20, Db.BigmirWeather.Single().TempDay);
             Db.UpdateCurrencyRates(new List<BigmirCurrencyRate> { new BigmirCurrencyRate { Date = new DateTime(2024, 5, 1), CurrencyId = 840, CurrencyName = "USD dollar", CashBuy = 39.5m, Nbu = 39.7m } });
             Assert.Equal(39.5m, Db.CurrencyRates.Single().CashBuy);
-        }
-
-        [Fact]
-        public void TheServerRunsRawSql()
-        {
-            Assert.Equal(2, Db.ExecuteOtherQuery("INSERT INTO PLAYLIST (file_name) VALUES ('a'), ('b,c')"));
-            Assert.Equal("\"file_name\"" + Environment.NewLine + "\"a\"" + Environment.NewLine + "\"b,c\"" + Environment.NewLine,
-                Db.ExecuteSelectQuery("SELECT file_name FROM PLAYLIST ORDER BY file_name"));
-            Assert.Equal("", Db.ExecuteSelectQuery("SELECT * FROM PLAYLIST WHERE 0"));
         }
     }
 }

@@ -2,9 +2,11 @@
 // the kiosk's settings (files put aside and brought back) with every server address pointed at
 // it, and an address table the test fills. Afterwards the server stops, the registrations and
 // the clients' cached address manager are reset, and a terminal certificate a test put into the
-// store is removed.
+// store is removed. The store is the machine's: a test that puts a certificate there holds the
+// database tests' machine lock until it is gone.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
@@ -33,6 +35,7 @@ namespace Tests.Network
         private readonly SettingsManagerTests settingsFiles = new SettingsManagerTests();
         private readonly SettingsManager settingsManager = SettingsManagerTests.Start();
         private X509Certificate2 certificate;
+        private FileStream machineLock;
         protected readonly Server Server = new Server(null, null);
         /// <summary>
         /// The kiosk's address table, the same for every service type.
@@ -79,6 +82,7 @@ namespace Tests.Network
         /// </summary>
         protected void ImportCertificate(int terminalId)
         {
+            machineLock = DatabaseTest.LockMachine();
             certificate = DatabaseTest.ImportNewCertificate(terminalId);
         }
 
@@ -102,6 +106,7 @@ namespace Tests.Network
             DependencyManager.RegisterDependency(default(SettingsManager));
             settingsFiles.Dispose();
             if (certificate != null) DatabaseTest.RemoveFromStore(certificate);
+            machineLock?.Dispose();
         }
     }
 }
