@@ -115,7 +115,7 @@ namespace Dispatcher.Controls.Inputs
 
 		private void SetInput(string value)
 		{
-			password = IsPassword ? value : string.Empty;
+			password = value;
 			Text = IsPassword ? new string('●', value.Length) : value;
 		}
 
