@@ -59,6 +59,15 @@ namespace Tests.Database
                 monoKey = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = name, Flags = CspProviderFlags.UseMachineKeyStore });
                 monoKey.ImportParameters(certificate.GetRSAPrivateKey().ExportParameters(true));
                 monoKey.PersistKeyInCsp = true;
+                // Mono hands the stored key to BoringSSL with its private exponent padded to the
+                // modulus' length, and BoringSSL refuses the few keys whose exponent then starts
+                // with a zero byte before one below 0x80: the store gives such a certificate back
+                // without its key. It is made again with a new key.
+                if (!Certificates.GetTerminalCertificate().HasPrivateKey)
+                {
+                    RemoveCertificate();
+                    return ImportCertificate(terminalId, true);
+                }
             }
             return certificate;
         }
@@ -145,13 +154,19 @@ namespace Tests.Database
             Db?.Uninitialize();
             DeleteFiles();
             if (!folderExisted && Directory.Exists(Folder)) Directory.Delete(Folder);
+            RemoveCertificate();
+            machineLock.Dispose();
+        }
+
+        private void RemoveCertificate()
+        {
             if (monoKey != null)
             {
                 monoKey.PersistKeyInCsp = false;
                 monoKey.Clear();
+                monoKey = null;
             }
             if (certificate != null) RemoveFromStore(certificate);
-            machineLock.Dispose();
         }
     }
 }

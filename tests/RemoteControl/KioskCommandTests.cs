@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Garvifen.Common.BusinessObjects;
 using Garvifen.Common.BusinessObjects.Certificates;
 using Garvifen.Terminal.Modules;
@@ -111,7 +112,12 @@ namespace Tests.RemoteControl
                 PrintersConfiguration = new PrintersConfiguration { WorkWithoutPrinter = true, Printers = new List<PrinterTypeSettings> { new PrinterTypeSettings { Type = "Epson", Port = "COM3", CharSize = 10 } } }
             };
 
+            int statuses = Statuses.Count;
             Assert.True(Run("UpdateKioskConfiguration\t" + JsonConvert.SerializeObject(configuration)).First().ExecutedSuccess);
+            // After its success report the command saves the settings again and then restarts the
+            // kiosk; the restart fails here and is reported as a second status, so the file is read
+            // once that save is done.
+            Assert.True(SpinWait.SpinUntil(() => Statuses.Count >= statuses + 2, Wait));
             Assert.Equal(9, Settings.NetworkSettings.RetryCount);
             Assert.Equal("Dark", Settings.UISettings.Skin);
             Assert.Equal(20, Settings.LoggerSettings.DbLoggerBufferSize);
