@@ -58,15 +58,16 @@ namespace Garvifen.Common.BusinessObjects
         /// <summary>
         /// What the customer typed is a requisite: it goes to the server with the payment.
         /// </summary>
-        UserEntered = Requisite,
+        [EnumMember] UserEntered = Requisite,
         /// <summary>
         /// The pages put values the server needs under these names (the address, the end station,
         /// the parking time, the show, the lottery number, the meter readings): requisites too.
+        /// They read back from the server's answers as Requisite, which is what is written for them.
         /// </summary>
-        Persistent = Requisite,
-        Service = Requisite,
-        String = Requisite,
-        Text = Requisite,
-        UTF8 = Requisite
+        [EnumMember] Persistent = Requisite,
+        [EnumMember] Service = Requisite,
+        [EnumMember] String = Requisite,
+        [EnumMember] Text = Requisite,
+        [EnumMember] UTF8 = Requisite
     }
 }

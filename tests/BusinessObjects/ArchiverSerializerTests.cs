@@ -55,6 +55,12 @@ namespace Tests.BusinessObjects
             var copy = Serializer.ExtractObject<OutValidateArgs>(new Serializer<OutValidateArgs>().WriteObject(answer));
             Assert.True(copy.ValidateResult);
             Assert.Equal(12.5m, copy["amount"]);
+            // The server names the kinds of its variables; the other names of a requisite read as one.
+            answer.Vars.Add(new Variable("street_id", "7", VariableType.Text));
+            var written = Serializer.WriteToString(answer);
+            Assert.Contains("<VarType>Requisite</VarType>", written);
+            foreach (var kind in new[] { "UserEntered", "Persistent", "Service", "String", "Text", "UTF8" })
+                Assert.Equal(VariableType.Requisite, Serializer.ExtractObject<OutValidateArgs>(written.Replace(">Requisite<", ">" + kind + "<")).Vars.Last().VarType);
 
             var text = Serializer.WriteToString(new[] { new Payment { PayID = 5, Properties = "a=1;" } });
             Assert.Equal(5L, Serializer.ExtractObject<List<Payment>>(text).Single().PayID);

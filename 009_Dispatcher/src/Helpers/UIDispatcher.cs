@@ -6,8 +6,8 @@
  * the XAML page. The routing methods (return from service, validation, payment, summary) read the
  * client service manager and context to choose the next page name and then call LoadPage. The
  * message box methods close the current popup, set a new one, start MessageBoxTimer so it closes
- * itself, and show the dialog layer. The keyboard methods store the shown keyboard in
- * ActiveKeyBoard so that the next page change can hide it.
+ * itself, and show the dialog layer. The keyboard methods hide the keyboard shown before and store
+ * the shown one in ActiveKeyBoard so that the next keyboard or page change can hide it.
  */
 using System;
 using System.Collections.Generic;
@@ -448,7 +448,8 @@ namespace Dispatcher.Helpers
 
         /// <summary>
         /// Hides the keyboard that the last Show*Keyboard call stored and forgets it, so the next
-        /// page starts without one; calling it with no keyboard shown does nothing.
+        /// page starts without one and a keyboard shown goes when another is shown; calling it
+        /// with no keyboard shown does nothing.
         /// </summary>
         private static void HideKeyboard()
         {
@@ -1538,6 +1539,7 @@ namespace Dispatcher.Helpers
             // The text keyboard becomes the active one even when no control is given, but it is
             // shown only for a non-null control, with the password flag and the ENTER substitution
             // passed as parameters.
+            HideKeyboard();
             ActiveKeyBoard = MainWindow.TextKeyboard;
             if (clickedControl != null)
             {
@@ -1585,6 +1587,7 @@ namespace Dispatcher.Helpers
         public static void ShowNumberKeyboard(Interfaces.UI.Interfaces.ITextInput clickedControl)
         {
             // With a null control the number keyboard is stored as active but not shown.
+            HideKeyboard();
             ActiveKeyBoard = MainWindow.NumberKeyboard;
             if (clickedControl != null)
             {
@@ -1596,6 +1599,7 @@ namespace Dispatcher.Helpers
         {
             // Shown with no target control; the "ShowTotal" parameter carries totalFirst to the
             // keyboard.
+            HideKeyboard();
             ActiveKeyBoard = MainWindow.AnimMoneyInput;
             if (ActiveKeyBoard != null)
             {
@@ -1609,6 +1613,7 @@ namespace Dispatcher.Helpers
         public static void ShowAutoCompleteKeyboard(Interfaces.UI.Interfaces.ITextInput targetInput, IEnumerable<AutoCompleteEntry> entriesUA, IEnumerable<AutoCompleteEntry> entriesRU, IEnumerable<AutoCompleteEntry> entriesEN)
         {
             // Entries are passed per language under "EntriesUA", "EntriesRU" and "EntriesEN".
+            HideKeyboard();
             ActiveKeyBoard = MainWindow.AutoCompleteKeyboard;
             if (targetInput != null)
             {
@@ -1643,6 +1648,7 @@ namespace Dispatcher.Helpers
         {
             // Blackout dates and calendar mode travel to the picker as named parameters; with a
             // null sender the picker only becomes the active keyboard.
+            HideKeyboard();
             ActiveKeyBoard = MainWindow.DatePicker;
             if (sender != null)
             {
@@ -1660,6 +1666,7 @@ namespace Dispatcher.Helpers
             // Unlike the other keyboards, ActiveKeyBoard is changed only when a sender is given.
             if (sender != null)
             {
+                HideKeyboard();
                 ActiveKeyBoard = MainWindow.PhoneNumberKeyboard;
                 ActiveKeyBoard.ShowKeyboard(sender, null);
             }
