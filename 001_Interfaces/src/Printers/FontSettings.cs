@@ -334,9 +334,9 @@ namespace Interfaces.Printers
         #region static methods
 
         /// <summary>
-        /// Builds an Arial font at CharSize points, then applies only one style, checked in the
-        /// order Bold, Underline, Italic, Regular. Example: with Bold and Underline both true, the
-        /// result is bold with no underline. Each style step creates a second Font from the first.
+        /// Builds an Arial font at CharSize points, then adds each requested style among Bold,
+        /// Underline and Italic, or keeps Regular when none is set. Example: with Bold and Underline
+        /// both true, the result is bold and underlined. Each style step creates a new Font from the last.
         /// The caller owns the returned Font, a GDI+ object that needs disposing.
         /// </summary>
         public static Font GetFont(FontSettings fontSettings)
@@ -345,19 +345,19 @@ namespace Interfaces.Printers
             var font = new Font("Arial", fontSettings.CharSize, GraphicsUnit.Point);
             if (fontSettings.Bold)
             {
-                font = new Font(font, FontStyle.Bold);
+                font = new Font(font, font.Style | FontStyle.Bold);
             }
-            else if (fontSettings.Underline)
+            if (fontSettings.Underline)
             {
-                font = new Font(font, FontStyle.Underline);
+                font = new Font(font, font.Style | FontStyle.Underline);
             }
-            else if (fontSettings.Italic)
+            if (fontSettings.Italic)
             {
-                font = new Font(font, FontStyle.Italic);
+                font = new Font(font, font.Style | FontStyle.Italic);
             }
             else
             {
-                font = new Font(font, FontStyle.Regular);
+                font = new Font(font, font.Style | FontStyle.Regular);
             }
 
             return font;
