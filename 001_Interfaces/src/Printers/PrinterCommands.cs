@@ -127,7 +127,7 @@ namespace Interfaces.Printers
         /// for the longer sequences.
         /// </summary>
         public static byte[] LF = new byte[] { 0x0A };
-        public static byte[] FF = new byte[] { 0x12 };
+        public static byte[] FF = new byte[] { 0x0C };
         public static byte[] CR = new byte[] { 0x0D };
         public static byte[] RS = new byte[] { 0x1E };
         public static byte[] ENQ = new byte[] { 0x05 };
