@@ -106,8 +106,8 @@ namespace PrintersManager {
 
         /// <summary>
         /// Null settings leave the printer's defaults. UseCommands and Encoding apply only to a
-        /// plain WindowsPrinter, not to its subclasses; an unknown encoding name makes GetEncoding
-        /// throw ArgumentException.
+        /// plain WindowsPrinter, not to its subclasses; an unknown encoding name is logged and the
+        /// printer keeps its default encoding.
         /// </summary>
         private void ApplySettings(IPrinter printer, PrinterTypeSettings settings)
         {
@@ -127,7 +127,14 @@ namespace PrintersManager {
 
                 if (!string.IsNullOrEmpty(settings.Encoding))
                 {
-                    printer.DefaultEncoding = System.Text.Encoding.GetEncoding(settings.Encoding);
+                    try
+                    {
+                        printer.DefaultEncoding = System.Text.Encoding.GetEncoding(settings.Encoding);
+                    }
+                    catch (ArgumentException exception)
+                    {
+                        Logger.Error(string.Format("Неизвестная кодировка принтера: {0}", settings.Encoding), exception);
+                    }
                 }
             }
         }
