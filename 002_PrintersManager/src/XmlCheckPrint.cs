@@ -1,10 +1,10 @@
 /*
  * Renders a receipt template to text with its parameters filled in, without using a printer.
  * PrintCheck ignores the printer arguments, stores the parameters and runs ReplaceParameters.
- * ReplaceParameters first expands for blocks by repeating their bodies, then replaces every %name%
- * placeholder. Last, it signs the text and inserts the signature where an empty signature tag
- * stood. The result is kept in Text, the signed text in UnsignedPart and the Base64 signature in
- * DigitalSignature.
+ * ReplaceParameters expands for blocks by repeating their bodies and replaces every %name%
+ * placeholder in one pass, so inserted values are not scanned again. Last, it signs the text and
+ * inserts the signature where an empty signature tag stood. The result is kept in Text, the
+ * signed text in UnsignedPart and the Base64 signature in DigitalSignature.
  */
 using System;
 using System.Collections.Generic;
@@ -21,13 +21,13 @@ namespace PrintersManager
     public class XmlCheckPrint : CheckPrint, IXmlCheckPrint
     {
         /// <summary>
-        /// Lazy match from an opening for tag to the nearest closing tag, across line breaks.
+        /// Match from an opening for tag to its balancing closing tag, across line breaks.
         /// </summary>
-        private const string ForPattern = "<for [\\s\\S]+?</for>";
+        private const string ForPattern = "<for (?:(?!<for |</for>)[\\s\\S]|<for (?<open>)|</for>(?<-open>))*(?(open)(?!))</for>";
         /// <summary>
-        /// Shortest run between two percent signs.
+        /// Shortest run between two percent signs on one line that does not reach into a for tag.
         /// </summary>
-        private const string ParameterPattern = "%.+?%";
+        private const string ParameterPattern = "%(?:(?!<for ).)+?%";
         /// <summary>
         /// A double-quoted attribute value, used to read loop bounds.
         /// </summary>
@@ -53,28 +53,15 @@ namespace PrintersManager
         }
 
         /// <summary>
-        /// Обработать FOR
-        /// </summary>
-        /// <param name="input">входная строка</param>
-        /// <returns>обработанная строка</returns>
-        private string ReplaceForMatches(string input)
-        {
-            return Regex.Replace(input, ForPattern, ForMatchEvaluator);
-        }
-
-        /// <summary>
         /// Заменить параметры в строке
         /// </summary>
         /// <param name="input">строка для обработки</param>
         private string ReplaceParameters(string input)
         {
-            if (Regex.IsMatch(input, ForPattern))
-            {
-                input = ReplaceForMatches(input);
-            }
-            // Placeholders left after loop expansion are replaced; names with no parameter become
-            // empty strings.
-            input = Regex.Replace(input, ParameterPattern, ValueMatchEvaluator);
+            // Loops and placeholders are replaced in one pass, so inserted values are not scanned
+            // again; names with no parameter become empty strings.
+            input = Regex.Replace(input, ForPattern + "|" + ParameterPattern,
+                match => match.Value.StartsWith("<for ", StringComparison.Ordinal) ? ForMatchEvaluator(match) : ValueMatchEvaluator(match));
 
             if (input.Contains(SignaturePattern))
             {
@@ -99,31 +86,16 @@ namespace PrintersManager
         }
 
         /// <summary>
-        /// Expands one loop body for counter index. First, [i] inside placeholders is replaced,
-        /// e.g. %price[i]% at index 2 reads parameter price2. Then the remaining [i] in the body
-        /// become the number, and each distinct placeholder is replaced once.
+        /// Expands one loop body for counter index. Nested loops, placeholders and the remaining
+        /// [i] are replaced in one pass, so inserted values are not scanned again; [i] inside a
+        /// placeholder is replaced first, e.g. %price[i]% at index 2 reads parameter price2.
         /// </summary>
         private string ReplaceParameters(string input, int index)
         {
-            if (Regex.IsMatch(input, ForPattern))
-            {
-                input = ReplaceForMatches(input);
-            }
-            var matches = Regex.Matches(input, ParameterPattern);
-            var dict = new Dictionary<string, string>();
-            foreach (Match match in matches)
-            {
-                var parameter = match.Value;
-                parameter = parameter.Replace("[i]", index.ToString());
-                if (!dict.ContainsKey(parameter))
-                {
-                    dict.Add(parameter, GetParameterValue(parameter));
-                }
-            }
-            input = input.Replace("[i]", index.ToString());
-            input = dict.Aggregate(input, (current, pair) => current.Replace(pair.Key, pair.Value));
-
-            return input;
+            return Regex.Replace(input, ForPattern + "|" + ParameterPattern + "|\\[i\\]", match =>
+                match.Value.StartsWith("<for ", StringComparison.Ordinal) ? ForMatchEvaluator(match)
+                : match.Value == "[i]" ? index.ToString()
+                : GetParameterValue(match.Value.Replace("[i]", index.ToString())));
         }
 
         /// <summary>

@@ -126,5 +126,19 @@ namespace Tests.Printers
             Assert.Equal("<check>Bill[gas:5]" + n + "[rent:7]" + n + ".</check>", check.Text);
             Assert.Null(check.DigitalSignature);
         }
+
+        [Fact]
+        public void XmlCheckPrintInsertsValuesAsTheyAreAndExpandsNestedLoops()
+        {
+            var check = new XmlCheckPrint();
+            check.PrintCheck(null, "<check>Tax 1% <for start_value=\"1\" end_value=\"2\">[%item[i]%:%price[i]%]</for></check>",
+                Parameters("item1", "20%", "price1", "5%"), false);
+            var n = Environment.NewLine;
+            Assert.Equal("<check>Tax 1% [20%:5%]" + n + "</check>", check.Text);
+
+            check.PrintCheck(null, "<check><for start_value=\"0\" end_value=\"2\">%row[i]%:<for start_value=\"0\" end_value=\"2\">[i]</for></for></check>",
+                Parameters("row0", "A", "row1", "B"), false);
+            Assert.Equal("<check>A:0" + n + "1" + n + n + "B:0" + n + "1" + n + n + "</check>", check.Text);
+        }
     }
 }
