@@ -71,6 +71,9 @@ namespace Tests.RemoteControl
                 using (var zip = new ZipArchive(new MemoryStream(System.Convert.FromBase64String(attachment))))
                     Assert.Contains("forty-two", new StreamReader(zip.GetEntry("queryResults.txt").Open()).ReadToEnd());
             }
+
+            // With the mail server gone the results are not delivered, and the command fails.
+            Assert.False(Run("ExecuteQuery\tURI=support@example.com\tselect value from KIOSK_PROPERTIES where key = 'Extra'").Single().ExecutedSuccess);
         }
 
         [Fact]

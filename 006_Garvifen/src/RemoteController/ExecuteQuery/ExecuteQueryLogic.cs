@@ -179,6 +179,7 @@ namespace RemoteController.ExecuteQuery
 			{
 				Log.Error(ex);
 				OnException();
+				throw;
 			}
 		}
 
