@@ -1094,6 +1094,7 @@ namespace Garvifen.Terminal.Modules
                     SetState(PrState.Idle);
                     OnServiceUnavailable();
                     Logger.WarnFormat("Сервис #{0} неактивен. Прием платежа невозможен", service.ServiceId);
+                    return;
                 }
                 else
                 {
