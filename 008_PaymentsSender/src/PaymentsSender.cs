@@ -310,6 +310,10 @@ namespace PaymentsSender
                     // on every pass.
                     installedCassette = CassetteManager.InstalledCassette;
                 }
+                else
+                {
+                    installedCassette = null;
+                }
 
                 if (payment != null || cassette != null || installedCassette != null)
                 {

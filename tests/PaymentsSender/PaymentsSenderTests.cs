@@ -105,6 +105,21 @@ namespace Tests.PaymentsSender
         }
 
         [Fact]
+        public void ACassetteInstalledAndRemovedWhileOfflineIsOpenedOnceAndThenClosed()
+        {
+            var cassetteId = Db.OpenCassette(1000, TerminalId);
+            ClosedPayment();
+            Db.CloseCassette(4, System.DateTime.UtcNow);
+            Connect();
+            sender.Initialize();
+
+            WaitForCalls("CloseCassette");
+            Assert.True(SpinWait.SpinUntil(() => Connection.ActiveClientsCount == 0, Wait));
+            Assert.Equal(cassetteId, Server.Received<Cassette>("OpenCassette").Single().CassetteID);
+            Assert.Equal(cassetteId, Server.Received<Cassette>("CloseCassette").Single().CassetteID);
+        }
+
+        [Fact]
         public void PaymentNotificationsAreDeliveredAndMarkedSent()
         {
             var payId = ClosedPayment();
