@@ -20,7 +20,10 @@ namespace Dispatcher.Collections
         {
             if (!suspendChangedNotification)
             {
+                var countBefore = this.Count;
                 TrimLimitedValues();
+                if (this.Count != countBefore)
+                    e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                 base.OnCollectionChanged(e);
             }
         }
