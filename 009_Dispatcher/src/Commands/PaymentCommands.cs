@@ -40,6 +40,11 @@ namespace Dispatcher.Commands
 			{
 				notification = (PaymentNotification)paymentNotification;
 
+				if (notification == null)
+				{
+					throw new System.InvalidCastException("PaymentNotification: <null>;");
+				}
+
 				if (notification.PayId < 1 || string.IsNullOrEmpty(notification.Recipient))
 				{
 					// Bad field values reuse InvalidCastException so they share the catch below
