@@ -28,10 +28,13 @@ namespace Dispatcher.Controls
 		{
 			// The list is filled first because the next two steps read from it.
 			LoadPaymentChecks();
-			DisplayedRawCheck = _paymentChecks[0];
-			// This first render uses ImageWidth and ImageHeigth at their registered default of 0,
-			// because bound or styled values have not been applied yet inside the constructor.
-			ReloadImage();
+			if (_paymentChecks.Count > 0)
+			{
+				DisplayedRawCheck = _paymentChecks[0];
+				// This first render uses ImageWidth and ImageHeigth at their registered default of 0,
+				// because bound or styled values have not been applied yet inside the constructor.
+				ReloadImage();
+			}
 
 			// Next is enabled only below the last index and Previous only above 0. With 3 receipts
 			// this keeps the index within 0..2, which the index setter relies on when it reads the
