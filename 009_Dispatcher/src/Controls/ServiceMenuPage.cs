@@ -51,7 +51,8 @@ namespace Dispatcher.Controls
 
         public override void TimerTimeout()
         {
-            ModuleContext.PaymentsReceiver.ServiceMenuActive = false;
+            if (ModuleContext.PaymentsReceiver != null)
+                ModuleContext.PaymentsReceiver.ServiceMenuActive = false;
             // Clears the logged-in collector's session before returning to the start page.
             ServiceMenuContext.Instance.Clear();
             UIDispatcher.LoadPage("UIStart");
