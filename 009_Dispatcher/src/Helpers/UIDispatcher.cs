@@ -591,10 +591,10 @@ namespace Dispatcher.Helpers
             }
             catch (IOException e)
             {
-                // A missing resource surfaces as IOException: the entry pushed for this call is
-                // removed and CurrentPage is restored, while the screen keeps the old content.
+                // A missing resource surfaces as IOException: the entry pushed for this call, if one is
+                // left, is removed and CurrentPage is restored, while the screen keeps the old content.
                 Logger.Fatal("Страница не найдена", e);
-                if (!isBackProcess)
+                if (!isBackProcess && PageLoadingHistory.Any())
                     PageLoadingHistory.Pop();
                 CurrentPage = oldPage;
             }
