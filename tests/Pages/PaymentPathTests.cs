@@ -1,11 +1,13 @@
 // The payment path's logic below its pages (the pages are WPF: they are checked by building them):
-// the command that hands a receipt by e-mail to the payments receiver, and an old payment's
-// properties carried into the service paid again.
+// the window of service groups that Others moves, the command that hands a receipt by e-mail to the
+// payments receiver, and an old payment's properties carried into the service paid again.
+using System.Collections.Generic;
 using System.Reflection;
 using ClientServices;
 using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Helpers;
+using Dispatcher.PageContext;
 using Garvifen.Common.BusinessObjects;
 using Interfaces.PaymentReceiver;
 using Moq;
@@ -16,6 +18,20 @@ namespace Tests.Pages
 {
     public class PaymentPathTests
     {
+        [Fact]
+        public void OthersMovesTheGroupWindowUntilEveryGroupWasShown()
+        {
+            // Four slots: three groups and Others.
+            var context = new ServicesPageContext(10, 4) { GroupsCount = 7 };
+            var offsets = new List<int>();
+            for (var i = 0; i < 3; i++)
+            {
+                context.GroupId = ServicesPageContext.OthersGroupId;
+                offsets.Add(context.GroupOffset);
+            }
+            Assert.Equal(new[] { 3, 6, 0 }, offsets);
+        }
+
         [Fact]
         public void ReceiptByEmailGoesToTheReceiverOnlyWithAPaymentAndAnAddress()
         {

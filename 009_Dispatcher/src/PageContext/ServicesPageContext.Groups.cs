@@ -129,8 +129,8 @@ namespace Dispatcher.PageContext
             get
             {
                 // True while the window can still advance; with 9 groups and DisplayGroupCount 4,
-                // offset 3 gives 3 + 4 = 7 < 9, so one more step is taken.
-                return GroupOffset + DisplayGroupCount < GroupsCount;
+                // offset 3 gives 3 + 3 = 6 < 9, so one more step is taken.
+                return GroupOffset + DisplayGroupCount - 1 < GroupsCount;
             }
         }
 
