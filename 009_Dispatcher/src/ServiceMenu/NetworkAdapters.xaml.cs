@@ -40,7 +40,8 @@ namespace Dispatcher.ServiceMenu
             // The check runs on a thread pool thread, so the click handler returns at once and the
             // text shows the checking message until the result arrives.
             ThreadPool.QueueUserWorkItem(w => {
-				var result = ModuleContext.ConnectionManager.CheckConnectionExists(false);
+				var connectionManager = ModuleContext.ConnectionManager;
+				var result = connectionManager != null && connectionManager.CheckConnectionExists(false);
 				// The text changes on the UI thread, the effect the [Dispatcher] aspect names.
 				Dispatcher.BeginInvoke(new System.Action(() => UpdateConnectionStatus(result)));
 				return;
