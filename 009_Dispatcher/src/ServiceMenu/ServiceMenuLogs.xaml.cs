@@ -3,7 +3,7 @@
  * started on load calls Read, which reads only the bytes written since the last read, splits them
  * into entries at each timestamp, parses each with ParseValue and appends it to dataSource.
  * UpdateItemSource then rebinds the list through a filter on the unchecked levels and scrolls to
- * the end. Stopping the timer in TimerTimeout ends the polling.
+ * the end. Stopping the timer in TimerTimeout or on Return ends the polling.
  */
 using System;
 using System.Collections.Generic;
@@ -152,6 +152,10 @@ namespace Dispatcher.ServiceMenu
 							//Set file pointer to last read bytes in log file
 							using (var file = new StreamReader(reader, Encoding.UTF8))
 							{
+								if (currentOffset > reader.Length)
+								{
+									currentOffset = 0;
+								}
 								file.BaseStream.Position = currentOffset;
 								tail = file.ReadToEnd();
 								// The offset is saved before parsing, so if parsing throws, that
@@ -233,6 +237,7 @@ namespace Dispatcher.ServiceMenu
 
 		private void ButtonReturnClick(object sender, RoutedEventArgs e)
 		{
+			timer.Stop();
 			UIDispatcher.ScreenContent = new ServiceMenuService();
 		}
 
