@@ -35,6 +35,8 @@ namespace Dispatcher.Xaml.AlviLio
         /// </summary>
         private readonly string xmlValue;
 
+        private bool dataSaved;
+
         public DataEnter()
         {
             InitializeComponent();
@@ -97,7 +99,8 @@ namespace Dispatcher.Xaml.AlviLio
             if (TotalAmount != decimal.Zero)
             {
                 SaveData();
-                UIDispatcher.LoadSummaryOrReceivePaymentPage();
+                if (dataSaved)
+                    UIDispatcher.LoadSummaryOrReceivePaymentPage();
             }
         }
 
@@ -136,6 +139,7 @@ namespace Dispatcher.Xaml.AlviLio
 
         private void SaveData()
         {
+            dataSaved = false;
             try
             {
                 // en-US with no group separator makes N2 write "1234.50", which matches the
@@ -175,12 +179,12 @@ namespace Dispatcher.Xaml.AlviLio
                 // Both limits get the same value; Math.Round's default midpoint-to-even rule turns
                 // 10.125 into 10.12.
                 ClientServiceManager.CurrentItem.Service.Service.PayMax = Math.Round(TotalAmount, 2);
+                dataSaved = true;
                 
             }
             catch(Exception e)
             {
-                // Errors are only logged, so NextClick still moves on to the next page after a
-                // failed save.
+                // Errors are only logged, and NextClick stays on this page after a failed save.
                 Logger.Error(e.Message);
             }
         }
