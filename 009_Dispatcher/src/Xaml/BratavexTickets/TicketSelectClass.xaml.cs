@@ -58,6 +58,8 @@ private void OnDaySelected(object sender, RoutedEventArgs routedEventArgs)
 		if (radioButton.DataContext is Day)
 		{
 			vm.SelectedDay = radioButton.DataContext as Day;
+			if (vm.SelectedSeance != null && !vm.SelectedDay.Sessions.Contains(vm.SelectedSeance))
+				vm.SelectedSeance = null;
         }
 		else if (radioButton.DataContext is Seance)
 		{
