@@ -25,7 +25,7 @@ namespace Dispatcher.Xaml.BratavexTickets
         #region Properties
 
         /// <summary>
-        /// Null until CreateVM assigns it; ShowDays and ScrollRightCommand need it set.
+        /// Null until CreateVM assigns it; ShowDays needs it set.
         /// </summary>
         private List<Day> days;
         /// <summary>
@@ -148,7 +148,7 @@ namespace Dispatcher.Xaml.BratavexTickets
             {
                 // Integer division sets the last offset: with 14 days, 14 / 6 = 2, so offsets 0 to
                 // 2 show days 1–6, 7–12 and 13–14.
-                return new RelayCommand(o => ShowOffset++, o => showOffset < Days.Count / ShowCount);
+                return new RelayCommand(o => ShowOffset++, o => Days != null && showOffset < Days.Count / ShowCount);
             }
         }
         #endregion
