@@ -52,8 +52,15 @@ namespace Dispatcher.Xaml.BratavexSeance
             if (Variables["entertainment_periods"] == null) return;
             var periods = new Serializer<List<Period>>()
                 .ExtractObject(Encoding.UTF8.GetBytes(Variables["entertainment_periods"].ToString()));
-            // Only the first period is used; an empty list makes First throw.
-            Variables["entertainments_list"] = periods.First().Entertainments;
+            // Only the first period is used; a reply without periods shows the validation failure
+            // message.
+            var period = periods == null ? null : periods.FirstOrDefault();
+            if (period == null)
+            {
+                UIDispatcher.ShowValidationFailedMessage();
+                return;
+            }
+            Variables["entertainments_list"] = period.Entertainments;
             UIDispatcher.LoadPage("BratavexUni/SeanceSelect");
         }
 

@@ -128,8 +128,16 @@ namespace Dispatcher.Xaml.BratavexUni
             {
                 var periods =
                     Archiver.Serializer.ExtractObject<List<Period>>(Variables["entertainment_periods"].ToString());
-                // Only the first period is used, and First throws on an empty list.
-                var entertainments = periods.First().Entertainments;
+                // Only the first period is used; a reply without periods is logged and shows the
+                // validation failure message.
+                var period = periods == null ? null : periods.FirstOrDefault();
+                if (period == null)
+                {
+                    Logger.Error("Ответ не содержит периодов");
+                    UIDispatcher.ShowValidationFailedMessage();
+                    return;
+                }
+                var entertainments = period.Entertainments;
                 // SeanceSelect reads this key in its OnInitialized, so it must be written before
                 // the page is loaded on the next line.
                 Variables["entertainments_list"] = entertainments;
