@@ -62,8 +62,8 @@ namespace Dispatcher.Xaml.BratavexUni
          
             var ent = vm.Entertainment;
 
-            Variables["entertainment_name"] = ent.Name;
-            Variables["entertainment_date"] = ent.StartDateDesc;
+            Variables["entertainment_name"] = ent?.Name;
+            Variables["entertainment_date"] = ent?.StartDateDesc;
             Variables["hall_name"] = vm.Hall.Description;
             Variables["seats_count"] = ItemsHost.SelectedSeats.Count;
             Variables["selected_seats"] = ItemsHost.SelectedSeats.AggregatedStringWithSeparator(",");
