@@ -125,6 +125,11 @@ namespace Dispatcher.Xaml
 		{
 			// Every InfoPage shares one cached TextBlock, and WPF lets an element have only one
 			// parent, so it must leave this viewer before another popup sets it as content.
+			// An instance built while another popup was open never loaded its content and
+			// does not own the flag.
+			if (InfoViewer == null)
+				return;
+
 			InfoViewer.Content = null;
 			IsOpen = false;
 		}
