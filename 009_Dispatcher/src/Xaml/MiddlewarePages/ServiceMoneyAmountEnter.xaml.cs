@@ -78,6 +78,7 @@ namespace Dispatcher.Xaml.MiddlewarePages
             // selects the standard processor with a free price.
             ClientServiceManager.CurrentItem.UserMoneyCash = null;
             ClientServiceManager.CurrentItem.UserMoneyInput = null;
+            RemoveHandler( ClearAllButton.ClearedEvent, new RoutedEventHandler( SumClearedTarget ) );
             AddHandler( ClearAllButton.ClearedEvent, new RoutedEventHandler( SumClearedTarget ) );
             EnsureCorrectCommissionProcessor();
         }
