@@ -25,9 +25,9 @@ namespace Dispatcher.Xaml.Norrolio
 	public partial class NorrolioEnterClass : Page
 	{
 		/// <summary>
-		/// Departure entry, restored from Variables["CityFrom"] in FillData and replaced whenever
-		/// FindFromCity finds a match; while it is null SaveData writes nothing for the departure
-		/// station.
+		/// Departure entry, restored from Variables["CityFrom"] in FillData and set by FindFromCity
+		/// to the matching entry, or to null when the text matches none; while it is null SaveData
+		/// writes nothing for the departure station and NextClick does not search.
 		/// </summary>
 		private AutoCompleteEntry fromCity;
 		private AutoCompleteEntry toCity;
@@ -112,12 +112,13 @@ namespace Dispatcher.Xaml.Norrolio
 		/// <summary>
 		/// Compares the typed text, ignoring case, against names in all three languages, so a name
 		/// in any language resolves to its Id; the first match wins, and with no match fromCity
-		/// keeps its previous value. StartStations reparses the XML on each call.
+		/// is cleared. StartStations reparses the XML on each call.
 		/// </summary>
 		private void FindFromCity()
 		{
 			if (StartStations == null)
 				return;
+			fromCity = null;
 			foreach (var item in StartStations)
 			{
 				foreach (var stationItem in item.Value)
@@ -132,12 +133,13 @@ namespace Dispatcher.Xaml.Norrolio
 		}
 
 		/// <summary>
-		/// Same matching as FindFromCity, over the arrival list, setting toCity.
+		/// Same matching as FindFromCity, over the arrival list, setting or clearing toCity.
 		/// </summary>
 		private void FindCityTo()
 		{
 			if (EndStations == null)
 				return;
+			toCity = null;
 			foreach (var item in EndStations)
 			{
 				foreach (var stationItem in item.Value)
@@ -168,7 +170,11 @@ namespace Dispatcher.Xaml.Norrolio
 				return;
 			if (!TbxFromCity.CheckIsComplete())
 				return;
+			if (fromCity == null)
+				return;
 			if (!TbxCityTo.CheckIsComplete())
+				return;
+			if (toCity == null)
 				return;
 			if (!Phone.CheckIsComplete())
 				return;
