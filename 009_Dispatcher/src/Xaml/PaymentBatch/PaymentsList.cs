@@ -80,7 +80,7 @@ namespace Dispatcher.Xaml.PaymentBatch
 				LoadServices(payments);
 				// Passing false means nothing is shown afterwards. The run only fills
 				// _validatedList so that Next can become enabled.
-				ThreadPool.QueueUserWorkItem(_ => ValidateInner(false));
+				Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action) (() => ValidateInner(false)));
 			}
 
 			// The handler is attached after LoadServices, so the initial adds do not set
@@ -183,12 +183,12 @@ namespace Dispatcher.Xaml.PaymentBatch
 				}
 			}
 			sb.AppendLine(LanguageContext.Translate(1674));
-			UIDispatcher.ShowTextMessageBox(1836);
+			UIDispatcher.ShowTextMessageBox(sb.ToString(), 30);
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread from OnInitialized, so the validation window goes through
-		/// the UI manager, which shows and closes it on the UI thread.
+		/// Runs on the UI thread: posted at Background priority from OnInitialized, or called from
+		/// PayServicesExecute. The UI manager shows and closes the validation window.
 		/// </summary>
 		private void ValidateInner(bool show)
 		{
@@ -206,8 +206,7 @@ namespace Dispatcher.Xaml.PaymentBatch
 				ShowValidationResult();
 			}
 			ListChanged = false;
-			// The requery is sent to the UI thread at Send priority because this method can run on
-			// a thread-pool thread.
+			// The requery is posted to the UI thread at Send priority.
 			Dispatcher.BeginInvoke(DispatcherPriority.Send, (Action) CommandManager.InvalidateRequerySuggested);
 			UIManager.CloseDialog();
 		}
