@@ -81,7 +81,6 @@ namespace Dispatcher.Xaml.PaymentOrder
 			// with a non-fixed price.
 			ClientServiceManager.CurrentItem.UserMoneyCash = null;
 			ClientServiceManager.CurrentItem.UserMoneyInput = null;
-			AddHandler(ClearAllButton.ClearedEvent, new RoutedEventHandler(SumClearedTarget));
 
 			EnsureCorrectCommissionProcessor();
 		}
