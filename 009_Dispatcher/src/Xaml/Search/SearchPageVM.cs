@@ -31,6 +31,7 @@ namespace Dispatcher.Xaml.Search
         /// Length of the last searched text; zero forces the next search to scan all services.
         /// </summary>
         private int currentSymbolsCount;
+        private string currentSearchText;
         /// <summary>
         /// Filled once by LoadSearchInfo; the same SearchItem objects are reused by every search,
         /// which overwrites their Position and Length.
@@ -217,13 +218,15 @@ namespace Dispatcher.Xaml.Search
                     return;
                 }
 
-                // A longer text can only match among the previous matches, so those are rescanned;
-                // a shorter or equal text, or a first search, scans all services. Example: "ab"
-                // then "abc" filters the "ab" results, while "abc" then "ab" scans everything.
+                // A longer text containing the previous text can only match among the previous
+                // matches, so those are rescanned; any other text, or a first search, scans all
+                // services. Example: "ab" then "abc" filters the "ab" results, while "abc" then
+                // "ab" scans everything.
                 IEnumerable<SearchItem> searchScope;
 
                 // Analize for cache search.
-                if (currentSymbolsCount >= searchText.Length || currentSymbolsCount == 0)
+                if (currentSymbolsCount >= searchText.Length || currentSymbolsCount == 0 || currentSearchText == null
+                    || searchText.IndexOf(currentSearchText, StringComparison.InvariantCultureIgnoreCase) < 0)
                 {
                     // SearchScope = all services.
                     searchScope = services;
@@ -235,6 +238,7 @@ namespace Dispatcher.Xaml.Search
                 }
 
                 currentSymbolsCount = searchText.Length;
+                currentSearchText = searchText;
 
                 var results = new List<SearchItem>();
                 // Search in results scope.
