@@ -15,8 +15,8 @@ namespace Dispatcher.Xaml.Utilities.Converter
   {
     public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      // This is a direct cast, so values[0] must be a string or null.
-      string str = (string) values[0];
+      // Any value in values[0] that is not a string is treated as null.
+      string str = values[0] as string;
       List<UtilityParameter> list = values[1] as List<UtilityParameter>;
       if (list != null && list.Any<UtilityParameter>())
         return (object) UtilityConverterHelper.Substitute(str, list);
