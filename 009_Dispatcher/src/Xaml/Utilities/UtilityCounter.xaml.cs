@@ -178,7 +178,7 @@ namespace Dispatcher.Xaml.Utilities
         {
           // Every parameter of every meter must be complete, including meters not selected for
           // payment.
-          return !ErrorOccured && UtilityList.All(o=>o.Parameters.All(p=>p.IsComplete));
+          return !ErrorOccured && UtilityList.All(o=>o.Parameters == null || o.Parameters.All(p=>p.IsComplete));
         }
       }
 
