@@ -49,11 +49,11 @@ namespace EventsSender
 
                 foreach (var pair in ParsedArgs)
                 {
-                    // AppendLine adds a line break after both the key and the value, so the pair
-                    // a=1 renders as "a", a line break, "=1", a line break, ";".
-                    builder.AppendLine(pair.Key);
+                    // Each pair renders as key, '=', value and ';', so the pair
+                    // a=1 renders as "a=1;".
+                    builder.Append(pair.Key);
                     builder.Append('=');
-                    builder.AppendLine(pair.Value);
+                    builder.Append(pair.Value);
                     builder.Append(';');
                 }
 
