@@ -112,8 +112,8 @@ namespace EventsSender
                 if (isInitialized)
                 {
                     // Setting the event makes the WaitOne in the loop return true, so the loop
-                    // ends after its current pass. Join may therefore wait through traffic delays
-                    // of up to 119 seconds for each pending report.
+                    // ends after its current pass. The traffic delay also waits on this event, so
+                    // Join does not wait through the delays of pending reports.
                     senderEvent.Set();
                     if (senderThread != null && senderThread.IsAlive)
                     {
@@ -277,7 +277,10 @@ namespace EventsSender
                 {
                     /*При наличии большого числа неотправленных данных периодически растет объем трафика, поэтому
                      * рассылаем данные не наращетевого сервера с какой-то периодиксотью*/
-                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(randomGenerator.Next(1, 120)));
+                    if (senderEvent.WaitOne(TimeSpan.FromSeconds(randomGenerator.Next(1, 120))))
+                    {
+                        return;
+                    }
 
                     log.InfoFormat("Отправка объема трафика за период {0} ({1} байт)...  Обьем трафика до начала операции: {2}", trafficReport.Period,
                      trafficReport.Value, ConnectionManager.CurrentInterfaceTrafficUsage);
