@@ -2,7 +2,7 @@
  * Turns receipt markup into HTML by parsing it as XML and walking the root's direct children.
  * ToHtml(string) wraps the markup in a converter, and each child then goes through GetNodeHtml.
  * GetNodeHtml escapes text nodes; for elements it picks a tag through GetTagBuilder and renders
- * the element's first child recursively as the inner HTML. Font elements become paragraphs,
+ * the element's children recursively as the inner HTML. Font elements become paragraphs,
  * barcode elements become images, and any other element keeps its own name.
  */
 using System;
@@ -111,9 +111,14 @@ namespace PaymentModules.Encashment
 
             HtmlTagBuilder tagBuilder = GetTagBuilder(node);
             XElement element = (XElement)node;
-            // Newlines in the child's text become line breaks, so multi-line receipt values keep
+            // Newlines in the children's text become line breaks, so multi-line receipt values keep
             // their rows.
-            tagBuilder.InnerHtml = GetNodeHtml(element.FirstNode).Replace("\n", "<br/>");
+            StringBuilder innerHtml = new StringBuilder();
+            for (XNode child = element.FirstNode; child != null; child = child.NextNode)
+            {
+                innerHtml.Append(GetNodeHtml(child));
+            }
+            tagBuilder.InnerHtml = innerHtml.ToString().Replace("\n", "<br/>");
 
             return tagBuilder.ToString();
         }
