@@ -242,9 +242,9 @@ namespace PaymentModules
         }
 
         /// <summary>
-        /// Builds the receipt from three context values and prints it on the given printer. All
-        /// exceptions are logged and swallowed here, so callers never see print or template
-        /// failures from this method.
+        /// Builds the receipt from three context values and prints it on the given printer. A
+        /// PrinterException is logged and rethrown to the caller; all other exceptions are logged
+        /// and swallowed here, so callers never see template failures from this method.
         /// </summary>
         private void PrintEncashCheck(ICheckPrint checkPrint, string userName, string userLogin, long cassetteId)
         {
@@ -289,6 +289,7 @@ namespace PaymentModules
                 // A printer error can stop the loop part way through, so some copies may already
                 // have been printed when this is logged.
                 Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.StatusCode);
+                throw;
             }
             catch (InvalidContextParamsException ex)
             {

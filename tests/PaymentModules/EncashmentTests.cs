@@ -15,7 +15,9 @@ using Garvifen.Common.BusinessObjects;
 using Interfaces.Modules;
 using Interfaces.CashValidator;
 using Interfaces.ClientService;
+using Interfaces.Event;
 using Interfaces.PaymentReceiver;
+using Interfaces.Printers.Enum;
 using Moq;
 using PaymentModules;
 using PaymentModules.Encashment.Facotory;
@@ -129,6 +131,13 @@ namespace Tests.PaymentModules
 
             Assert.True(encashment.PrintEncashCheck(4, "Collector", "col"));
             Assert.Contains("Кассета: " + cassetteId, Printed);
+
+            // A printer that was taken off while still shown online fails the receipt: that is
+            // recorded as a printer error.
+            Receiver.Printers.ForEach(p => { p.Close(); p.RefreshPrinterState(PrinterState.PrinterStateOnline); });
+            Assert.True(encashment.PrintEncashCheck(4, "Collector", "col"));
+            Assert.Contains(Db.EventLogs, e => e.EventID == (int)EventCode.PrinterSoftwareError);
+            Assert.True(Receiver.ErrorType.HasFlag(PR_ERROR_TYPE.PrinterError));
         }
 
         [Fact]
