@@ -1,7 +1,7 @@
 /*
  * Caches news items in a local table that is replaced wholesale on each update. UpdateNews clears
  * the table and inserts every item in one transaction under the write lock. The News getter reads
- * all rows back without the lock, builds BigmirNews objects with category and text, and hands out
+ * all rows back under the same lock, builds BigmirNews objects with category and text, and hands out
  * only the texts.
  */
 namespace Garvifen.Terminal.Modules
@@ -30,6 +30,7 @@ namespace Garvifen.Terminal.Modules
                 // Rows are first turned into BigmirNews objects; the category is read but dropped
                 // when the result is projected to plain strings below.
                 List<BigmirNews> newsList = new List<BigmirNews>();
+                lock( locker )
                 using( SQLiteCommand command = new SQLiteCommand( SelectSqlNews, Connection ) )
                 {
                     using( SQLiteDataReader reader = command.ExecuteReader() )
