@@ -535,9 +535,9 @@ namespace Garvifen.Terminal.Modules
         public bool UpdateKioskProperty(string key, string value)
         {
             var oldValue = GetKioskProperty(key);
-            // Existence is judged by a non-empty value, so a key whose stored value is empty
-            // counts as absent and takes the INSERT branch below.
-            var isExists = !String.IsNullOrEmpty(oldValue);
+            // Existence is judged by HasKey, so a key whose stored value is empty still counts
+            // as present and takes the UPDATE branch below.
+            var isExists = HasKey(key);
             if (isExists && value == oldValue)
             {
                 Logger.InfoFormat("Свойство {0} не было измененно так как установленно такое же значение.", key);

@@ -78,6 +78,9 @@ namespace Tests.Database
             Assert.True(Db.UpdateKioskProperty("CheckHeader", "Kiosk 8"));
             Assert.Equal("Kiosk 8", Db.GetKioskProperty("CheckHeader"));
             Assert.True(Db.HasKey("CheckHeader"));
+            Assert.True(Db.UpdateKioskProperty("CheckHeader", ""));
+            Assert.True(Db.UpdateKioskProperty("CheckHeader", "Kiosk 9"));
+            Assert.Equal("Kiosk 9", Db.GetKioskProperty("CheckHeader"));
 
             Db.SetMapData(ArchiverSerializer.ArchiveObject(new KioskMap { Image = new Multimedia { MultimediaName = "map.png" } }));
             Assert.Equal("map.png", Db.MapData.Image.MultimediaName);
