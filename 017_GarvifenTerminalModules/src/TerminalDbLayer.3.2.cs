@@ -1,7 +1,7 @@
 /*
  * Stores the weather forecast rows shown on the kiosk and replaces them as a whole.
  * UpdateBigmirWeather deletes all rows and writes each BigmirWeather item inside one transaction
- * under the write lock. The BigmirWeather getter reads every row back without the lock and
+ * under the write lock. The BigmirWeather getter reads every row back under the same lock and
  * rebuilds the objects field by field. The getter expects date, description and city to be
  * non-NULL, and the update method ensures this for the two text columns by writing empty strings.
  */
@@ -34,6 +34,7 @@ namespace Garvifen.Terminal.Modules
             {
                 // Returns an empty list, never null, when the table has no rows.
                 var result = new List<BigmirWeather>();
+                lock( locker )
                 using( var command = new SQLiteCommand( SelectSqlWeather, Connection ) )
                 {
                     using( var reader = command.ExecuteReader() )

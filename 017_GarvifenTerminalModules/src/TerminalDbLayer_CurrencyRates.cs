@@ -2,7 +2,7 @@
  * Holds the exchange-rate table shown on the kiosk, replaced in full on every update.
  * UpdateCurrencyRates deletes all rows and inserts each BigmirCurrencyRate inside one transaction
  * under the write lock, trimming the currency name to its first three characters. The
- * CurrencyRates getter reads every row back without the lock and rebuilds the objects. It uses
+ * CurrencyRates getter reads every row back under the same lock and rebuilds the objects. It uses
  * decimal reads for the cash_buy, cash_sale and nbu columns and their _dynamic companions.
  */
 namespace Garvifen.Terminal.Modules
@@ -36,6 +36,7 @@ namespace Garvifen.Terminal.Modules
             {
                 // An empty table yields an empty list rather than null.
                 var result = new List<BigmirCurrencyRate>();
+                lock( locker )
                 using( var command = new SQLiteCommand( SelectSqlCurrencyRates, Connection ) )
                 {
                     using( var reader = command.ExecuteReader() )
