@@ -1,7 +1,7 @@
 /*
  * Keeps the advertising playlist as a table of file names that is always replaced as a whole.
  * UpdatePlayList deletes every row and inserts the new names inside one transaction under the
- * write lock, while PlayListFilesCount and PlayListFiles read the table without that lock.
+ * write lock, while PlayListFilesCount and PlayListFiles read the table under the same lock.
  */
 namespace Garvifen.Terminal.Modules
 {
@@ -26,6 +26,7 @@ namespace Garvifen.Terminal.Modules
             get
             {
                 var result = 0;
+                lock( locker )
                 using( var command = new SQLiteCommand( SelectCountSqlPlayList, Connection ) )
                 {
                     using( var reader = command.ExecuteReader() )
@@ -84,6 +85,7 @@ namespace Garvifen.Terminal.Modules
                 var result = new List<string>();
                 // The SELECT has no ORDER BY, so the list order is whatever SQLite returns and is
                 // not guaranteed to match the order passed to UpdatePlayList.
+                lock( locker )
                 using( var command = new SQLiteCommand( SelectSqlPlayList, Connection ) )
                 {
                     using( var reader = command.ExecuteReader() )
