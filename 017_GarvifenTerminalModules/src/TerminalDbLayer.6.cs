@@ -216,7 +216,7 @@ namespace Garvifen.Terminal.Modules
                     // Buttons that stay buttons always bypass the filter. Plain services,
                     // including buttons turned into a service above, are kept only when filter(id,
                     // isActive) returns true.
-                    if (isButton || filter(def.Id, def.IsActive))
+                    if (def.IsButton || filter(def.Id, def.IsActive))
                     {
                         serviceDefinitions.Add(def);
                     }
