@@ -7,8 +7,8 @@
  * flag back, and the flag can also be set for one service or for all of them.
  * DeleteServiceInfoById removes the given service plus every service flagged incomplete, then
  * sweeps orphaned media, dictionary, parameter, commission, currency, provider and group rows.
- * Every method except the NotValidServicesList getter serializes on the shared locker object and
- * uses the shared Connection.
+ * Every method, including the NotValidServicesList getter, serializes on the shared locker object
+ * and uses the shared Connection.
  */
 using System;
 using System.Collections.Generic;
@@ -465,6 +465,7 @@ namespace Garvifen.Terminal.Modules
             {
                 var notValidServices = new List<int>();
                 // The cast to integer makes text '0' and integer 0 compare the same way.
+                lock (locker)
                 using (var integrityDataCmd = new SQLiteCommand("SELECT s.serv_id FROM   SERVICES s WHERE  cast(integrity_data as integer) = 0", Connection))
                 using (var integrityDataReader = integrityDataCmd.ExecuteReader())
                 {
