@@ -72,7 +72,7 @@ namespace Garvifen.Terminal.Modules
                 using(var transaction = Connection.BeginTransaction())
                 using(var command = new SQLiteCommand(@"delete FROM MULTIMEDIA WHERE multimedia_id not in (SELECT s.number_value FROM SERVICE_PARAMS S 
                              WHERE s.page_param_type = 3 AND s.number_value IS NOT NULL) 
-                             and multimedia_id not in (select univarsal_image from serVICES_BUTTONS)", Connection, transaction))
+                             and multimedia_id not in (select univarsal_image from serVICES_BUTTONS WHERE univarsal_image IS NOT NULL)", Connection, transaction))
                 {
                     command.ExecuteNonQuery();
                     transaction.Commit();
@@ -345,7 +345,7 @@ namespace Garvifen.Terminal.Modules
             {
                 if (transaction != null)
                 {
-                    transaction.Rollback();
+                    transaction.Dispose();
                 }
                 Logger.Error(ex.Message, ex);
             }
