@@ -281,7 +281,7 @@ namespace Garvifen.Terminal.Modules
                             {
                                 // Passing the open transaction puts the parameter inserts in the
                                 // same commit as the payment row.
-                                InsertPaymentParam(payId, var.Name, var.Value.ToString(), transaction);
+                                InsertPaymentParam(payId, var.Name, var.Value.SafeString(), transaction);
                             }
                     }
 
@@ -576,8 +576,16 @@ namespace Garvifen.Terminal.Modules
         public void AddPaymentBill(SQLiteTransaction transaction, IClientService service, long? parentPayId, int denomination)
         {
             // Takes the totals from the service and calls the full overload with no retry count
-            // and fake set to false. The transaction that overload returns is not passed on.
-            this.AddPaymentBill(transaction, service.PayId, parentPayId, denomination, service.TotalCashSum, service.TotalPaySum, service.TotalCommSum);
+            // and fake set to false. When no transaction was passed, the one that overload opens is
+            // committed here.
+            var result = this.AddPaymentBill(transaction, service.PayId, parentPayId, denomination, service.TotalCashSum, service.TotalPaySum, service.TotalCommSum);
+            if (transaction == null)
+            {
+                using (result)
+                {
+                    result.Commit();
+                }
+            }
         }
 
         public void CreatePaymentNotification(PaymentNotification notification)
