@@ -78,7 +78,7 @@ namespace Garvifen.Terminal.Modules
 
 		/// <summary>
 		/// Any query failure is logged and reported as 0, so 0 means either no rows or a failed
-		/// query. This getter does not take locker.
+		/// query. This getter reads under locker, so it does not see a users update half done.
 		/// </summary>
 		public int ServiceUsersCount
 		{
@@ -86,6 +86,7 @@ namespace Garvifen.Terminal.Modules
 			{
 				try
 				{
+					lock (locker)
 					using (var command = new SQLiteCommand("SELECT count(1) FROM USERS", Connection))
 					{
 						return Convert.ToInt32(command.ExecuteScalar());
@@ -476,8 +477,8 @@ namespace Garvifen.Terminal.Modules
 		}
 		/// <summary>
 		/// Opens the file with the key derived from the old serial, then re-keys it to the new
-		/// certificate's serial. The re-keyed connection stays cached as the shared one. Failures
-		/// other than SqliteCryptoExeption are only logged, so the caller is not told of them.
+		/// certificate's serial. The re-keyed connection stays cached as the shared one. SQLite
+		/// failures are rethrown as SqliteCryptoExeption; other failures are only logged.
 		/// </summary>
 		public void ChangePassword(string serial, X509Certificate2 cert)
 		{
@@ -502,8 +503,9 @@ namespace Garvifen.Terminal.Modules
 					connection.ChangePassword(cryptoDatabasePassword);
 					connectionString = String.Format("Data Source={0};PRAGMA cache_size={1};FailIfMissing=True;Password={2}", fullName, Settings.DbCachePages, cryptoDatabasePassword);
 				}
-				catch (SqliteCryptoExeption e)
+				catch (SQLiteException e)
 				{
+					connectionString = String.Format("Data Source={0};PRAGMA cache_size={1};FailIfMissing=True;Password={2}", fullName, Settings.DbCachePages, cryptoDatabasePassword);
 					throw new SqliteCryptoExeption("Не удалось подключиться и изменить пароль на бд. Возможно мошенничество. База данных будет пересоздана.", e);
 				}
 				catch (Exception e)
@@ -515,8 +517,8 @@ namespace Garvifen.Terminal.Modules
 		
 		/// <summary>
 		/// Relies on the current connectionString still opening the file, then re-keys it to the
-		/// key derived from the given certificate. connectionString is rebuilt only after
-		/// ChangePassword returns.
+		/// key derived from the given certificate. connectionString is rebuilt after
+		/// ChangePassword returns, or before a SQLite failure is rethrown.
 		/// </summary>
 		public void ChangePassword(X509Certificate2 cert)
 		{
@@ -537,8 +539,9 @@ namespace Garvifen.Terminal.Modules
 					connectionString = String.Format("Data Source={0};PRAGMA cache_size={1};FailIfMissing=True;Password={2}", fullName, Settings.DbCachePages, cryptoDatabasePassword);
 
 				}
-				catch (SqliteCryptoExeption e)
+				catch (SQLiteException e)
 				{
+					connectionString = String.Format("Data Source={0};PRAGMA cache_size={1};FailIfMissing=True;Password={2}", fullName, Settings.DbCachePages, cryptoDatabasePassword);
 					throw new SqliteCryptoExeption("Не удалось подключиться и изменить пароль на бд. Возможно мошенничество. База данных будет пересоздана.", e);
 				}
 				catch (Exception e)

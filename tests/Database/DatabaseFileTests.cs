@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using Garvifen.Terminal.Modules;
 using Interfaces.DB.Enums;
+using Interfaces.Exceptions;
 using Interfaces.Event;
 using Xunit;
 
@@ -76,6 +77,9 @@ namespace Tests.Database
 
             Db.ChangePassword(second.SerialNumber.ToLowerInvariant(), first);
             Assert.True(OpensWith(firstKey));
+
+            // A serial whose key does not open the file fails the change.
+            Assert.Throws<SqliteCryptoExeption>(() => Db.ChangePassword(second.SerialNumber, first));
         }
 
         [Fact]
