@@ -328,7 +328,7 @@ namespace Network
 
         public IEnumerable<INetworkInterfaceWrapper> Interfaces
         {
-            get { return interfaces; }
+            get { lock (interfaces) { return interfaces.ToArray(); } }
         }
 
         public X509Certificate2 Certificate
@@ -783,7 +783,10 @@ namespace Network
                             // initialized before its wrapper joins the list.
                             modem.SetDataProvider(this);
                             modem.Initialize();
-                            interfaces.Add(new NetworkInterfaceWrapper(modem));
+                            lock (interfaces)
+                            {
+                                interfaces.Add(new NetworkInterfaceWrapper(modem));
+                            }
                             Logger.Info("Добавлен модем " + modem.FullName);
                         });
 
@@ -999,7 +1002,7 @@ namespace Network
                 }
             }
 
-            int maxPriority = interfaces.Any() ? interfaces.Max(o => o.Priority) : 0;
+            int maxPriority = targets.Any() ? targets.Max(o => o.Priority) : 0;
             INetworkInterfaceWrapper[] newTargets;
             // Interfaces still at priority 0 are numbered after the current highest, ordered by
             // status descending and then by type. UseModem flips only the direction of the type
@@ -1048,7 +1051,10 @@ namespace Network
         {
             // Uses the wrappers' own comparison; the rest of this class treats the resulting order
             // as preference order.
-            interfaces.Sort();
+            lock (interfaces)
+            {
+                interfaces.Sort();
+            }
         }
 
         /// <summary>
@@ -1577,9 +1583,9 @@ namespace Network
                         p.StartInfo.Verb = "runas";
                     }
                     p.Start();
-                    // Waits at most 100 ms and reads no exit code; errors when starting the
-                    // process are logged.
-                    p.WaitForExit(100);
+                    // Waits for the process to exit and reads no exit code; errors when starting
+                    // the process are logged.
+                    p.WaitForExit();
                 }
             }
             catch (Exception ex)
@@ -1867,6 +1873,7 @@ namespace Network
                     bool b = iar.AsyncWaitHandle.WaitOne(socketTimeout, true);
                     if (b)
                     {
+                        socket.EndConnect(iar);
                         address = ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
                     }
                     else
