@@ -287,24 +287,24 @@ namespace Network.NetworkInterfaces
         }
 
         /// <summary>
-        /// Two instances match when their data providers are equal and their PhysicalInterface
-        /// values compare equal; both adapter lookups are made afresh.
+        /// Two instances match when their data providers are equal and their adapter descriptions
+        /// (Name) are equal.
         /// </summary>
         protected bool Equals(LanInterface other)
         {
-            return Equals(dataProvider, other.dataProvider) && Equals(PhysicalInterface, other.PhysicalInterface);
+            return Equals(dataProvider, other.dataProvider) && string.Equals(Name, other.Name);
         }
 
         /// <summary>
-        /// A hash of 0 stands for a missing adapter. Otherwise the hash of a freshly looked-up
-        /// adapter object is used.
+        /// A hash of 0 stands for a missing description. Otherwise the hash of the adapter
+        /// description (Name) is used.
         /// </summary>
         public override int GetHashCode()
         {
-            if (PhysicalInterface == null)
+            if (Name == null)
                 return 0;
                      
-            return PhysicalInterface.GetHashCode();
+            return Name.GetHashCode();
         }
 
         #endregion
