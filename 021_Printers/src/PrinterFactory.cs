@@ -4,8 +4,8 @@
  * or the last printer that worked. If that attempt fails, it wipes the remembered printer and
  * retries once in full auto mode. GetPrinter does the probing: it constructs each brand class,
  * calls Open, and returns the first one that succeeds. The second printer is searched only by its
- * configured type, and its type is excluded from the first search so one device is not claimed
- * twice. SearchPrinters runs both searches lazily and then posts SearchEnded through the captured
+ * configured type, and its type is excluded from the first search, unless both have the same
+ * type, so one device is not claimed twice. SearchPrinters runs both searches lazily and then posts SearchEnded through the captured
  * synchronization context.
  */
 using System;
@@ -139,10 +139,11 @@ namespace Printers
                     port = lastPort;
             }
 
-            // The second configured printer's type is passed as the excluded type, so auto mode
-            // cannot take that device as the first printer.
+            // The second configured printer's type is passed as the excluded type, unless it is the
+            // type being searched for, so auto mode cannot take that device as the first printer.
+            PrinterType secondType = Settings.PrintersSettings.Printers.Count > 1 ? GetPrinterFromString(Settings.PrintersSettings.Printers[1].Type) : PrinterType.Unknown;
             var result = GetPrinter(printerType, port, printerName,
-                Settings.PrintersSettings.Printers.Count > 1 ? GetPrinterFromString(Settings.PrintersSettings.Printers[1].Type) : PrinterType.Unknown);
+                secondType != printerType ? secondType : PrinterType.Unknown);
 
             if (result == null)
             {
@@ -175,10 +176,18 @@ namespace Printers
                 var settings = PrintersSettings.DefaultPrinter;
                 windowsPrinter.UseCommands = settings.UseCommands;
                 windowsPrinter.CuttAfterPrint = settings.CutAfterPrint;
-                // Encoding.GetEncoding throws for an unknown encoding name, and that exception
-                // propagates out of the search.
+                // An unknown encoding name is logged and the printer keeps its default encoding.
                 if (!String.IsNullOrEmpty(settings.Encoding))
-                    windowsPrinter.DefaultEncoding = Encoding.GetEncoding(settings.Encoding);
+                {
+                    try
+                    {
+                        windowsPrinter.DefaultEncoding = Encoding.GetEncoding(settings.Encoding);
+                    }
+                    catch (ArgumentException exception)
+                    {
+                        Logger.Error(string.Format("Неизвестная кодировка принтера: {0}", settings.Encoding), exception);
+                    }
+                }
             }
 
             return result;

@@ -134,6 +134,12 @@ namespace Tests.Printers
             new CheckPrint().PrintCheck(found, "<check>second</check>", new StringDictionary(), false, true);
             found[1].Close();
             Assert.Contains("second", File.ReadAllText(second));
+
+            // Two printers of one brand: each is found on its own port.
+            opened.ForEach(p => p.Close());
+            var third = Port();
+            Printers.Set(0, "Epson", first).Set(1, "Epson", third);
+            Assert.Equal(new[] { "Epson@" + first, "Epson@" + third }, Search(new global::Printers.PrinterFactory()).Select(Describe));
         }
 
         [Fact]
