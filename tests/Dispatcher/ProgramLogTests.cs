@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Dispatcher
 {
     /// <summary>
-    /// The program's log, configured by the config file it ships with (009_Dispatcher/App.config,
+    /// The program's log, configured by the config file it ships with (Dispatcher/App.config,
     /// Dispatcher.exe.config once built).
     /// </summary>
     public class ProgramLogTests
@@ -21,10 +21,10 @@ namespace Tests.Dispatcher
         public void LogIsWrittenWhereAndAsTheServiceMenuLogViewerReadsIt()
         {
             var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(folder.FullName, "009_Dispatcher", "App.config")))
+            while (!File.Exists(Path.Combine(folder.FullName, "Dispatcher", "App.config")))
                 folder = folder.Parent;
             var config = new XmlDocument();
-            config.Load(Path.Combine(folder.FullName, "009_Dispatcher", "App.config"));
+            config.Load(Path.Combine(folder.FullName, "Dispatcher", "App.config"));
             var existed = File.Exists(LogFile);
 
             var repository = LogManager.CreateRepository("ProgramLogTests");
