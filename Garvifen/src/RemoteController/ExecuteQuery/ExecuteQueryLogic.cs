@@ -46,29 +46,29 @@ namespace RemoteController.ExecuteQuery
 				return;
 			}
 
-			string haha;
+			string resultMessage;
 
 			switch(operationType.ToLower())
 			{
 				case "delete":
 					Log.Info("Подготовка запроса delete к выполнению.");
 					res = executeQuery.ExecuteOtherQuery(queryText);
-					haha = string.Format("Удалео {0} строк.", res);
-					Log.Info(string.Format("Запрос на удаление данных выполнен. {0}", haha));
-					Command.ErrorMessage = haha;
+					resultMessage = string.Format("Удалео {0} строк.", res);
+					Log.Info(string.Format("Запрос на удаление данных выполнен. {0}", resultMessage));
+					Command.ErrorMessage = resultMessage;
 					break;
 				case "insert":
 					Log.Info("Подготовка запроса insert к выполнению.");
 					res = executeQuery.ExecuteOtherQuery(queryText);
-					haha = string.Format("Вставлено {0} строк.", res);
-					Log.Info(string.Format("Запрос на вставку данных выполнен. {0}", haha));
-					Command.ErrorMessage = haha;
+					resultMessage = string.Format("Вставлено {0} строк.", res);
+					Log.Info(string.Format("Запрос на вставку данных выполнен. {0}", resultMessage));
+					Command.ErrorMessage = resultMessage;
 					break;
 				case "update":
 					Log.Info("Подготовка запроса update к выполнению.");
 					res = executeQuery.ExecuteOtherQuery(queryText);
-					haha = string.Format("Обновлено {0} строк", res);
-					Log.Info(string.Format("Запрос на обновление данных выполнен. {0}", haha));
+					resultMessage = string.Format("Обновлено {0} строк", res);
+					Log.Info(string.Format("Запрос на обновление данных выполнен. {0}", resultMessage));
 					Command.ErrorMessage = string.Format("Обновлено {0} строк", res);
 					break;
 				case "select":
