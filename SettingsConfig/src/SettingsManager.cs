@@ -333,21 +333,21 @@ namespace SettingsConfig
         private static void GetOtherSettings(Settings newSetting, List<SettingsMigrateDataItem> values)
         {
 
-            var value1 = GetValue(values, "MaxNotSendPaymentsCount", "GlobalSettings");
-            int int1;
+            var other_key_maxNotSendPaymentsCount = GetValue(values, "MaxNotSendPaymentsCount", "GlobalSettings");
+            int other_value_maxNotSendPaymentsCount;
 
-            if (!String.IsNullOrEmpty(value1) && int.TryParse(value1, out int1))
+            if (!String.IsNullOrEmpty(other_key_maxNotSendPaymentsCount) && int.TryParse(other_key_maxNotSendPaymentsCount, out other_value_maxNotSendPaymentsCount))
             {
-                newSetting.NotSendPaymentsLimit = int1;
+                newSetting.NotSendPaymentsLimit = other_value_maxNotSendPaymentsCount;
             }
 
-            var value2 = GetValue(values, "Autorunner", "Autorun");
+            var other_key_autorunner = GetValue(values, "Autorunner", "Autorun");
 
-            if (!String.IsNullOrEmpty(value2))
+            if (!String.IsNullOrEmpty(other_key_autorunner))
             {
                 // This is a pipe-separated list with empty entries dropped, so "a.exe||b.exe|"
                 // gives two items.
-                newSetting.AutorunItems = value2.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                newSetting.AutorunItems = other_key_autorunner.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             }
         }
 
@@ -529,12 +529,12 @@ namespace SettingsConfig
             }
 
 
-            var value4 = GetValue(values, "ShowMousePointer", "GlobalSettings");
-            bool bool4;
+            var gui_key_showMousePointer = GetValue(values, "ShowMousePointer", "GlobalSettings");
+            bool gui_value_showMousePointer;
 
-            if (!String.IsNullOrEmpty(value4) && bool.TryParse(value4, out bool4))
+            if (!String.IsNullOrEmpty(gui_key_showMousePointer) && bool.TryParse(gui_key_showMousePointer, out gui_value_showMousePointer))
             {
-                newSetting.UISettings.ShowMousePointer = bool4;
+                newSetting.UISettings.ShowMousePointer = gui_value_showMousePointer;
             }
 
             var gui_key_skin = GetValue(values, "Skin", "UISettings");
@@ -551,72 +551,72 @@ namespace SettingsConfig
         /// </summary>
         private static void GetNetworkSettings(Settings newSetting, List<SettingsMigrateDataItem> values)
         {
-            var value1 = GetValue(values, "TerminalServiceURL", "GlobalSettings");
+            var network_key_terminalServiceURL = GetValue(values, "TerminalServiceURL", "GlobalSettings");
 
-            if (!String.IsNullOrEmpty(value1))
+            if (!String.IsNullOrEmpty(network_key_terminalServiceURL))
             {
-                newSetting.NetworkSettings.TerminalServiceURL = value1;
+                newSetting.NetworkSettings.TerminalServiceURL = network_key_terminalServiceURL;
             }
 
-            var value2 = GetValue(values, "EventsServiceURL", "GlobalSettings");
-            if (!String.IsNullOrEmpty(value2))
+            var network_key_eventsServiceURL = GetValue(values, "EventsServiceURL", "GlobalSettings");
+            if (!String.IsNullOrEmpty(network_key_eventsServiceURL))
             {
-                newSetting.NetworkSettings.EventsServiceURL = value2;
+                newSetting.NetworkSettings.EventsServiceURL = network_key_eventsServiceURL;
             }
 
-            var value3 = GetValue(values, "PaymentsServiceURL", "GlobalSettings");
-            if (!String.IsNullOrEmpty(value3))
+            var network_key_paymentsServiceURL = GetValue(values, "PaymentsServiceURL", "GlobalSettings");
+            if (!String.IsNullOrEmpty(network_key_paymentsServiceURL))
             {
-                newSetting.NetworkSettings.PaymentsServiceURL = value3;
+                newSetting.NetworkSettings.PaymentsServiceURL = network_key_paymentsServiceURL;
             }
 
-            var value4 = GetValue(values, "UpdatesServiceURL", "GlobalSettings");
-            if (!String.IsNullOrEmpty(value4))
+            var network_key_updatesServiceURL = GetValue(values, "UpdatesServiceURL", "GlobalSettings");
+            if (!String.IsNullOrEmpty(network_key_updatesServiceURL))
             {
-                newSetting.NetworkSettings.UpdatesServiceURL = value4;
+                newSetting.NetworkSettings.UpdatesServiceURL = network_key_updatesServiceURL;
             }
 
-            var value7 = GetValue(values, "BNCServiceURL", "GlobalSettings");
-            if (!String.IsNullOrEmpty(value7))
+            var network_key_bncServiceURL = GetValue(values, "BNCServiceURL", "GlobalSettings");
+            if (!String.IsNullOrEmpty(network_key_bncServiceURL))
             {
-                newSetting.NetworkSettings.BNCServiceURL = value7;
+                newSetting.NetworkSettings.BNCServiceURL = network_key_bncServiceURL;
             }
 
 
-            var value5 = GetValue(values, "ConnectionAbortiveAttemptsCount", "GlobalSettings");
-            int int5;
-            if (!String.IsNullOrEmpty(value5) && int.TryParse(value5, out int5))
+            var network_key_connectionAbortiveAttemptsCount = GetValue(values, "ConnectionAbortiveAttemptsCount", "GlobalSettings");
+            int network_value_connectionAbortiveAttemptsCount;
+            if (!String.IsNullOrEmpty(network_key_connectionAbortiveAttemptsCount) && int.TryParse(network_key_connectionAbortiveAttemptsCount, out network_value_connectionAbortiveAttemptsCount))
             {
-                newSetting.NetworkSettings.RetryCount = int5;
+                newSetting.NetworkSettings.RetryCount = network_value_connectionAbortiveAttemptsCount;
             }
 
-            var value6 = GetValue(values, "ConnectionBrokenTimeout", "GlobalSettings");
-            int int6;
-            if (!String.IsNullOrEmpty(value6) && int.TryParse(value6, out int6))
+            var network_key_connectionBrokenTimeout = GetValue(values, "ConnectionBrokenTimeout", "GlobalSettings");
+            int network_value_connectionBrokenTimeout;
+            if (!String.IsNullOrEmpty(network_key_connectionBrokenTimeout) && int.TryParse(network_key_connectionBrokenTimeout, out network_value_connectionBrokenTimeout))
             {
                 // The legacy value is in minutes: "3" becomes a three-minute TimeSpan.
-                newSetting.NetworkSettings.ConnectionTimeout = TimeSpan.FromMinutes(int6);
+                newSetting.NetworkSettings.ConnectionTimeout = TimeSpan.FromMinutes(network_value_connectionBrokenTimeout);
             }
 
             // UseGPRSModem takes priority. UseLan is consulted only when UseGPRSModem is absent or
             // empty, and it is inverted, so UseLan=true gives UseModem=false. An unparsable
             // UseGPRSModem leaves UseModem unchanged without looking at UseLan.
-            var value8 = GetValue(values, "UseGPRSModem", "NetworkSettings");
-            if (!String.IsNullOrEmpty(value8))
+            var network_key_useGPRSModem = GetValue(values, "UseGPRSModem", "NetworkSettings");
+            if (!String.IsNullOrEmpty(network_key_useGPRSModem))
             {
                 bool useGPRSModem;
-                if (bool.TryParse(value8, out useGPRSModem))
+                if (bool.TryParse(network_key_useGPRSModem, out useGPRSModem))
                 {
                     newSetting.NetworkSettings.UseModem = useGPRSModem;
                 }
             }
             else
             {
-                var value8_1 = GetValue(values, "UseLan", "NetworkSettings");
-                if (!String.IsNullOrEmpty(value8_1))
+                var network_key_useLan = GetValue(values, "UseLan", "NetworkSettings");
+                if (!String.IsNullOrEmpty(network_key_useLan))
                 {
                     bool useLan;
-                    if (bool.TryParse(value8_1, out useLan))
+                    if (bool.TryParse(network_key_useLan, out useLan))
                     {
                         newSetting.NetworkSettings.UseModem = !useLan;
                     }
@@ -624,10 +624,10 @@ namespace SettingsConfig
             }
 
 
-            var value9 = GetValue(values, "GPRSModemBrand", "NetworkSettings");
-            if (!String.IsNullOrEmpty(value9))
+            var network_key_gprsModemBrand = GetValue(values, "GPRSModemBrand", "NetworkSettings");
+            if (!String.IsNullOrEmpty(network_key_gprsModemBrand))
             {
-                newSetting.NetworkSettings.ModemSettings.Brand = value9;
+                newSetting.NetworkSettings.ModemSettings.Brand = network_key_gprsModemBrand;
             }
         }
 
