@@ -21,15 +21,15 @@ namespace MarkupExtensions
 		/// bound values.
 		/// </summary>
 		private bool isStaticUid;
-		private readonly string vid;
+		private readonly string propertyName;
 		private readonly string defaultValue;
 		private static SettingsConfig.Sections.UISettings uiSettings;
 		private static ILanguageContext languageContext;
 
-		public LanguageConverter(int uid, string vid, string defaultValue)
+		public LanguageConverter(int uid, string propertyName, string defaultValue)
 		{
 			this.uid = uid;
-			this.vid = vid;
+			this.propertyName = propertyName;
 			this.defaultValue = defaultValue;
 			isStaticUid = true;
 		}
@@ -53,7 +53,7 @@ namespace MarkupExtensions
 			try
 			{
 				ILanguageContext languageContext = LanguageContext;
-				string text = Equals(parameter, true) ? languageContext.Translate(uid) : languageContext.Translate(uid, vid, defaultValue);
+				string text = Equals(parameter, true) ? languageContext.Translate(uid) : languageContext.Translate(uid, propertyName, defaultValue);
 				return UISettings.ShowUIDs
 					? string.Format("({0}) {1}", uid, text)
 					: text;
@@ -100,7 +100,7 @@ namespace MarkupExtensions
 				return string.Format("UID = {0}", uid);
 			}
 
-			object translate = LanguageContext.Translate(uid, vid, defaultValue);
+			object translate = LanguageContext.Translate(uid, propertyName, defaultValue);
 
 			// With no format arguments, the text is returned without formatting.
 			if (translate != null && index != 0)
