@@ -38,28 +38,28 @@ namespace Dispatcher.Xaml.Insurance
 
         private void ShowAnimDatePicker(ITextInput sender)
         {
-            List<CalendarDateRange> dateRangeList = new List<CalendarDateRange>();
-            CalendarDateRange calendarDateRange1;
-            CalendarDateRange calendarDateRange2;
+            List<CalendarDateRange> blackoutDates = new List<CalendarDateRange>();
+            CalendarDateRange blackoutBefore;
+            CalendarDateRange blackoutAfter;
             // For DateFrom, with today as day D, the first range ends at D-1. The second range
             // starts at the entered DateTo, or at D+39 when DateTo is empty, leaving D to D+38
             // between them.
             if ((object)sender == (object)this.DateFrom)
             {
-                calendarDateRange1 = new CalendarDateRange(DateTime.MinValue, DateTime.Today.AddDays(-1.0));
-                calendarDateRange2 = !string.IsNullOrEmpty(((TextBox)this.DateTo).Text) ? new CalendarDateRange(DateTime.Parse(((TextBox)this.DateTo).Text), DateTime.MaxValue) : new CalendarDateRange(calendarDateRange1.End.AddDays(40.0), DateTime.MaxValue);
+                blackoutBefore = new CalendarDateRange(DateTime.MinValue, DateTime.Today.AddDays(-1.0));
+                blackoutAfter = !string.IsNullOrEmpty(((TextBox)this.DateTo).Text) ? new CalendarDateRange(DateTime.Parse(((TextBox)this.DateTo).Text), DateTime.MaxValue) : new CalendarDateRange(blackoutBefore.End.AddDays(40.0), DateTime.MaxValue);
             }
             else
             {
                 // For DateTo, an entered DateFrom F gives a first range ending at F-1 and a second
                 // starting at F+39. Without F, the ranges end at today and start at today+40.
                 // DateTime.Parse uses the current culture and throws on text it cannot read.
-                calendarDateRange1 = !string.IsNullOrEmpty(((TextBox)this.DateFrom).Text) ? new CalendarDateRange(DateTime.MinValue, DateTime.Parse(((TextBox)this.DateFrom).Text).AddDays(-1.0)) : new CalendarDateRange(DateTime.MinValue, DateTime.Today);
-                calendarDateRange2 = new CalendarDateRange(calendarDateRange1.End.AddDays(40.0), DateTime.MaxValue);
+                blackoutBefore = !string.IsNullOrEmpty(((TextBox)this.DateFrom).Text) ? new CalendarDateRange(DateTime.MinValue, DateTime.Parse(((TextBox)this.DateFrom).Text).AddDays(-1.0)) : new CalendarDateRange(DateTime.MinValue, DateTime.Today);
+                blackoutAfter = new CalendarDateRange(blackoutBefore.End.AddDays(40.0), DateTime.MaxValue);
             }
-            dateRangeList.Add(calendarDateRange1);
-            dateRangeList.Add(calendarDateRange2);
-            UIDispatcher.ShowDatePicker(sender, new ReadOnlyCollection<CalendarDateRange>((IList<CalendarDateRange>)dateRangeList), CalendarMode.Month);
+            blackoutDates.Add(blackoutBefore);
+            blackoutDates.Add(blackoutAfter);
+            UIDispatcher.ShowDatePicker(sender, new ReadOnlyCollection<CalendarDateRange>((IList<CalendarDateRange>)blackoutDates), CalendarMode.Month);
         }
 
         private void PayerNameMouseUp(object sender, MouseButtonEventArgs e)
