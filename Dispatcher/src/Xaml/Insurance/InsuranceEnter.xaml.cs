@@ -6,7 +6,6 @@
  */
 using Dispatcher.Controls;
 using Dispatcher.Helpers;
-using Interfaces.ClientService;
 using Interfaces.UI.Interfaces;
 using CalendarDateRange = System.Windows.Controls.CalendarDateRange;
 using CalendarMode = System.Windows.Controls.CalendarMode;
@@ -15,7 +14,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Input;
-using TextBox = System.Windows.Controls.TextBox;
 
 namespace Dispatcher.Xaml.Insurance
 {
@@ -24,7 +22,7 @@ namespace Dispatcher.Xaml.Insurance
         public InsuranceEnter()
         {
             this.InitializeComponent();
-            RequisitesValidator.CloseKioskLock((IClientService)null);
+            RequisitesValidator.CloseKioskLock(null);
         }
 
         /// <summary>
@@ -44,22 +42,22 @@ namespace Dispatcher.Xaml.Insurance
             // For DateFrom, with today as day D, the first range ends at D-1. The second range
             // starts at the entered DateTo, or at D+39 when DateTo is empty, leaving D to D+38
             // between them.
-            if ((object)sender == (object)this.DateFrom)
+            if (sender == this.DateFrom)
             {
                 blackoutBefore = new CalendarDateRange(DateTime.MinValue, DateTime.Today.AddDays(-1.0));
-                blackoutAfter = !string.IsNullOrEmpty(((TextBox)this.DateTo).Text) ? new CalendarDateRange(DateTime.Parse(((TextBox)this.DateTo).Text), DateTime.MaxValue) : new CalendarDateRange(blackoutBefore.End.AddDays(40.0), DateTime.MaxValue);
+                blackoutAfter = !string.IsNullOrEmpty(this.DateTo.Text) ? new CalendarDateRange(DateTime.Parse(this.DateTo.Text), DateTime.MaxValue) : new CalendarDateRange(blackoutBefore.End.AddDays(40.0), DateTime.MaxValue);
             }
             else
             {
                 // For DateTo, an entered DateFrom F gives a first range ending at F-1 and a second
                 // starting at F+39. Without F, the ranges end at today and start at today+40.
                 // DateTime.Parse uses the current culture and throws on text it cannot read.
-                blackoutBefore = !string.IsNullOrEmpty(((TextBox)this.DateFrom).Text) ? new CalendarDateRange(DateTime.MinValue, DateTime.Parse(((TextBox)this.DateFrom).Text).AddDays(-1.0)) : new CalendarDateRange(DateTime.MinValue, DateTime.Today);
+                blackoutBefore = !string.IsNullOrEmpty(this.DateFrom.Text) ? new CalendarDateRange(DateTime.MinValue, DateTime.Parse(this.DateFrom.Text).AddDays(-1.0)) : new CalendarDateRange(DateTime.MinValue, DateTime.Today);
                 blackoutAfter = new CalendarDateRange(blackoutBefore.End.AddDays(40.0), DateTime.MaxValue);
             }
             blackoutDates.Add(blackoutBefore);
             blackoutDates.Add(blackoutAfter);
-            UIDispatcher.ShowDatePicker(sender, new ReadOnlyCollection<CalendarDateRange>((IList<CalendarDateRange>)blackoutDates), CalendarMode.Month);
+            UIDispatcher.ShowDatePicker(sender, new ReadOnlyCollection<CalendarDateRange>(blackoutDates), CalendarMode.Month);
         }
 
         private void PayerNameMouseUp(object sender, MouseButtonEventArgs e)
