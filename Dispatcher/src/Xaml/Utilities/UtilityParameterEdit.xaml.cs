@@ -48,7 +48,7 @@ namespace Dispatcher.Xaml.Utilities
           // If UtilityParameter raises PropertyChanged, the BindingList reports item edits as
           // ListChanged, which drives the recomputation below.
           var parameterList = new BindingList<UtilityParameter>( utility.Parameters.Where(o=>o.IsVisible).ToList()) { RaiseListChangedEvents = true };
-          parameterList.ListChanged += bndList_ListChanged;
+          parameterList.ListChanged += ParameterList_ListChanged;
           
             // GroupBy keeps categories in order of their first parameter.
             var parameterGroups= parameterList.GroupBy(o => o.Category);
@@ -84,7 +84,7 @@ namespace Dispatcher.Xaml.Utilities
         }
       }
 
-      void bndList_ListChanged(object sender, ListChangedEventArgs e)
+      void ParameterList_ListChanged(object sender, ListChangedEventArgs e)
       {
         var list = sender as BindingList<UtilityParameter>;
         if (list != null)
