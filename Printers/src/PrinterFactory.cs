@@ -84,13 +84,13 @@ namespace Printers
             // Printers[1].
             PrinterTypeSettings defaultPrinter = PrintersSettings.DefaultPrinter;
 
-            string printer = defaultPrinter.Type;
+            string typeName = defaultPrinter.Type;
             string port = defaultPrinter.Port;
             string printerName = defaultPrinter.Name;
             // Enum.Parse is case sensitive and throws for a name that is not a PrinterType member,
             // so a mistyped Type stops the search before any probing; an empty Type becomes
             // Unknown.
-            PrinterType printerType = GetPrinterFromString(printer);
+            PrinterType printerType = GetPrinterFromString(typeName);
 
             // An empty port becomes Auto, which GetPrinter turns back into null so the brand
             // classes pick their own port. Because of this the first attempt never has an empty
@@ -105,14 +105,14 @@ namespace Printers
             Logger.InfoFormat("Определение принтеров...{0}", printerType == PrinterType.Unknown ? String.Empty : printerType.ToString());
             // Either returns an opened printer or throws PrinterException, so the logging below
             // can read its properties.
-            IPrinter iPrinter1 = SearchFirstPrinter(printerType, port, printerName, lastPrinter);
+            IPrinter firstPrinter = SearchFirstPrinter(printerType, port, printerName, lastPrinter);
             Logger.InfoFormat("Принтер 1. Производитель: {0}. Модель: {1}. Серийный номер: {2}. Версия встроенного ПО: {3}. Подключен на {4}",
-                iPrinter1.ManufacturerName, iPrinter1.ModelName, iPrinter1.SerialNumber, iPrinter1.FirmwareVersion, iPrinter1.PortName);
+                firstPrinter.ManufacturerName, firstPrinter.ModelName, firstPrinter.SerialNumber, firstPrinter.FirmwareVersion, firstPrinter.PortName);
 
             // Applied after detection because this flag is a setting, not something the probe
             // discovers.
-            iPrinter1.PrinterTextAsImage = defaultPrinter.PrintAsImage;
-            return iPrinter1;
+            firstPrinter.PrinterTextAsImage = defaultPrinter.PrintAsImage;
+            return firstPrinter;
         }
 
         /// <summary>
@@ -205,43 +205,43 @@ namespace Printers
             if (Settings.PrintersSettings.Printers.Count < 2)
                 return null;
 
-            IPrinter iPrinter2 = null;
-            PrinterTypeSettings defaultPrinter = Settings.PrintersSettings.Printers[1];
+            IPrinter secondPrinter = null;
+            PrinterTypeSettings secondPrinterSettings = Settings.PrintersSettings.Printers[1];
 
-            string printer = defaultPrinter.Type;
-            string port = defaultPrinter.Port;
-            string printerName = defaultPrinter.Name;
-            PrinterType printerType = GetPrinterFromString(printer);
+            string typeName = secondPrinterSettings.Type;
+            string port = secondPrinterSettings.Port;
+            string printerName = secondPrinterSettings.Name;
+            PrinterType printerType = GetPrinterFromString(typeName);
 
             if (String.IsNullOrEmpty(port))
                 port = "Auto";
 
-            // The second printer is never auto-detected: an empty Type leaves iPrinter2 null,
+            // The second printer is never auto-detected: an empty Type leaves secondPrinter null,
             // which ends in the exception below.
             if (printerType != PrinterType.Unknown)
             {
                 Logger.InfoFormat("Определение принтера...{0}", printerType );
                 // No excluded type is passed here; only the first search avoids the other
                 // printer's type.
-                iPrinter2 = GetPrinter(printerType, port, printerName);
+                secondPrinter = GetPrinter(printerType, port, printerName);
 
-                if (iPrinter2 != null)
+                if (secondPrinter != null)
                 {
                     Logger.InfoFormat(
                         "Принтер 2. Производитель: {0}. Модель: {1}. Серийный номер: {2}. Версия встроенного ПО: {3}. Подключен на {4}",
-                        iPrinter2.ManufacturerName, iPrinter2.ModelName, iPrinter2.SerialNumber, iPrinter2.FirmwareVersion, iPrinter2.PortName);
-                    iPrinter2.PrinterTextAsImage = defaultPrinter.PrintAsImage;
+                        secondPrinter.ManufacturerName, secondPrinter.ModelName, secondPrinter.SerialNumber, secondPrinter.FirmwareVersion, secondPrinter.PortName);
+                    secondPrinter.PrinterTextAsImage = secondPrinterSettings.PrintAsImage;
                 }
             }
 
             // Unlike the first printer there is no fallback, so a configured but absent second
             // printer fails the whole search.
-            if (iPrinter2 == null)
+            if (secondPrinter == null)
             {
                 Logger.Debug("Определение принтеров выполненно.");
                 throw new PrinterException(StatusCode.StatusNotFound);
             }
-            return iPrinter2;
+            return secondPrinter;
         }
 
         /// <summary>
