@@ -345,8 +345,8 @@ namespace Garvifen.Lj
             var count = 0;
             System.IO.StreamWriter writer = null;
             var fileName = Path.GetFileName(filePath);
-            var range = dateFrom;
-            var range2 = dateTo;
+            var partStart = dateFrom;
+            var partEnd = dateTo;
 
             StringBuilder dirName = new StringBuilder();
             dirName.AppendFormat("{0}_{1}{2}", Path.GetDirectoryName(LogPackFolder), fileName, Path.DirectorySeparatorChar);
@@ -372,15 +372,15 @@ namespace Garvifen.Lj
                         if (count == 0)
                         {
                             // A line without a parsable timestamp falls back to dateTo for naming.
-                            if (!ParsingLine(line, out range))
-                                range = dateTo;
+                            if (!ParsingLine(line, out partStart))
+                                partStart = dateTo;
                         }
 
                         //парсим последнюю дату
                         if (count == SendLogsLogic.maxCountLines || peek == -1)
                         {
-                            if (!ParsingLine(line, out range2))
-                                range2 = dateTo;
+                            if (!ParsingLine(line, out partEnd))
+                                partEnd = dateTo;
                         }
 
                         var newWriteFile = count > SendLogsLogic.maxCountLines;
@@ -401,8 +401,8 @@ namespace Garvifen.Lj
                                 sbFileName.Length = 0;
                                 sbFileName.AppendFormat("LogPack_{3}_{1}_{2}_{4}_{0}",
                                     DateTime.Now.ToString(SendLogsLogic.dateFormat),
-                                    range.ToString(SendLogsLogic.dateFormat),
-                                    range2.ToString(SendLogsLogic.dateFormat),
+                                    partStart.ToString(SendLogsLogic.dateFormat),
+                                    partEnd.ToString(SendLogsLogic.dateFormat),
                                     this.Command.KioskID,
                                     (systemEventLogSend ? "S" : "") + (appEventLogSend ? "A" : "") + (dispatcherLogSend ? "D" : ""));
                                 sbDir.Length = 0;
