@@ -278,9 +278,9 @@ namespace Garvifen.Lj
             Log.Info("Архивация журнальных файлов выполнена");
 
             var zipJournalPackFilePath = jourPath + zipName;
-            AutoResetEvent manualEvent = new AutoResetEvent(false);
-            State state = new State(zipJournalPackFilePath, manualEvent);
-            this.resetEventFileDelete.Add(manualEvent);
+            AutoResetEvent fileSentEvent = new AutoResetEvent(false);
+            State state = new State(zipJournalPackFilePath, fileSentEvent);
+            this.resetEventFileDelete.Add(fileSentEvent);
             // The journals archive is queued whatever the event-log flags are.
             ThreadPool.QueueUserWorkItem(this.SendFile, state);
             if (dispatcherLogSend)
@@ -306,9 +306,9 @@ namespace Garvifen.Lj
                         // cut, so uploads run while the rest of the file is still being split.
                         foreach (var path in ParsingFile(dispatcherCopy))
                         {
-                            manualEvent = new AutoResetEvent(false);
-                            state = new State(path, manualEvent);
-                            this.resetEventFileDelete.Add(manualEvent);
+                            fileSentEvent = new AutoResetEvent(false);
+                            state = new State(path, fileSentEvent);
+                            this.resetEventFileDelete.Add(fileSentEvent);
                             ThreadPool.QueueUserWorkItem(this.SendFile, state);
                         }
                     }

@@ -8,10 +8,10 @@ namespace Garvifen.Lj
     {
         public string zipFileName;
         public System.Threading.AutoResetEvent deleteFileResetEvent;
-        public State( string fileName, System.Threading.AutoResetEvent manualEvent)
+        public State( string fileName, System.Threading.AutoResetEvent fileSentEvent)
         {
             this.zipFileName = fileName;
-            this.deleteFileResetEvent = manualEvent;
+            this.deleteFileResetEvent = fileSentEvent;
         }
     }
 
