@@ -199,14 +199,14 @@ namespace Repositories
                                 var dead = banners.Where(o => o.ShowMode == BannerShowMode.DEAD).ToArray();
 
                                 // list of not used dead mode
-                                var banners2 = dead.Length > this.usedBanners.Count ? dead.Except(this.usedBanners).ToArray() : dead;
+                                var candidates = dead.Length > this.usedBanners.Count ? dead.Except(this.usedBanners).ToArray() : dead;
                                 // While there are more DEAD banners than entries in usedBanners,
                                 // already used ones are removed: for example, 5 DEAD banners and 2
                                 // used ones leave 3 candidates. Otherwise all DEAD banners are
                                 // candidates again. Random is static, so all providers share one
                                 // sequence, and Next returns an index from 0 to Length - 1.
-                                var rnd = BannerProvider.Random.Next(0, banners2.Length);
-                                result = banners2[rnd];
+                                var rnd = BannerProvider.Random.Next(0, candidates.Length);
+                                result = candidates[rnd];
                             }
                             // return founded result.
                             if (result != null)
