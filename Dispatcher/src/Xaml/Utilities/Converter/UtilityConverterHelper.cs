@@ -25,11 +25,11 @@ namespace Dispatcher.Xaml.Utilities.Converter
         /// </summary>
         public static string Substitute(string str, List<UtilityParameter> parameters)
         {
-            string str1 = str ?? string.Empty;
+            string text = str ?? string.Empty;
             if (parameters != null && parameters.Any<UtilityParameter>())
-                return parameters.Aggregate<UtilityParameter, string>(str1, (Func<string, UtilityParameter, string>)((c, up) => c.Replace(string.Format("%{0}%", (object)up.Name), up.Value)));
+                return parameters.Aggregate<UtilityParameter, string>(text, (Func<string, UtilityParameter, string>)((c, up) => c.Replace(string.Format("%{0}%", (object)up.Name), up.Value)));
             else
-                return str1;
+                return text;
         }
 
         private static UtilityParameter GetPaymentAmountParameter(
@@ -45,16 +45,16 @@ namespace Dispatcher.Xaml.Utilities.Converter
           Utility utility,
           UtilityParameter parameter = null)
         {
-            UtilityParameter parameter1 = parameter ?? UtilityConverterHelper.GetPaymentAmountParameter(utility);
-            bool flag = parameter1 == null;
+            UtilityParameter paymentAmountParameter = parameter ?? UtilityConverterHelper.GetPaymentAmountParameter(utility);
+            bool flag = paymentAmountParameter == null;
             if (flag)
                 return Decimal.Zero;
             decimal amount;
-            if (!string.IsNullOrEmpty(parameter1.Formula))
+            if (!string.IsNullOrEmpty(paymentAmountParameter.Formula))
                 // NCalc gives an int for whole-number formulas and a double otherwise.
-                amount = Convert.ToDecimal(new Expression(UtilityConverterHelper.Substitute(parameter1.Formula, utility.Parameters)).Evaluate(), CultureInfo.InvariantCulture);
+                amount = Convert.ToDecimal(new Expression(UtilityConverterHelper.Substitute(paymentAmountParameter.Formula, utility.Parameters)).Evaluate(), CultureInfo.InvariantCulture);
             else
-                Decimal.TryParse(parameter1.Value, NumberStyles.Number, (IFormatProvider)ConverterHelper.Culture, out amount);
+                Decimal.TryParse(paymentAmountParameter.Value, NumberStyles.Number, (IFormatProvider)ConverterHelper.Culture, out amount);
             return amount;
         }
 
