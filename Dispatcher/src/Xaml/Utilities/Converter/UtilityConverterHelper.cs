@@ -27,7 +27,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
         {
             string text = str ?? string.Empty;
             if (parameters != null && parameters.Any<UtilityParameter>())
-                return parameters.Aggregate<UtilityParameter, string>(text, (Func<string, UtilityParameter, string>)((c, up) => c.Replace(string.Format("%{0}%", (object)up.Name), up.Value)));
+                return parameters.Aggregate<UtilityParameter, string>(text, (c, up) => c.Replace(string.Format("%{0}%", up.Name), up.Value));
             else
                 return text;
         }
@@ -38,7 +38,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
             // A null utility or parameter list gives null, which both callers turn into "no
             // amount".
             bool flag = utility == null || utility.Parameters == null;
-            return flag ? null : utility.Parameters.FirstOrDefault<UtilityParameter>((Func<UtilityParameter, bool>)(o => o.IsSumToPay));
+            return flag ? null : utility.Parameters.FirstOrDefault<UtilityParameter>(o => o.IsSumToPay);
         }
 
         public static decimal CalculateFormula(
@@ -54,7 +54,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
                 // NCalc gives an int for whole-number formulas and a double otherwise.
                 amount = Convert.ToDecimal(new Expression(UtilityConverterHelper.Substitute(paymentAmountParameter.Formula, utility.Parameters)).Evaluate(), CultureInfo.InvariantCulture);
             else
-                Decimal.TryParse(paymentAmountParameter.Value, NumberStyles.Number, (IFormatProvider)ConverterHelper.Culture, out amount);
+                Decimal.TryParse(paymentAmountParameter.Value, NumberStyles.Number, ConverterHelper.Culture, out amount);
             return amount;
         }
 
@@ -66,7 +66,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
                 return;
             // The culture here is the same one CalculateFormula parses with, so the stored text
             // reads back to the same two-decimal amount.
-            paymentAmountParameter.Value = UtilityConverterHelper.CalculateFormula(utility, paymentAmountParameter).ToString("N2", (IFormatProvider)ConverterHelper.Culture);
+            paymentAmountParameter.Value = UtilityConverterHelper.CalculateFormula(utility, paymentAmountParameter).ToString("N2", ConverterHelper.Culture);
         }
     }
 }
