@@ -37,8 +37,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
         {
             // A null utility or parameter list gives null, which both callers turn into "no
             // amount".
-            bool flag = utility == null || utility.Parameters == null;
-            return flag ? null : utility.Parameters.FirstOrDefault<UtilityParameter>(o => o.IsSumToPay);
+            return utility == null || utility.Parameters == null ? null : utility.Parameters.FirstOrDefault<UtilityParameter>(o => o.IsSumToPay);
         }
 
         public static decimal CalculateFormula(
@@ -46,8 +45,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
           UtilityParameter parameter = null)
         {
             UtilityParameter paymentAmountParameter = parameter ?? UtilityConverterHelper.GetPaymentAmountParameter(utility);
-            bool flag = paymentAmountParameter == null;
-            if (flag)
+            if (paymentAmountParameter == null)
                 return Decimal.Zero;
             decimal amount;
             if (!string.IsNullOrEmpty(paymentAmountParameter.Formula))
@@ -61,8 +59,7 @@ namespace Dispatcher.Xaml.Utilities.Converter
         public static void SetAmountFromFormula(Utility utility)
         {
             UtilityParameter paymentAmountParameter = UtilityConverterHelper.GetPaymentAmountParameter(utility);
-            bool flag = paymentAmountParameter == null;
-            if (flag)
+            if (paymentAmountParameter == null)
                 return;
             // The culture here is the same one CalculateFormula parses with, so the stored text
             // reads back to the same two-decimal amount.
