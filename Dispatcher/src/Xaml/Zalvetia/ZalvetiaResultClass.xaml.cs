@@ -31,10 +31,10 @@ namespace Dispatcher.Xaml.Zalvetia
             // The stored rate is scaled by 100 for display: 0.015 becomes 1.50 after N2 formatting
             // in the current culture.
             decimal commissionRate = requiredCommission == null ? decimal.Zero : requiredCommission.CommissionRate.GetValueOrDefault(decimal.Zero) * 100M;
-            string str1 = this.LanguageContext.Translate(1311);
+            string messageFormat = this.LanguageContext.Translate(1311);
             // Translation 1311 receives {0} PayMin, {1} the rate, {2} PayMax, and {3} the rate
             // again.
-            this.Message.Text = string.Format(str1, new object[4]
+            this.Message.Text = string.Format(messageFormat, new object[4]
             {
                 (object) lastItem.Service.Service.PayMin,
                 (object) commissionRate.ToString("N2"),
