@@ -8,7 +8,6 @@ using Dispatcher.Controls;
 using Dispatcher.Helpers;
 using Interfaces.ClientService;
 using Garvifen.Common.BusinessObjects;
-using System;
 using System.Linq;
 using System.Windows;
 
@@ -36,14 +35,14 @@ namespace Dispatcher.Xaml.Zalvetia
             // again.
             this.Message.Text = string.Format(messageFormat, new object[4]
             {
-                (object) lastItem.Service.Service.PayMin,
-                (object) commissionRate.ToString("N2"),
-                (object) lastItem.Service.Service.PayMax,
-                (object) commissionRate.ToString("N2")
+                lastItem.Service.Service.PayMin,
+                commissionRate.ToString("N2"),
+                lastItem.Service.Service.PayMax,
+                commissionRate.ToString("N2")
             });
             // If a "lottery_number" variable exists, its type is switched to String; if it is
             // absent, nothing changes.
-            Variable variable = this.Variables.Variables.FirstOrDefault<Variable>((Func<Variable, bool>)(x => x.Name == "lottery_number"));
+            Variable variable = this.Variables.Variables.FirstOrDefault(x => x.Name == "lottery_number");
             if (variable == null)
                 return;
             variable.VarType = VariableType.String;
