@@ -8,11 +8,8 @@ using Dispatcher.Context;
 using Dispatcher.Controls;
 using Dispatcher.Controls.Base;
 using Dispatcher.Helpers;
-using Interfaces.ClientService;
 using Garvifen.Common.BusinessObjects;
 using System;
-using System.ComponentModel;
-using System.Windows.Media;
 
 namespace Dispatcher.Xaml.Zalvetia
 {
@@ -21,8 +18,8 @@ namespace Dispatcher.Xaml.Zalvetia
         public CredentialsEnterClass()
         {
             this.InitializeComponent();
-            RequisitesValidator.CloseKioskLock((IClientService)null);
-            ((INotifyPropertyChanged)this.LanguageContext).PropertyChanged += (PropertyChangedEventHandler)((sender, args) => this.InitData());
+            RequisitesValidator.CloseKioskLock(null);
+            this.LanguageContext.PropertyChanged += (sender, args) => this.InitData();
             this.InitData();
         }
 
@@ -32,14 +29,14 @@ namespace Dispatcher.Xaml.Zalvetia
             {
                 string @string = ServiceParametersProvider.GetValue<string>("RequisitesInfoImage");
                 if (!string.IsNullOrEmpty(@string))
-                    this.RequisitesInfoImage.Source = (ImageSource)ModuleContext.CachedImageRepository.GetBitmapImage(new Uri(@string));
+                    this.RequisitesInfoImage.Source = ModuleContext.CachedImageRepository.GetBitmapImage(new Uri(@string));
                 // This call sits in the same try block as the image load, so an image failure is
                 // logged and the description is not refreshed.
                 this.UpdateText();
             }
             catch (Exception ex)
             {
-                BaseContentControl.Logger.Error((object)ex.Message, ex);
+                BaseContentControl.Logger.Error(ex.Message, ex);
             }
         }
 
@@ -53,12 +50,12 @@ namespace Dispatcher.Xaml.Zalvetia
                 // text as stored, without scaling.
                 Commission requiredCommission = ClientServiceManager.CurrentItem.GetRequiredCommission(10M);
                 decimal commissionRate = requiredCommission == null ? decimal.Zero : requiredCommission.CommissionRate.GetValueOrDefault(decimal.Zero);
-                text = string.Format(text, (object)commissionRate);
+                text = string.Format(text, commissionRate);
                 this.DescriptionText.Text = text;
             }
             catch (Exception ex)
             {
-                BaseContentControl.Logger.Error((object)ex.Message, ex);
+                BaseContentControl.Logger.Error(ex.Message, ex);
                 // After a failure the text shows whatever was reached before it: empty, the raw
                 // translated template, or the finished text.
                 this.DescriptionText.Text = text;
