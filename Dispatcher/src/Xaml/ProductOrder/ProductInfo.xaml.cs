@@ -25,7 +25,7 @@ namespace Dispatcher.Xaml.ProductOrder
         public ProductInfoClass()
         {
             InitializeComponent();
-            ((INotifyPropertyChanged)LanguageContext).PropertyChanged += LanguageContext_PropertyChanged;
+            LanguageContext.PropertyChanged += LanguageContext_PropertyChanged;
             InitData();
         }
 
