@@ -19,8 +19,8 @@ namespace Dispatcher.Xaml.Utilities.Converter
       string str = values[0] as string;
       List<UtilityParameter> list = values[1] as List<UtilityParameter>;
       if (list != null && list.Any<UtilityParameter>())
-        return (object) UtilityConverterHelper.Substitute(str, list);
-      return (object) str;
+        return UtilityConverterHelper.Substitute(str, list);
+      return str;
     }
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
