@@ -66,7 +66,7 @@ namespace Dispatcher.Xaml.MiddlewarePages
             {
                 // This is a reference comparison, so assigning the same list instance raises no
                 // change notification.
-                if ( (object) _sourceList == value )
+                if ( _sourceList == value )
                 {
                     return;
                 }
