@@ -479,11 +479,10 @@ namespace Garvifen.Terminal.Modules
                     {
                         while (reader.Read())
                         {
-                            var stv = reader;
                             var currentService = new ServiceDefinition
                             {
-                                Id = DBValueHelper.SafeValue<int>(stv, "serv_id"),
-                                IsActive = DBValueHelper.SafeValue<int>(stv, "activated") > 0
+                                Id = DBValueHelper.SafeValue<int>(reader, "serv_id"),
+                                IsActive = DBValueHelper.SafeValue<int>(reader, "activated") > 0
                             };
                             data.Add(currentService);
                         }
