@@ -434,21 +434,21 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void UpPriority(object sender, RoutedEventArgs e)
         {
-            var cti = NetworkInterfacesList.SelectedValue as INetworkInterfaceWrapper;
+            var selectedInterface = NetworkInterfacesList.SelectedValue as INetworkInterfaceWrapper;
             var itemSource = NetworkInterfacesList.ItemsSource as ObservableCollection<INetworkInterfaceWrapper>;
 
-            if (cti != null && itemSource != null)
+            if (selectedInterface != null && itemSource != null)
             {
                 // The item is removed and reinserted one position higher, clamped at the top.
                 // Index 2 moves to 1, and index 0 stays at 0. The selection then follows the moved
                 // item.
-                var index = itemSource.IndexOf(cti);
+                var index = itemSource.IndexOf(selectedInterface);
 
                 itemSource.RemoveAt(index);
 
                 var newIndex = Math.Max(index - 1, 0);
 
-                itemSource.Insert(newIndex, cti);
+                itemSource.Insert(newIndex, selectedInterface);
 
                 NetworkInterfacesList.SelectedIndex = newIndex;
             }
@@ -459,12 +459,12 @@ namespace Dispatcher.ServiceMenu
         /// </summary>
         private void DownPriority(object sender, RoutedEventArgs e)
         {
-            var cti = NetworkInterfacesList.SelectedValue as INetworkInterfaceWrapper;
+            var selectedInterface = NetworkInterfacesList.SelectedValue as INetworkInterfaceWrapper;
             var itemSource = NetworkInterfacesList.ItemsSource as ObservableCollection<INetworkInterfaceWrapper>;
 
-            if (cti != null && itemSource != null)
+            if (selectedInterface != null && itemSource != null)
             {
-                var index = itemSource.IndexOf(cti);
+                var index = itemSource.IndexOf(selectedInterface);
 
                 // The target index is computed before removal and clamped to the last index. With
                 // three items, index 1 becomes 2, and after the removal Insert(2) appends the item
@@ -473,7 +473,7 @@ namespace Dispatcher.ServiceMenu
 
                 itemSource.RemoveAt(index);
 
-                itemSource.Insert(newIndex, cti);
+                itemSource.Insert(newIndex, selectedInterface);
 
                 NetworkInterfacesList.SelectedIndex = newIndex;
             }
