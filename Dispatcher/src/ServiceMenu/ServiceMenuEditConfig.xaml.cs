@@ -373,9 +373,7 @@ namespace Dispatcher.ServiceMenu
                 var split = time.Split(':');  //00:00
                 var hourse = Convert.ToInt32(split[0]);  //convert hours from parse
                 var minutes = Convert.ToInt32(split[1]);  //convert minutes from parse
-                var result = new TimeSpan(0, hourse, minutes, 0);
-
-                return result;
+                return new TimeSpan(0, hourse, minutes, 0);
             }
             catch (Exception)
             {
