@@ -32,8 +32,8 @@ namespace Dispatcher.Xaml.Search
 
         private void ServiceButtonClicked(object sender, RoutedEventArgs e)
         {
-            var oi = e.OriginalSource as FrameworkElement;
-            var item = oi?.DataContext as SearchItem;
+            var clickedElement = e.OriginalSource as FrameworkElement;
+            var item = clickedElement?.DataContext as SearchItem;
             // Acts only on clicks from elements bound to a SearchItem, and marks those handled.
             if (item != null)
             {

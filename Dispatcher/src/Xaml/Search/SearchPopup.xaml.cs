@@ -36,8 +36,8 @@ namespace Dispatcher.Xaml.Search
 
         private void ServiceButtonClicked(object sender, RoutedEventArgs e)
         {
-            var oi = e.OriginalSource as FrameworkElement;
-            var item = oi?.DataContext as SearchItem;
+            var clickedElement = e.OriginalSource as FrameworkElement;
+            var item = clickedElement?.DataContext as SearchItem;
             if (item == null)
             {
                 return;
