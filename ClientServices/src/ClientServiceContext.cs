@@ -206,7 +206,7 @@ namespace ClientServices
             }
             else
             {
-                Logger.InfoFormat("Сервис (serviceID = '{0}') не найден.", (object)serviceID);
+                Logger.InfoFormat("Сервис (serviceID = '{0}') не найден.", serviceID);
             }
         }
 
