@@ -758,7 +758,7 @@ namespace Garvifen.Terminal.Modules
                     {
                         BillsInfo info = new BillsInfo()
                         {
-                            Denomination = (decimal)DBValueHelper.SafeValue<int>(reader, "denomination"),
+                            Denomination = DBValueHelper.SafeValue<int>(reader, "denomination"),
                             BillsCount = DBValueHelper.SafeValue<int>(reader, "count")
                         };
                         list.Add(info);
@@ -805,7 +805,7 @@ namespace Garvifen.Terminal.Modules
                         {
                             BillsInfo info = new BillsInfo()
                             {
-                                Denomination = (decimal)DBValueHelper.SafeValue<int>(reader, "denomination"),
+                                Denomination = DBValueHelper.SafeValue<int>(reader, "denomination"),
                                 BillsCount = DBValueHelper.SafeValue<int>(reader, "count"),
                                 Currency = new Currency()
                                 {
