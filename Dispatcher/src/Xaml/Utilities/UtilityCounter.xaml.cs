@@ -119,8 +119,7 @@ namespace Dispatcher.Xaml.Utilities
         {
           // Passing null as the parameter gives each meter's whole amount, the same call
           // UtilityAmountConverter makes for each row.
-          var sum = UtilitiesToPay.Sum(o=>UtilityConverterHelper.CalculateFormula(o,null));
-          return sum;
+          return UtilitiesToPay.Sum(o=>UtilityConverterHelper.CalculateFormula(o,null));
         }
       }
 
