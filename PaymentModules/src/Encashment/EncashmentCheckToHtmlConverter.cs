@@ -105,8 +105,7 @@ namespace PaymentModules.Encashment
             {
                 // ToString on a text node yields XML-escaped text. Spaces become non-breaking so
                 // the column padding of the bill rows survives HTML whitespace collapsing.
-                string tmp = node.ToString().Replace(" ", "&nbsp;");
-                return tmp;
+                return node.ToString().Replace(" ", "&nbsp;");
             }
 
             HtmlTagBuilder tagBuilder = GetTagBuilder(node);
