@@ -404,8 +404,7 @@ namespace Garvifen.Terminal.Modules
         {
             try
             {
-                var serviceDefinitions = GetServiceDefinitions(groupid);
-                return serviceDefinitions;
+                return GetServiceDefinitions(groupid);
             }
             catch (Exception ex)
             {
