@@ -81,8 +81,7 @@ namespace Garvifen.Terminal.Modules
             {
                 using (SQLiteCommand cmd = new SQLiteCommand("SELECT COUNT(*) as count FROM ADDRESSES", Connection))
                 {
-                    long count = (long)cmd.ExecuteScalar();
-                    return count;
+                    return (long)cmd.ExecuteScalar();
                 }
             }
         }
