@@ -111,8 +111,7 @@ namespace Garvifen.Terminal.Modules
 				using (var command = new SQLiteCommand("SELECT is_only_survey FROM survey_profiles where user_group_profile_id = @user_group_profile_id", Connection))
 				{
 					command.Parameters.AddWithValue("user_group_profile_id", userGroupId);
-					var isOnlySurvey = (bool?) command.ExecuteScalar();
-					return isOnlySurvey;
+					return (bool?) command.ExecuteScalar();
 				}
 			}
 			catch (Exception exception)
