@@ -877,9 +877,7 @@ namespace SettingsConfig
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Settings));
             using (var reader = new StringReader(LoadXml()))
             {
-                var retValue = serializer.Deserialize(reader) as Settings;
-
-                return retValue;
+                return serializer.Deserialize(reader) as Settings;
             }
         }
 
@@ -909,9 +907,7 @@ namespace SettingsConfig
 
                     using (var xmlReader = new StringReader(value.Trim()))
                     {
-                        var retValue = serializer.Deserialize(xmlReader) as GprsSettings;
-
-                        return retValue;
+                        return serializer.Deserialize(xmlReader) as GprsSettings;
                     }
                 }
             }
@@ -927,9 +923,7 @@ namespace SettingsConfig
 
             using (var xmlReader = new StringReader(data.Trim()))
             {
-                var retValue = serializer.Deserialize(xmlReader) as GprsSettings;
-
-                return retValue;
+                return serializer.Deserialize(xmlReader) as GprsSettings;
             }
         }
 
