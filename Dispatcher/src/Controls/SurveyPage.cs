@@ -187,8 +187,7 @@ namespace Dispatcher.Controls
             var selectedAnswers = listBox.SelectedItems?.OfType<AnswerViewModel>().ToList();
             if (selectedAnswers == null) return;
             SelectedAnswers = selectedAnswers;
-            var isNextButton = SurveyNextButtonEnabled(selectedAnswers);
-            IsNextButtonEnable = isNextButton;
+            IsNextButtonEnable = SurveyNextButtonEnabled(selectedAnswers);
         }
 
         /// <summary>
