@@ -730,8 +730,8 @@ namespace Dispatcher.Helpers
                 else
                     LoadStartPage();
                 // Reopens the button view only when the services page actually became current, for
-                // every button type except IDs 4 and 6.
-                if (btn != null && CurrentPage == ServicesPage && btn.TypeID != 4 && btn.TypeID != 6)
+                // every button type except EMetik and ClientBank buttons.
+                if (btn != null && CurrentPage == ServicesPage && btn.TypeID != (int)ButtonType.EMetik && btn.TypeID != (int)ButtonType.ClientBank)
                     OpenButtonView(btn);
             }
 
