@@ -1808,7 +1808,7 @@ namespace Dispatcher.Helpers
 
                 // A group ID of -1 marks the choice as made through full search; any other group
                 // marks it as list search.
-                if (pageContext.GroupId == -1)
+                if (pageContext.GroupId == ServicesPageContext.TopGroupId)
                 {
                     item.PaymentSource |= PaymentSource.FullSearch;
                 }
