@@ -40,7 +40,7 @@ namespace Tests.RemoteControl
             Server.State.Users.Add(new User { UserID = 1, UserLogin = "admin", UserPassword = "a1b2", UserName = "Admin", UserGroupProfileId = 3 });
             Server.State.PlayList.Add("film.mp4");
             Server.State.Addresses.Add(new Address(1, "main", Server.BaseAddress + "UpdatesService", ServiceTypes.UpdatesService, null, null, 1));
-            Server.State.StatisticsTypes.Add(new StatisticType { StatisticTypeID = 1, StatisticTypeName = "Pages", GroupPeriodType = 1 });
+            Server.State.StatisticsTypes.Add(new StatisticType { StatisticTypeID = 1, StatisticTypeName = "Pages", GroupPeriodType = (int)StatisticGroupPeriodType.Minute });
             Server.State.Languages.AddRange(Enumerable.Range(1, 501).Select(i => new ServicePageLangParam { LangID = 1, LangDictID = i, Value = "Text " + i }));
             Server.State.BillAcceptInfos.Add(new BillAcceptInfo { Denomination = 500, Allowed = true });
             Server.State.SurveyQuestions.Add(new SurveyQuestion { QuestionId = 1, QuestionText = "Like it?", Answers = new List<SurveyAnswer>() });
