@@ -5,8 +5,8 @@
  * retries once in full auto mode. GetPrinter does the probing: it constructs each brand class,
  * calls Open, and returns the first one that succeeds. The second printer is searched only by its
  * configured type, and its type is excluded from the first search, unless both have the same
- * type, so one device is not claimed twice. SearchPrinters runs both searches lazily and then posts SearchEnded through the captured
- * synchronization context.
+ * type, so one device is not claimed twice. SearchPrinters runs both searches lazily and then
+ * posts SearchEnded through the captured synchronization context.
  */
 using System;
 using System.Collections.Generic;

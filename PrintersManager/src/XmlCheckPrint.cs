@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using DigitalSignatureProvider.Interfaces;
