@@ -1,5 +1,5 @@
 /*
- * Result codes for commands sent to a printer, numbered from 0 for success up to 8.
+ * Result codes for commands sent to a printer, numbered from 0 for success up to 9.
  */
 namespace Interfaces.Printers.Enum
 {
@@ -10,7 +10,7 @@ namespace Interfaces.Printers.Enum
     {
         // Все хорошо
         StatusOK         = 0x0,
-        StatusError = 0x0,
+        StatusError = 0x9,
        
         // Ошибка открытия COM-порта
         StatusOpenError  = 0x1,
