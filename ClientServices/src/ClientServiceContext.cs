@@ -170,7 +170,9 @@ namespace ClientServices
 
             SetCurrentService(info);
 
-            var entryPage = ClientServiceManager.CurrentItem.EntryPage;
+            // The service's own parameter, not the item's entry page, which SetCurrentService
+            // leaves at an earlier service's page when this one has none.
+            var entryPage = ServiceParametersProvider.GetValue<string>(info.Service.ServiceID, "EntryPage");
             if (entryPage != null)
             {
                 if (GetServiceStatus(info) == ServiceStatus.Activated)

@@ -28,6 +28,7 @@ namespace Tests.ClientServices
             SaveService(102, 20, 500, new[] { Fee(PaymentMethod.Cash, 0, 3) }, Param(1, "EntryPage", "Other/Enter"));
             SaveService(103, 1, 100, new Commission[0],
                 Param(1, "EntryPage", "Other/Enter"), Param(2, "ExpirationDate", DateTime.Now.AddDays(-1).ToString()));
+            SaveService(104, 1, 100, new Commission[0]);
             dictionary.Load();
         }
 
@@ -79,6 +80,10 @@ namespace Tests.ClientServices
             Assert.Equal("Zalvetia/ZalvetiaResult", context.GetValidationPage());
             context.ChangeUpService(999);
             Assert.Equal(101, context.CurrentServiceID);
+            // A service with no entry page of its own loads nothing, not the page the item held.
+            Assert.False(context.LoadService(Db.GetServiceInfo(104)));
+            Assert.Equal(104, context.CurrentServiceID);
+            context.ChangeUpService(101);
             Assert.Equal(ServiceStatus.Expired, context.GetServiceStatus(Db.GetServiceInfo(103)));
             Assert.Equal(101, Db.ServiceByIdentity("acc-101").Service.ServiceID);
 
