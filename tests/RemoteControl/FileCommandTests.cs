@@ -18,16 +18,21 @@ namespace Tests.RemoteControl
             Directory.CreateDirectory(Path.GetDirectoryName(log));
             Files.Add(log);
             var start = new DateTime(2026, 1, 2, 10, 0, 0);
-            File.WriteAllLines(log, Enumerable.Range(0, 10003).Select(i => start.AddSeconds(i).ToString("yyyy-MM-dd HH:mm:ss,fff") + " [1] INFO Dispatcher - line " + i));
+            // Parts of 10002 lines: 65 of them, more uploads than one wait can take handles.
+            const int lines = 64 * 10002 + 2;
+            File.WriteAllLines(log, Enumerable.Range(0, lines).Select(i => start.AddSeconds(i).ToString("yyyy-MM-dd HH:mm:ss,fff") + " [1] INFO Dispatcher - line " + i));
             string range = string.Format("dateFrom={0:yyyy-MM-dd};dateTo={1:yyyy-MM-dd}", DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
 
             Assert.True(Run("SendLogsToServer\tURI=" + Ftp.Uri("logs") + ";" + range).Single().ExecutedSuccess);
 
             Assert.Single(Ftp.Files.Keys, o => o.EndsWith("_Journals.zip"));
             var parts = Ftp.Files.Where(o => o.Key.EndsWith("_Dispatcher.log.zip")).Select(o => new ZipArchive(new MemoryStream(o.Value))).ToList();
-            Assert.Equal(2, parts.Count);
-            Assert.Equal(10003, parts.Sum(o => new StreamReader(o.Entries.Single().Open()).ReadToEnd().Split('\n').Count(line => line.Contains(" - line "))));
+            Assert.Equal(65, parts.Count);
+            Assert.Equal(lines, parts.Sum(o => new StreamReader(o.Entries.Single().Open()).ReadToEnd().Split('\n').Count(line => line.Contains(" - line "))));
             Assert.False(Directory.Exists(Path.Combine(DispatcherRoot, "Tmp", "LogPacks")));
+
+            // An address that is neither FTP nor mail fails the command.
+            Assert.False(Run("SendLogsToServer\tURI=logs;dispatcherLog=false;" + range).Single().ExecutedSuccess);
         }
 
         [Fact]

@@ -76,22 +76,22 @@ namespace Garvifen.Lj
 
             Log.Info("Парсинг и валидация аргументов команды...");
             string URI = ParsedArgs["URI"];
-            if (!ValidateFtpAddress(URI))
-            {
-                if (!ValidateMailAddress(URI))
-                {
-                    throw new Exception("Введен неверный фтп адрес для отправки логов на сервер");
-                }
-                urlType = UrlType.Mail;
-            }
-            else
-            {
-                urlType = UrlType.Ftp;
-            }
-            Log.InfoFormat("Тип адреса определен как {0}", Enum.GetName(urlType.GetType(), urlType));
-
             try
             {
+                if (!ValidateFtpAddress(URI))
+                {
+                    if (!ValidateMailAddress(URI))
+                    {
+                        throw new Exception("Введен неверный фтп адрес для отправки логов на сервер");
+                    }
+                    urlType = UrlType.Mail;
+                }
+                else
+                {
+                    urlType = UrlType.Ftp;
+                }
+                Log.InfoFormat("Тип адреса определен как {0}", Enum.GetName(urlType.GetType(), urlType));
+
                 switch (urlType)
                 {
                     case UrlType.Ftp:
@@ -151,8 +151,9 @@ namespace Garvifen.Lj
             }
             catch (Exception ex)
             {
-                // A failed upload marks the whole command failed and sets errorSendLogs, which
-                // stops OnExecute from starting further log files and lets it skip the final wait.
+                // A bad address or a failed upload marks the whole command failed and sets
+                // errorSendLogs, which stops OnExecute from starting further log files and lets it
+                // skip the final wait.
                 Command.ExecutedSuccess = false;
                 Command.ErrorMessage = ex.Message;
                 Log.InfoFormat(ex.Message);
@@ -316,8 +317,9 @@ namespace Garvifen.Lj
             }
 
             // On error the wait is skipped by short-circuit and cleanup happens at once. Otherwise
-            // WaitAll with no timeout blocks until every SendFile has signalled.
-            if (this.errorSendLogs || WaitHandle.WaitAll(this.resetEventFileDelete.ToArray()))
+            // the events are waited on one by one with no timeout, which blocks until every
+            // SendFile has signalled, however many parts there are.
+            if (this.errorSendLogs || this.resetEventFileDelete.All(o => o.WaitOne()))
             {
                 RCLogic.SafeDeleteDirectory(DispatcherPathProvider.LogPacksFolder);
             }
