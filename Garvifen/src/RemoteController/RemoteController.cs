@@ -2079,11 +2079,13 @@ namespace RemoteController
         /// <summary>
         /// On a non-null list it stores the properties, raises KioskPropertiesUpdated, reports the
         /// command and requests a restart. A null list only writes a log line and
-        /// leaves the stored properties untouched.
+        /// leaves the stored properties untouched. A failure before the report is reported as the
+        /// command's status; one in the restart request after it is only logged.
         /// </summary>
         private void UpdateKioskProperties(IUpdatesService client)
         {
             IDBKioskData dbKioskData = DependencyManager.Resolve<IDBKioskData>();
+            var statusSent = false;
 
             try
             {
@@ -2103,6 +2105,7 @@ namespace RemoteController
                     }
 
                     SetCommandStatus(client);
+                    statusSent = true;
 
                     DispatcherController.ShutdownDispatcher(ExitReason.Restart);
                 }
@@ -2119,6 +2122,8 @@ namespace RemoteController
                 {
                     this.command.ExecutedSuccess = false;
                     this.command.ErrorMessage = ex.Message;
+                    if (!statusSent)
+                        SetCommandStatus(client);
                 }
             }
         }
