@@ -301,8 +301,9 @@ namespace PrintersManager
                                 // Runs the children once per counter value, e.g. start 0 and end 3
                                 // prints them for 0, 1 and 2; the counter is a shared field, so
                                 // [i] in nested text and conditions sees the current value and a
-                                // nested for changes it.
-                                foreach (XmlNode xmlNode in element.ChildNodes)
+                                // nested for changes it. Each pass walks a fresh copy, so a line
+                                // break a failed condition drops is back for the next pass.
+                                foreach (XmlNode xmlNode in element.CloneNode(true).ChildNodes)
                                 {
                                     PrintElement(xmlNode);
                                 }

@@ -84,6 +84,14 @@ namespace Tests.Printers
                 Parameters("count", "3", "paid0", "yes", "name0", "gas", "name1", "water", "paid2", "yes", "name2", "rent"), Printer(""));
 
             Assert.Equal(new[] { "paid gas;", "due water;", "paid rent;", "no value" }, printed);
+
+            // The line break after a condition that failed on one pass still prints on the next.
+            printed.Clear();
+            Print("<check><for start_value=\"0\" end_value=\"3\"><is_equal value1=\"%paid[i]%\" value2=\"yes\">paid %name[i]%;</is_equal>\n" +
+                  "<is_not_equal value1=\"%paid[i]%\" value2=\"yes\">due %name[i]%;</is_not_equal></for></check>",
+                Parameters("paid0", "yes", "name0", "gas", "name1", "water", "paid2", "yes", "name2", "rent"), Printer(""));
+            var n = Environment.NewLine;
+            Assert.Equal(new[] { "paid gas;", n, "due water;", "paid rent;", n }, printed);
         }
 
         [Fact]
