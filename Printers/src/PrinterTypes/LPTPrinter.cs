@@ -7,7 +7,6 @@
  * one instance.
  */
 using System;
-using System.Linq;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -28,6 +27,10 @@ namespace Printers.PrinterTypes
         /// </summary>
         private static ManualResetEvent manualEventWrite = new ManualResetEvent(false);
         private static ManualResetEvent manualEventRead = new ManualResetEvent(false);
+        /// <summary>
+        /// Bytes the last completed read returned, set by the static read callback.
+        /// </summary>
+        private static int bytesRead;
         /// <summary>
         /// Per instance, so it does not serialise two instances that use the same port.
         /// </summary>
@@ -179,7 +182,7 @@ namespace Printers.PrinterTypes
         /// <param name="buffer">Ответ</param>
         /// <param name="offset">Смещение</param>
         /// <param name="count">Количество прочитанных байт</param>
-        /// <returns>Размер буфера</returns>
+        /// <returns>Количество прочитанных байт</returns>
         private int ReadFromPort(byte[] buffer, int offset, int count)
         {
             try
@@ -187,19 +190,22 @@ namespace Printers.PrinterTypes
                 lock (locker)
                 {
                     // The port is opened for reading on every call; the handle is not kept on the
-                    // instance.
-                    SafeFileHandle handle = Win32.CreateFile(portName, Win32.FileAccess.GenericRead, Win32.FileShare.Read, IntPtr.Zero, Win32.FileMode.OpenExisting, Win32.FileAttributes.Normal, IntPtr.Zero);
-                    if (handle.IsInvalid)
-                        Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                    // instance and is closed when the call ends.
+                    using (SafeFileHandle handle = Win32.CreateFile(portName, Win32.FileAccess.GenericRead, Win32.FileShare.Read, IntPtr.Zero, Win32.FileMode.OpenExisting, Win32.FileAttributes.Normal, IntPtr.Zero))
+                    {
+                        if (handle.IsInvalid)
+                            Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 
-                    FileStream fs = new FileStream(handle, FileAccess.ReadWrite);
-                    manualEventRead.Reset();
-                    fs.BeginRead(buffer, 0, buffer.Length, ReadDone, fs);
-                    // Waits at most 500 ms for ReadDone; on a timeout the method returns without
-                    // an error.
-                    manualEventRead.WaitOne(500);
+                        FileStream fs = new FileStream(handle, FileAccess.ReadWrite);
+                        manualEventRead.Reset();
+                        bytesRead = 0;
+                        fs.BeginRead(buffer, offset, count, ReadDone, fs);
+                        // Waits at most 500 ms for ReadDone; a read that fails or times out returns
+                        // 0 bytes without an error.
+                        manualEventRead.WaitOne(500);
 
-                    return buffer.Count();
+                        return bytesRead;
+                    }
                 }
             }
             catch (Exception)
@@ -220,7 +226,7 @@ namespace Printers.PrinterTypes
                 // The stream passed as state is disposed here once the read completes.
                 using (FileStream fs = (FileStream)ar.AsyncState)
                 {
-                    fs.EndRead(ar);
+                    bytesRead = fs.EndRead(ar);
                 }
                 // Skipped when EndRead throws, so the waiting caller then runs out its full 500
                 // ms.
@@ -265,10 +271,13 @@ namespace Printers.PrinterTypes
                         // Writes the whole buffer starting at index 0.
                         fs.BeginWrite(buffer, 0, buffer.Length, WriteDone, fs);
                         // Waits at most 500 ms for WriteDone, then disposes the handle and closes
-                        // the stream whether or not the callback has signalled.
-                        manualEventWrite.WaitOne(500);
+                        // the stream whether or not the callback has signalled. A write that
+                        // failed or did not finish in time fails with StatusWriteError.
+                        var written = manualEventWrite.WaitOne(500);
                         handle.Dispose();
                         fs.Close();
+                        if (!written)
+                            throw new TimeoutException();
                     }
                 }
             }
