@@ -126,13 +126,15 @@ namespace Dispatcher.Xaml.AlviLio
                     {
                         var xmlNodeList = xmlDoc.DocumentElement.ChildNodes.Cast<XmlNode>();
                         // Every child node becomes an item. Any parse error is caught below and
-                        // logged, not shown to the user.
+                        // logged, not shown to the user, and leaves the list empty rather than
+                        // holding only the nodes before the bad one.
                         DataSource.AddRange(xmlNodeList.Select(o => new ElbelioItem(o)));
                     }
                 }
             }
             catch (Exception ex)
             {
+                DataSource.Clear();
                 Logger.Error(ex.Message);
             }
         }
