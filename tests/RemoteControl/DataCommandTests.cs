@@ -62,6 +62,14 @@ namespace Tests.RemoteControl
             Assert.Contains("1", statuses[6].ErrorMessage);
             Assert.Equal(1, Db.SurveyQuestionCount);
             Assert.Null(Db.GetCachedRequest(request));
+
+            // With no properties and no survey on the server, both commands still report.
+            Server.State.KioskProperties = null;
+            Server.State.SurveyProfileQuestions.Clear();
+            statuses = Run("UpdateServerSettings", "UpdateSurvey");
+            Assert.Equal("Свойства терминала не получены с сервера", statuses[0].ErrorMessage);
+            Assert.Equal("30", Db.GetKioskProperty(KioskPropertyKeys.PingFrequency));
+            Assert.Equal(0, Db.SurveyQuestionCount);
         }
 
         [Fact]

@@ -2078,9 +2078,9 @@ namespace RemoteController
         }
         /// <summary>
         /// On a non-null list it stores the properties, raises KioskPropertiesUpdated, reports the
-        /// command and requests a restart. A null list only writes a log line and
-        /// leaves the stored properties untouched. A failure before the report is reported as the
-        /// command's status; one in the restart request after it is only logged.
+        /// command and requests a restart. A null list leaves the stored properties untouched and is
+        /// reported with a message. A failure before the report is reported as the command's
+        /// status; one in the restart request after it is only logged.
         /// </summary>
         private void UpdateKioskProperties(IUpdatesService client)
         {
@@ -2112,6 +2112,11 @@ namespace RemoteController
                 else
                 {
                     Logger.Info("Свойства терминала не получены с сервера");
+                    if (this.command != null)
+                    {
+                        this.command.ErrorMessage = "Свойства терминала не получены с сервера";
+                    }
+                    SetCommandStatus(client);
                 }
             }
             catch (Exception ex)
@@ -2789,8 +2794,8 @@ namespace RemoteController
         #region Опросы
         /// <summary>
         /// Fetches the survey profiles and the profile-question links first. When the link list is
-        /// empty, both local survey tables are cleared and the method returns at once. Otherwise it
-        /// fetches the questions and stores all three lists in one database call.
+        /// empty, both local survey tables are cleared, the status is sent and the method returns.
+        /// Otherwise it fetches the questions and stores all three lists in one database call.
         /// </summary>
         void UpdateSurvey(IUpdatesService client)
         {
@@ -2811,6 +2816,7 @@ namespace RemoteController
                 RemoteController.Logger.Info("Полученный список профилей пуст");
                 dbSurveyManager.ClearSurveyProfiles();
                 dbSurveyManager.ClearSurveyQuestions();
+                SetCommandStatus(client);
                 return;
             }
             else
