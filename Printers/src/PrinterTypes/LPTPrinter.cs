@@ -28,9 +28,11 @@ namespace Printers.PrinterTypes
         private static ManualResetEvent manualEventWrite = new ManualResetEvent(false);
         private static ManualResetEvent manualEventRead = new ManualResetEvent(false);
         /// <summary>
-        /// Bytes the last completed read returned, set by the static read callback.
+        /// Bytes the last completed read returned and whether the last write failed, set by the
+        /// static callbacks.
         /// </summary>
         private static int bytesRead;
+        private static bool writeFailed;
         /// <summary>
         /// Per instance, so it does not serialise two instances that use the same port.
         /// </summary>
@@ -268,23 +270,23 @@ namespace Printers.PrinterTypes
                     {
                         FileStream fs = new FileStream(handle, FileAccess.ReadWrite);
                         manualEventWrite.Reset();
+                        writeFailed = false;
                         // Writes the whole buffer starting at index 0.
                         fs.BeginWrite(buffer, 0, buffer.Length, WriteDone, fs);
-                        // Waits at most 500 ms for WriteDone, then disposes the handle and closes
-                        // the stream whether or not the callback has signalled. A write that
-                        // failed or did not finish in time fails with StatusWriteError.
-                        var written = manualEventWrite.WaitOne(500);
-                        handle.Dispose();
+                        // Waits at most 500 ms for WriteDone, then closes the stream, which sends
+                        // what it still buffers, and disposes the handle, whether or not the
+                        // callback has signalled. A write that failed fails with StatusWriteError.
+                        manualEventWrite.WaitOne(500);
                         fs.Close();
-                        if (!written)
-                            throw new TimeoutException();
+                        handle.Dispose();
+                        if (writeFailed)
+                            throw new IOException();
                     }
                 }
             }
             catch
             {
-                // StatusWriteError covers both a failed CreateFile and any error while starting
-                // the write.
+                // StatusWriteError covers a failed CreateFile and any error while writing.
                 throw new PrinterException(Interfaces.Printers.Enum.StatusCode.StatusWriteError);
             }
         }
@@ -294,13 +296,14 @@ namespace Printers.PrinterTypes
             try
             {
                 FileStream fs = (FileStream)ar.AsyncState;
-                // An exception from EndWrite is swallowed and leaves the event unset, so the
-                // writer waits out its timeout.
+                // An exception from EndWrite is recorded for the writer and wakes it at once.
                 fs.EndWrite(ar);
                 manualEventWrite.Set(); //говорит о том, что можно продолжать
             }
             catch
             {
+                writeFailed = true;
+                manualEventWrite.Set();
             }
         }
 
